@@ -1,0 +1,391 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using Xamarin.Forms;
+using Plugin.Connectivity;
+using Xamarin.Forms.Xaml;
+using System.Runtime.CompilerServices;
+
+namespace SyreLin
+{
+    public partial class BreedingInsemination: ContentPage
+    {
+        User globalUser = Global.globalCurrentUser, currentUser;
+
+        List<GeneticResource> listGeneticResources = new List<GeneticResource>();
+        ObservableCollection<Animal> listAnimalsBreedings = new ObservableCollection<Animal>();
+        IList<int> listGeneticsID = new List<int>();
+        string user_grant_email = string.Empty;
+        int user_grant_id;
+        string language;
+        int offset;
+
+        public BreedingInsemination(User user, ObservableCollection<Animal> listPendingInseminations, bool pagination)
+        {
+            InitializeComponent();
+            currentUser = user;
+            language = currentUser.language;
+            listViewBreedings.ItemsSource = listPendingInseminations;
+            listAnimalsBreedings = listPendingInseminations;
+            offset = 100;
+
+            if (currentUser.id != globalUser.id)
+            {
+                user_grant_email = currentUser.email_address;
+                user_grant_id = currentUser.id;
+            }
+
+            if (!pagination)
+            {
+                buttonBack.IsVisible = false;
+                buttonNext.IsVisible = false;
+            }
+
+            using (DataAccess data = new DataAccess())
+            {
+                listGeneticResources = data.GetGeneticsAppAndValbetra(currentUser.idApp, currentUser.id);
+                foreach (GeneticResource genetic in listGeneticResources)
+                {
+                    pickerGenetic.Items.Add(genetic.name);
+                    listGeneticsID.Add(genetic.id);
+                }
+
+                string titleText = data.GetTranslationText(language, "breedings.index.females_without_service");
+                labelTitle.Text = titleText == string.Empty ? "Females to be served / inseminated" : titleText;
+
+                string nextText = data.GetTranslationText(currentUser.language, "hobo.actions.next");
+                buttonNext.Text = nextText == string.Empty ? "Next" : nextText;
+
+                string previousText = data.GetTranslationText(currentUser.language, "hobo.actions.previous");
+                buttonBack.Text = previousText == string.Empty ? "Previous" : previousText;
+
+                string serviceText = data.GetTranslationText(currentUser.language, "breedings.service_at");
+                labelDate.Text = serviceText == string.Empty ? "Service at" : serviceText;
+
+                string methodText = data.GetTranslationText(currentUser.language, "breedings.breeding_method");
+                labelMethod.Text = methodText == string.Empty ? "Breeding method" : methodText;
+
+                string geneticText = data.GetTranslationText(currentUser.language, "breedings.genetic_resource");
+                labelGenetic.Text = geneticText == string.Empty ? "Genetic resource" : geneticText;
+            }
+
+            labelTitle.FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));
+            buttonNext.Clicked += ButtonNext_Clicked;
+            buttonBack.Clicked += ButtonBack_Clicked;
+            pickerMethod.Items.Add("natural");
+            pickerMethod.Items.Add("artifical");
+        }
+
+        private List<Animal> listAnimalsPagination(int offset)
+        {
+            using (DataAccess data = new DataAccess())
+            {
+                return data.BreedingsPendigInseminationsPagination(currentUser.idApp, offset);
+            }
+        }
+
+        private async void ButtonNext_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                offset += 100;
+                using (new DataAccess())
+                {
+                    progressBarSync.IsVisible = true;
+                    double progress = 0.01;
+                    await progressBarSync.ProgressTo(progress, 250, Easing.Linear);
+
+                    List<Animal> pageAnimals = listAnimalsPagination(offset);
+                    List<Animal> animalsPendingInseminations = new List<Animal>();
+                    foreach (Animal animal in pageAnimals)
+                    {
+                        progress += 0.01;
+                        await progressBarSync.ProgressTo(progress, 250, Easing.Linear);
+                        if (animal.pending_service_warning(0, 3000))
+                        {
+                            animalsPendingInseminations.Add(animal);
+                        }
+                    }
+                    listViewBreedings.ItemsSource = animalsPendingInseminations;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            progressBarSync.IsVisible = false;
+        }
+
+        private async void ButtonBack_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                offset -= 100;
+                using (new DataAccess())
+                {
+                    progressBarSync.IsVisible = true;
+                    double progress = 0.01;
+                    await progressBarSync.ProgressTo(progress, 250, Easing.Linear);
+
+                    List<Animal> pageAnimals = listAnimalsPagination(offset);
+                    List<Animal> animalsPendingInseminations = new List<Animal>();
+                    foreach (Animal animal in pageAnimals)
+                    {
+                        progress += 0.01;
+                        await progressBarSync.ProgressTo(progress, 250, Easing.Linear);
+                        if (animal.pending_service_warning(0, 3000))
+                        {
+                            animalsPendingInseminations.Add(animal);
+                        }
+                    }
+                    listViewBreedings.ItemsSource = animalsPendingInseminations;
+                }
+
+                buttonNext.IsVisible = true;
+                if (offset == 0)
+                {
+                    buttonBack.IsVisible = false;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            progressBarSync.IsVisible = false;
+        }
+
+        private async void buttonAddInsemination_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                if (pickerGenetic.SelectedIndex == -1)
+                {
+                    await DisplayAlert("Error", "Genetic is empty", "Ok");
+                    pickerGenetic.Focus();
+                    return;
+                }
+                if (pickerMethod.SelectedIndex == -1)
+                {
+                    await DisplayAlert("Error", "Method is empty", "Ok");
+                    pickerMethod.Focus();
+                    return;
+                }
+
+                int animalIdApp = int.Parse(((Button)sender).CommandParameter.ToString());
+                int geneticId = listGeneticsID[pickerGenetic.SelectedIndex];
+                string method = pickerMethod.Items[pickerMethod.SelectedIndex];
+
+                using (DataAccess data = new DataAccess())
+                {
+                    GeneticResource genetic = data.GetGeneticValbetra(geneticId);
+                    Animal animalSelected = data.GetAnimal(animalIdApp);
+
+                    Breeding newBreeding = new Breeding();
+                    newBreeding.service_at = pickerDate.Date;
+                    newBreeding.breeding_method = method;
+                    newBreeding.status = "service";
+                    newBreeding.end_of_lactancy = false;
+                    newBreeding.owner_id = currentUser.id;
+                    newBreeding.owner_idApp = currentUser.idApp;
+                    newBreeding.genetic_resource_id = geneticId;
+                    newBreeding.genetic_resource_idApp = genetic.idApp;
+                    newBreeding.animal_idApp = animalIdApp;
+                    newBreeding.animal_id = animalSelected.id;
+                    newBreeding.createdAtApp = DateTime.Now;
+                    newBreeding.updatedAtApp = DateTime.Now;
+
+                    new BreedingValidates(new Breeding(), newBreeding);
+
+                    Animal served = listAnimalsBreedings.SingleOrDefault(animal => animal.idApp == newBreeding.animal_idApp);
+                    if (served != null)
+                    {
+                        listAnimalsBreedings.Remove(served);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            if (listAnimalsBreedings.Count > 0)
+            {
+                stackFull.IsVisible = true;
+                stackEmpty.IsVisible = false;
+                return;
+            }
+            stackFull.IsVisible = false;
+            stackEmpty.IsVisible = true;
+        }
+    }
+    public partial class BreedingIndex : ContentPage
+    {
+        User globalUser = Global.globalCurrentUser;
+        User currentUser;
+        string user_grant_email = string.Empty;
+        int user_grant_id;
+        int screenWidth = DependencyService.Get<IScreenData>().widthScreen();
+        string language;
+
+        public BreedingIndex(User user)
+        {
+            InitializeComponent();
+            currentUser = user;
+            language = currentUser.language;
+
+            if (currentUser.id != globalUser.id)
+            {
+                user_grant_email = currentUser.email_address;
+                user_grant_id = currentUser.id;
+            }
+
+            try
+            {
+                using (DataAccess data = new DataAccess())
+                {
+                    data.GetTranslationText(currentUser.language, "breedings.menu_item");
+                }
+
+                labelTitle.FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));
+
+                using (DataAccess data = new DataAccess())
+                {
+                    string inseminationsText = data.GetTranslationText(language, "breedings.index.females_without_service");
+                    buttonInseminations.Text = inseminationsText == string.Empty ? "Females to be served / inseminated" : inseminationsText;
+
+                    string servicesText = data.GetTranslationText(language, "breedings.index.unconfirmed");
+                    buttonServices.Text = servicesText == string.Empty ? "Insemination services with unconfirmed status" : servicesText;
+
+                    string pregnantsText = data.GetTranslationText(language, "breedings.index.to_calve_next_months");
+                    buttonPregnants.Text = pregnantsText == string.Empty ? "Pregnants to calve in next months" : pregnantsText;
+
+                    string lactationsText = data.GetTranslationText(language, "breedings.index.active_lactation");
+                    buttonLactations.Text = lactationsText == string.Empty ? "Active lactations" : lactationsText;
+                }
+
+                buttonInseminations.Clicked += ButtonInseminations_Clicked;
+                buttonServices.Clicked += ButtonServices_Clicked;
+                buttonPregnants.Clicked += ButtonPregnants_Clicked;
+                buttonLactations.Clicked += ButtonLactations_Clicked;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private async void ButtonInseminations_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                using (DataAccess data = new DataAccess())
+                {
+                    progressBarSync.IsVisible = true;
+                    double progress = 0.01;
+                    await progressBarSync.ProgressTo(progress, 250, Easing.Linear);
+
+                    bool pagination = false;
+                    List<Animal> animalsPendingInseminations = new List<Animal>();
+                    List<Animal> animals = data.BreedingsPendigInseminations(currentUser.idApp);
+                    if (animals.Count > 100)
+                    {
+                        animals = data.BreedingsPendigInseminationsPagination(currentUser.idApp, 0);
+                        pagination = true;
+                    }
+
+                    foreach (Animal animal in animals)
+                    {
+                        progress += 0.01;
+                        await progressBarSync.ProgressTo(progress, 250, Easing.Linear);
+                        if (animal.pending_service_warning(0, 3000))
+                        {
+                            animalsPendingInseminations.Add(animal);
+                        }
+                    }
+
+                    progressBarSync.IsVisible = false;
+                    ObservableCollection<Animal> pending = new ObservableCollection<Animal>(animalsPendingInseminations);
+                    await Navigation.PushAsync(new BreedingInsemination(currentUser, pending, pagination));
+                }
+            }
+            catch (Exception)
+            {
+                progressBarSync.IsVisible = false;
+            }
+        }
+
+        private async void ButtonServices_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                using (DataAccess data = new DataAccess())
+                {
+                    List<Breeding> breedings = data.getBreedingServices(currentUser.id);
+                    foreach (Breeding breeding in breedings)
+                    {
+                        if (breeding.animal_idApp == 0 && breeding.animal_id != 0)
+                        {
+                            breeding.animal_idApp = data.GetAnimalValbetra(breeding.animal_id).idApp;
+                            data.updateBreeding(breeding);
+                        }
+                    }
+                    await Navigation.PushAsync(new BreedingService(currentUser, breedings));
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private async void ButtonPregnants_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                using (DataAccess data = new DataAccess())
+                {
+                    List<Breeding> breedings = data.getBreedingPregnants(currentUser.id);
+                    foreach (Breeding breeding in breedings)
+                    {
+                        if (breeding.animal_idApp == 0 && breeding.animal_id != 0)
+                        {
+                            breeding.animal_idApp = data.GetAnimalValbetra(breeding.animal_id).idApp;
+                            data.updateBreeding(breeding);
+                        }
+                    }
+                    await Navigation.PushAsync(new BreedingPregnant(currentUser, breedings));
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private async void ButtonLactations_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                using (DataAccess data = new DataAccess())
+                {
+                    List<Breeding> breedings = data.getBreedingLactations(currentUser.id);
+                    foreach (Breeding breeding in breedings)
+                    {
+                        if (breeding.animal_idApp == 0 && breeding.animal_id != 0)
+                        {
+                            breeding.animal_idApp = data.GetAnimalValbetra(breeding.animal_id).idApp;
+                            data.updateBreeding(breeding);
+                        }
+                    }
+                    await Navigation.PushAsync(new BreedingLactation(currentUser, breedings));
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+        }
+    }
+}

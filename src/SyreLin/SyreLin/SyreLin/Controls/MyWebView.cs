@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace SyreLin
+{
+    public class MyWebView: WebView
+    {
+        public MyWebView()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace System.Threading {
+	
+	
+	internal class Thread {
+		
+		public Thread() {
+		}
+	}
+}
