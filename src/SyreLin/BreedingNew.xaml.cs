@@ -99,6 +99,8 @@ namespace SyreLin
             breeding.createdAtApp = DateTime.UtcNow;
             breeding.updatedAtApp = DateTime.UtcNow;
             breeding.owner_id = currentUser.id;
+            breeding.owner_idApp = currentUser.idApp;
+            breeding.animal_idApp = currentAnimal.idApp;
             breeding.animal_id = int.Parse(currentAnimal.id.ToString());
             breeding.status = "service";
             breeding.service_at = pickerServiceDate.Date;

@@ -16,7 +16,7 @@ namespace SyreLin
         string apilist;
         string recorddate;
         string recordtype;
-        HttpClient client = new HttpClient();
+        ServerClient client = new ServerClient();
         User globalUser = Global.globalCurrentUser;
 
         public bool FirstTime(string processType, string processName, bool result, int userId)
@@ -183,7 +183,7 @@ namespace SyreLin
                     string json = response.Content.ReadAsStringAsync().Result;
                     Farm.RootObject userRecord = JsonConvert.DeserializeObject<Farm.RootObject>(json);
 
-                    if (globalUser.permission_level >= 500)
+                    if (currentUser.permission_level >= 500)
                     {
                         Synchronization model = new Synchronization();
                         model.SaveApiLog("import", "Farm", true, string.Empty, 0, currentUser.id, string.Empty);
@@ -1410,4 +1410,13 @@ namespace SyreLin
 
     }
 
+    // One client per connection: it keeps the first server address, as a client may not change it after a request.
+    class ServerClient : HttpClient
+    {
+        public new Uri BaseAddress
+        {
+            get { return base.BaseAddress; }
+            set { if (base.BaseAddress == null) base.BaseAddress = value; }
+        }
+    }
 }

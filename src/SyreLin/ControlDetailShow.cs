@@ -49,7 +49,7 @@ namespace SyreLin
 						} else {
 							IlistHerds.Add (item.id);
 						}
-						if (item.id == currentControlDetail.herd_id) {
+						if (IlistHerds [i] == currentControlDetail.herd_id) {
 							currentHerd = item;
 							selected_herd = i;
 						}

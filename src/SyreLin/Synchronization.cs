@@ -404,7 +404,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        heat = data.GetHeatsUpdated(user_grant_id, dateLastApilog);
+                        heat = data.GetHeatsUpdated(currentUserSynchronization.idApp, dateLastApilog);
                     }
                     else
                     {
@@ -809,7 +809,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        precipitation = data.GetPrecipitationsUpdated(user_grant_id, dateLastApilog); // Obtengo las Precipitations que el usuario modifico luego de la ultima sincronización 
+                        precipitation = data.GetPrecipitationsUpdated(currentUserSynchronization.idApp, dateLastApilog); // Obtengo las Precipitations que el usuario modifico luego de la ultima sincronización 
                     }
                     else
                     {
@@ -1373,7 +1373,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        animals = data.GetAnimalsUpdatedByHerd(user_grant_id, dateLastApilog, currentHerd); // Obtengo los animales que el usuario sincronizo luego de la ultima vez que se sinronizo
+                        animals = data.GetAnimalsUpdatedByHerd(currentUserSynchronization.idApp, dateLastApilog, currentHerd); // Obtengo los animales que el usuario sincronizo luego de la ultima vez que se sinronizo
                     }
                     else
                     {
@@ -1471,7 +1471,7 @@ namespace SyreLin
                                     var updateAnimal = new Animal(); // Instancio un objeto de tipo Animal para cargarle la informción obtenida antes de proceder a realizar la actualización
                                     updateAnimal = animalCurrentHerd.animal;
                                     updateAnimal.idApp = animalToUpdate.idApp;
-                                    updateAnimal.owner_idApp = currentUser.idApp;
+                                    updateAnimal.owner_idApp = currentUserSynchronization.idApp;
                                     updateAnimal.updatedAtApp = animalCurrentHerd.animal.updated_at;
                                     data.UpdateAnimal(updateAnimal);
                                 }
@@ -1530,7 +1530,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        animal = data.GetAnimalByRpNumber(rp_number, user_grant_id);
+                        animal = data.GetAnimalByRpNumber(rp_number, currentUserSynchronization.idApp);
                     }
                     else
                     {
@@ -1735,7 +1735,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        controlDetails = data.GetControlDetailsUpdatedByAnimalControl(user_grant_id, dateLastApilog, currentAnimalControl); // Obtengo los detalles de control que pertenecen al AnimalControl y fueron modificados por el usuario
+                        controlDetails = data.GetControlDetailsUpdatedByAnimalControl(currentUserSynchronization.idApp, dateLastApilog, currentAnimalControl); // Obtengo los detalles de control que pertenecen al AnimalControl y fueron modificados por el usuario
                     }
                     else
                     {
@@ -2422,7 +2422,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        breeding = data.GetBreedingsUpdated(user_grant_id, dateLastApilog); // Obtengo la Breeding que el usuario modifico luego de la ultima sincronización 
+                        breeding = data.GetBreedingsUpdated(currentUserSynchronization.idApp, dateLastApilog); // Obtengo la Breeding que el usuario modifico luego de la ultima sincronización 
                     }
                     else
                     {
@@ -2551,7 +2551,7 @@ namespace SyreLin
 
                     if (user_grant_id != 0)
                     {
-                        breedingLog = data.GetBreedingLogsUpdated(user_grant_id, dateLastApilog); // Obtengo los BreedingLogs que el usuario modifico luego de la ultima sincronización 
+                        breedingLog = data.GetBreedingLogsUpdated(currentUserSynchronization.idApp, dateLastApilog); // Obtengo los BreedingLogs que el usuario modifico luego de la ultima sincronización 
                     }
                     else
                     {
@@ -2669,6 +2669,7 @@ namespace SyreLin
                 var allPrecipitationValues = data.GetPrecipitationsApp(userObject.idApp);
                 var allNoteValues = data.GetNotesGroupByFarm(userObject.idApp);
                 var allBreedingValues = data.getBreedingsApp(userObject.idApp);
+                allBreedingLogInfo.AddRange(data.GetBreedingLogsUpdated(userObject.idApp, DateTime.MinValue));
 
                 // --------------------------- Inicio de actividades para el objeto "Farm"
 

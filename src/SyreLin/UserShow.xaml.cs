@@ -226,7 +226,7 @@ namespace SyreLin
 			var farmProfile = listFarmProfiles [pickerFarmProfile.SelectedIndex];
 
 			if (pickerLanguage.SelectedIndex == -1) {
-				await DisplayAlert ("Error", "Farm profile empty", "Ok");
+				await DisplayAlert ("Error", "Language empty", "Ok");
 				pickerLanguage.Focus ();
 				return;
 			}
@@ -335,6 +335,8 @@ namespace SyreLin
 			using (var data = new DataAccess ()) {
 				var i = 0;
 				int indexLanguagesSelected = 0;
+				pickerLanguage.Items.Clear (); pickerCountry.Items.Clear (); pickerFarmProfile.Items.Clear ();
+				listLanguages.Clear (); listCountries.Clear (); listFarmProfiles.Clear ();
 
 				foreach (var lang in data.GetLanguages()) {
 
@@ -397,6 +399,7 @@ namespace SyreLin
 					pickerFarmProfile.Items.Add (translatedText);
 					if (farm.id == currentUser.farm_profile_id) {
 						indexLanguagesSelected = i;
+						labelFarmProfileValue.Text = translatedText;
 					}
 					i = i + 1;
 				}

@@ -60,9 +60,9 @@ namespace SyreLin
                 {
                     Button button = (Button)sender;
                     var herdId = button.CommandParameter;
-                    herd = data.GetHerd(int.Parse(herdId.ToString()));
+                    herd = data.getHerdApp(int.Parse(herdId.ToString()));
                     List<Animal> animals = new List<Animal>();
-                    data.HerdShow_GetAnimals(herd.idApp);
+                    await Navigation.PushAsync(new AnimalEventNewForm(herd, currentUser));
                 } else
                 {
                     await DisplayAlert("Error", msgPermission, "Ok");

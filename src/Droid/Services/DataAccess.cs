@@ -573,19 +573,19 @@ namespace SyreLin
 
 		public int GetCantAnimalsAnimalControl(int animal_control_idApp, int animal_control_id)
 		{
-			var result = connection.Query<ControlDetail>("Select * from ControlDetail where (animal_control_idApp = ? or animal_control_id = ?)", animal_control_idApp, animal_control_id).Count();
+			var result = connection.Query<ControlDetail>("Select * from ControlDetail where (animal_control_idApp = ? or (animal_control_id = ? and animal_control_id != 0))", animal_control_idApp, animal_control_id).Count();
 			return result;
 		}
 
 		public double GetAvgLtsAnimalControl(int animal_control_idApp, int animal_control_id)
 		{
-			var result = connection.Query<ControlDetail>("Select avg(total_value) as total_value from ControlDetail where (animal_control_idApp = ? or animal_control_id = ?) and total_value is not null", animal_control_idApp, animal_control_id).FirstOrDefault().total_value;	
+			var result = connection.Query<ControlDetail>("Select avg(total_value) as total_value from ControlDetail where (animal_control_idApp = ? or (animal_control_id = ? and animal_control_id != 0)) and total_value is not null", animal_control_idApp, animal_control_id).FirstOrDefault().total_value;	
 			return result;
 		}
 
 		public double GetSumLtsAnimalControl(int animal_control_idApp, int animal_control_id)
 		{
-			var result = connection.Query<ControlDetail>("Select sum(total_value) as total_value from ControlDetail where (animal_control_idApp = ? or animal_control_id = ?)", animal_control_idApp, animal_control_id).FirstOrDefault().total_value;	
+			var result = connection.Query<ControlDetail>("Select sum(total_value) as total_value from ControlDetail where (animal_control_idApp = ? or (animal_control_id = ? and animal_control_id != 0))", animal_control_idApp, animal_control_id).FirstOrDefault().total_value;	
 			return result;
 		}
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Plugin.Connectivity;
-using SyreLin.Classes.Models;
-using SyreLin.Classes.DataAccess;
 using SyreLin.Classes;
 
 namespace SyreLin

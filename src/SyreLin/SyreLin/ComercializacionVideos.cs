@@ -29,7 +29,7 @@ namespace SyreLin
             language = currentUser.language;
             listViewBreedings.ItemsSource = listPendingInseminations;
             listAnimalsBreedings = listPendingInseminations;
-            offset = 100;
+            offset = 0;
 
             if (currentUser.id != globalUser.id)
             {
@@ -245,7 +245,8 @@ namespace SyreLin
             {
                 using (DataAccess data = new DataAccess())
                 {
-                    data.GetTranslationText(currentUser.language, "breedings.menu_item");
+                    string titleText = data.GetTranslationText(currentUser.language, "breedings.menu_item");
+                    labelTitle.Text = titleText == string.Empty ? "Breeding" : titleText;
                 }
 
                 labelTitle.FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));

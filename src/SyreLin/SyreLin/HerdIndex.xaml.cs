@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using System.Net.Http;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
-using SyreLin.Model;
-using SyreLin.Class;
 
 namespace SyreLin
 {

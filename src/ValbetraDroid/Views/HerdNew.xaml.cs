@@ -448,10 +448,10 @@ namespace SyreLin
 					iMoveBefore = Convert.ToInt32(entryMoveBefore.Text);
 				}
 
-				int iWarningRate = 0;
+				double iWarningRate = 0;
 				if (entryWeightWarningRate.Text != string.Empty)
 				{
-					iWarningRate = Convert.ToInt32(entryWeightWarningRate.Text);
+					iWarningRate = Convert.ToDouble(entryWeightWarningRate.Text);
 				}
 
 				int iWarningDays = 0;
@@ -476,14 +476,14 @@ namespace SyreLin
 				Farm theFarm = new Farm();
 				using (DataAccess dataAccess = new DataAccess())
 				{
-					theFarm = dataAccess.GetFarmApp(currentUser.idApp);
+					theFarm = dataAccess.GetFarmsApp(currentUser.idApp)[0];
 					if (theFarm.id != 0)
 					{
 						iFarmId = theFarm.id;
 					}
 					else
 					{
-						theFarm = dataAccess.GetFarmApp(currentUser.idApp);
+						theFarm = dataAccess.GetFarmsApp(currentUser.idApp)[0];
 						if (theFarm.id != 0)
 						{
 							iFarmId = theFarm.id;

@@ -151,12 +151,12 @@ namespace SyreLin
                     if (lang_name != "")
                     {
                         pickerLanguage.Items.Add(lang_name);
+                        if (row.code == language)
+                        {
+                            picker_index = select_index;
+                        }
+                        select_index++;
                     }
-                    if (row.code == language)
-                    {
-                        picker_index = select_index;
-                    }
-                    select_index++;
                 }
                 pickerLanguage.SelectedIndex = picker_index;
 
@@ -379,7 +379,7 @@ namespace SyreLin
                                 if (currentUser.permission_level >= 500)
                                 {
                                     await progressBarSync.ProgressTo(0.7, 250, Easing.Linear);
-                                    await synchro.Farmsynchronization(currentUser, String.Empty, 0);
+                                    await synchro.Farmsynchronization(currentUser, String.Empty, 0, null);
 
 
 

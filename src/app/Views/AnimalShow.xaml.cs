@@ -128,6 +128,19 @@ namespace SyreLin
                     };
                     stackLayoutEdit.GestureRecognizers.Add(tapGestureRecognizerEdit);
 
+                    var labeltextAddBreeding = dataAccess.GetTranslationText(language, "breedings.new");
+                    if (labeltextAddBreeding == string.Empty) { labeltextAddBreeding = "Add Breeding"; }
+                    StackLayout stackLayoutAddBreeding = styles.stackLayoutSmall("breeding.png", labeltextAddBreeding, "#6FB896", "#FFFFFF");
+                    Grid.SetRow(stackLayoutAddBreeding, 3);
+                    Grid.SetColumn(stackLayoutAddBreeding, 0);
+                    gridButtons.Children.Add(stackLayoutAddBreeding);
+                    var tapGestureRecognizerAddBreeding = new TapGestureRecognizer();
+                    tapGestureRecognizerAddBreeding.Tapped += (s, e) =>
+                    {
+                        OnStackAddBreeding();
+                    };
+                    stackLayoutAddBreeding.GestureRecognizers.Add(tapGestureRecognizerAddBreeding);
+
                     yesText = dataAccess.GetTranslationText(language, "hobo.boolean_yes");
                     if (yesText == string.Empty) { yesText = "Yes"; }
 

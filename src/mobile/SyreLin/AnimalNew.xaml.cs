@@ -242,7 +242,7 @@ namespace SyreLin
 
 			using (var data = new DataAccess())
 			{
-				if (data.GetAnimalByRpNumber(entryRpNumber.Text, currentUser.id) != null)
+				if (data.GetAnimalByRpNumber(entryRpNumber.Text, currentUser.idApp) != null)
 				{
 					await DisplayAlert("Error", "The animal already exists", "Ok");
 					entryRpNumber.Focus();
@@ -317,7 +317,7 @@ namespace SyreLin
 
 			using (var data = new DataAccess())
 			{
-				int insert = data.InsertAnimal(animal);
+				data.InsertAnimal(animal);
 				await Navigation.PopAsync(true);
 			}
 		}

@@ -17,6 +17,7 @@ namespace SyreLin
         IList<string> listTest = new List<string>();
         IList<string> listStraws = new List<string>();
         private User globalUser = Global.globalCurrentUser;
+        private bool writePermission;
         string user_grant_email = String.Empty;
         int user_grant_id;
 
@@ -196,6 +197,7 @@ namespace SyreLin
                 }
 
                 UserGrant userGrant = dataAccess.GetUserGrantByFeature(currentUser.id,globalUser.id,"GeneticResource");
+                writePermission = userGrant != null && userGrant.write_permission;
                 if(userGrant != null && userGrant.write_permission){
                     buttonEdit.IsVisible = true;
                 }else{
@@ -461,7 +463,7 @@ namespace SyreLin
             pickerStatus.IsVisible = false;
             labelStatusValue.IsVisible = true;
             buttonSave.IsVisible = false;
-            buttonEdit.IsVisible = true;
+            buttonEdit.IsVisible = writePermission;
         }
 
         public void unblockObjects(){
@@ -636,6 +638,7 @@ namespace SyreLin
             entryStraws.Text = currentGeneticResource.straws.ToString();
             labelStrawsValue.Text = currentGeneticResource.straws.ToString();
             labelBirthDateValue.Text = currentGeneticResource.birth.ToString(currentUser.dateFormat);
+            pickerBirthDate.Date = currentGeneticResource.birth;
             entryRates.Text = currentGeneticResource.rates;
             labelRatesValue.Text = currentGeneticResource.rates;
             entryFather.Text = currentGeneticResource.father;

@@ -407,9 +407,9 @@ namespace SyreLin
 				moveBefore = Convert.ToInt32 (entryMoveBefore.Text);
 			}
 
-			int weightsWarningRate = 0;
+			double weightsWarningRate = 0;
 			if (entryWeightWarningRate.Text != String.Empty) {
-				weightsWarningRate = Convert.ToInt32 (entryWeightWarningRate.Text);
+				weightsWarningRate = Convert.ToDouble (entryWeightWarningRate.Text);
 			}
 
 			int weightWarningDays = 0;

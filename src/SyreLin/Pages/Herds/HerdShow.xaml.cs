@@ -365,6 +365,7 @@ namespace SyreLin{
 					if (dairyherd == string.Empty) { labelAnimalControl.Text = "This is a dairy herd."; } 
 					else { labelAnimalControl.Text = dairyherd; }
 				}
+				stackAnimalControl.Children.Clear ();
 				stackAnimalControl.Children.Add (imageAnimalControl);
 				stackAnimalControl.Children.Add (labelAnimalControl);
 			}else {
@@ -389,6 +390,7 @@ namespace SyreLin{
 				}
 				imageWeight.Source = "weighing.png";
 
+				stackWeight.Children.Clear();
 				stackWeight.Children.Add(imageWeight);
 				stackWeight.Children.Add(labelWeight);
 			} else {

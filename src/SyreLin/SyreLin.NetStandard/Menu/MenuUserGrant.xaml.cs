@@ -8,7 +8,6 @@ using Plugin.Connectivity;
 using SQLiteNetExtensions.Attributes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SyreLin.Helpers;
 using System.Net.Http.Headers;
 using SyreLin.Classes;
 

@@ -123,7 +123,7 @@ namespace SyreLin
                 {
                     using (var data = new DataAccess())
                     {
-                        var textKeyAndroid = data.GetTranslationText(deviceLanguage, "hobo.messages.login.error");
+                        var textKeyAndroid = data.GetTranslationText(language, "hobo.messages.login.error");
                         if (string.IsNullOrEmpty(textKeyAndroid))
                         {
                             textKeyAndroid = "Invalid user or password";
@@ -154,6 +154,7 @@ namespace SyreLin
                                 }
                                 indicator_false();
                                 await Navigation.PushAsync(new MenuWeb(currentUser));
+                                return;
                             }
                             else
                             {

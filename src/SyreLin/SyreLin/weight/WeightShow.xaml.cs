@@ -108,6 +108,7 @@ namespace SyreLin
             }
             this.labelRpNumberValue.Text = currentWeight.rp_number;
             this.labelDateValue.Text = currentWeight.dated_at.ToString(this.currentUser.dateFormat);
+            this.pickerDate.Date = currentWeight.dated_at;
             this.entryHour.Text = currentWeight.hour;
             this.labelHourValue.Text = currentWeight.hour;
             this.entryWeight.Text = currentWeight.weight.ToString();

@@ -257,6 +257,7 @@ namespace SyreLin
 						if (lastBreeding.idApp == 0) {
 							newBreeding.createdAtApp = DateTime.UtcNow;
 							dataaccess.InsertBreeding(newBreeding);
+							breedinglog.breeding_idApp = newBreeding.idApp;
 						} 
 						else 
 						{

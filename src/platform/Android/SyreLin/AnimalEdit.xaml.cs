@@ -41,6 +41,7 @@ namespace SyreLin
             entryBreed.Text = currentAnimal.breed;
             entryCategory.Text = currentAnimal.category;
             switchMale.IsToggled = currentAnimal.male ?? false;
+            if (currentAnimal.birth_date != null) entryBirthDate.Date = currentAnimal.birth_date.Value;
             entryBirthWeight.Text = currentAnimal.birth_weight.ToString();
             entryRpDam.Text = currentAnimal.rp_dam;
             entryDamName.Text = currentAnimal.dam_name;

@@ -1,10 +1,8 @@
 using System;
 
 using Xamarin.Forms;
-using SyreLin.Functions;
 using System.Collections.Generic;
 
-using SyreLin.Shared;
 using System.Net.Http;
 using Plugin.Connectivity;
 

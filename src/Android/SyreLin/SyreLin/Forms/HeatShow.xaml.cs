@@ -1,9 +1,7 @@
 using System;
 
 using Xamarin.Forms;
-using SyreLin.Functions;
 
-using SyreLin.Shared;
 using System.Net.Http;
 using Plugin.Connectivity;
 

@@ -178,11 +178,13 @@ namespace SyreLin
                 if (listHerds.Count == 0)
                 {
                     await Navigation.PopAsync(true);
+                    return;
                 }
 
                 if (data.GetAllSpecies(currentUser.id).Count == 0)
                 {
                     await Navigation.PopAsync(true);
+                    return;
                 }
                 await Navigation.PushAsync(new AnimalNew(currentUser, listHerds, null));
             }

@@ -51,7 +51,7 @@ namespace SyreLin
 
             foreach (var herd in listHerds)
             {
-                if (herd.id != currentAnimal.herd_id)
+                if (herd.idApp != currentAnimal.herd_idApp)
                 {
                     Image img = new Image
                     {

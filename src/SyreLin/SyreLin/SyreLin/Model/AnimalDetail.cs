@@ -1,9 +1,11 @@
 using System;
+using SQLite.Net.Attributes;
 
 namespace SyreLin
 {
     public class AnimalDetail
     {
+        [PrimaryKey, AutoIncrement]
         public int idApp { get; set; }
         public int id { get; set; }
         public int animalIdApp { get; set; }
