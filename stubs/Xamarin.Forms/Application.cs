@@ -95,11 +95,6 @@ namespace Xamarin.Forms
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
-
-        // Host hooks: the platform tells the application it starts, goes to sleep or resumes.
-        public void SendStart() { OnStart(); }
-        public void SendSleep() { OnSleep(); }
-        public void SendResume() { OnResume(); }
     }
 
     public class ResourceDictionary

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Reflection;
 using System.Threading;
 using SyreLin.Host;
@@ -61,19 +63,21 @@ namespace SyreLin.Tests
             throw new MissingFieldException(page.GetType().Name, name);
         }
 
-        protected static void Until(Func<bool> condition, string what, int ms = 15000)
+        protected static void Until(Func<bool> condition, string what, int ms = 15000) => Until(condition, () => what, ms);
+
+        protected static void Until(Func<bool> condition, Func<string> what, int ms)
         {
             var end = DateTime.UtcNow.AddMilliseconds(ms);
             while (!condition())
             {
-                if (DateTime.UtcNow > end) throw new TimeoutException("waited for " + what);
+                if (DateTime.UtcNow > end) throw new TimeoutException("waited for " + what());
                 Thread.Sleep(20);
             }
         }
 
-        protected T WaitFor<T>() where T : Page
+        protected T WaitFor<T>(int ms = 15000) where T : Page
         {
-            Until(() => Top is T, typeof(T).Name + " (top is " + Top?.GetType().Name + ", alerts: " + string.Join("; ", Alerts.Select(a => a.Message)) + ")");
+            Until(() => Top is T, () => typeof(T).Name + " (top is " + Top?.GetType().Name + ", alerts: " + string.Join("; ", Alerts.Select(a => a.Message)) + ")", ms);
             return (T)Top;
         }
 
@@ -86,5 +90,73 @@ namespace SyreLin.Tests
         protected static void Click(object page, string button) => Field<Button>(page, button).SendClicked();
 
         protected static void Type(object page, string entry, string text) => Field<Entry>(page, entry).Text = text;
+
+        protected const string Password = "secret1";
+
+        // An account made as the server's sign-up makes it; paid raises it to the paid tier in-process.
+        protected static string NewAccount(bool paid)
+        {
+            string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@farm.test";
+            string body = "{\"user\":{\"email_address\":\"" + email + "\",\"password\":\"" + Password + "\",\"country_id\":1,\"farm_profile\":\"dairy_cattle_farm\"}}";
+            using (var http = new HttpClient())
+            {
+                http.PostAsync(Server.Url + "/users/do_signup", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            }
+            if (paid) Server.Store.SetPermissionLevel(email, 500);
+            return email;
+        }
+
+        // First run, then Login with remember-me, as a user does: ends on MenuWeb.
+        protected MenuWeb LoginAs(string email)
+        {
+            Start();
+            Click(WaitFor<FirstTime>(), "button1");
+            Click(WaitFor<SignUp>(), "buttonLogin");
+            var login = WaitFor<Login>();
+            Type(login, "entryUserName", email);
+            Type(login, "entryUserPass", Password);
+            Click(login, "buttonLogin");
+            return WaitFor<MenuWeb>(60000);
+        }
+
+        protected User CurrentUser => Global.globalCurrentUser;
+
+        protected MenuOffline OpenMenuOffline(MenuWeb web)
+        {
+            Field<MyToolBarOnline>(web, "myT").itemOnline.Activate();
+            return WaitFor<MenuOffline>();
+        }
+
+        // Elements below a page or view, through Content, Children and the cells of lists.
+        protected static IEnumerable<object> Descendants(object root)
+        {
+            var children = new List<object>();
+            if (root is ContentPage page) children.Add(page.Content);
+            if (root is ScrollView scroll) children.Add(scroll.Content);
+            if (root is ContentView view) children.Add(view.Content);
+            if (root is ViewCell cell) children.Add(cell.View);
+            if (root is Layout<View> layout) children.AddRange(layout.Children);
+            if (root is ListView list) children.AddRange(list.RealizedCells);
+            foreach (var child in children.Where(c => c != null))
+            {
+                yield return child;
+                foreach (var below in Descendants(child)) yield return below;
+            }
+        }
+
+        // Taps the tile (a view with a tap gesture) that shows this text.
+        protected static void Tap(object page, string text)
+        {
+            var tile = Descendants(page).OfType<View>().Last(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+                && Descendants(v).Prepend(v).OfType<Label>().Any(l => l.Text == text));
+            tile.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tile);
+        }
+
+        // Clicks the button with this text in the row of a list whose item satisfies the condition.
+        protected static void ClickInRow(ListView list, Func<object, bool> item, string text)
+        {
+            var row = list.RealizedCells.First(c => item(c.BindingContext));
+            Descendants(row).OfType<Button>().First(b => b.Text == text).SendClicked();
+        }
     }
 }
