@@ -105,11 +105,12 @@ namespace SyreLin
             breeding.status = "service";
             breeding.service_at = pickerServiceDate.Date;
             breeding.genetic_resource_id = genetic_id;
+            breeding.genetic_resource_idApp = geneticResources[pickerGenetic.SelectedIndex].idApp;
             breeding.breeding_method = methodTemp;
             breeding.id = 0;
             using (DataAccess conn = new DataAccess())
             {
-                            conn.InsertBreeding(breeding);
+                            new BreedingValidates(new Breeding(), breeding);
             }
             await this.Navigation.PopAsync (true);
         }

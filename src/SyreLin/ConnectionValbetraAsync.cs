@@ -794,7 +794,7 @@ namespace SyreLin
 
                 if (user_grant_email != string.Empty)
                 {
-                    userGrantEmail = "&user_grant=" + user_grant_email + "&grant_object=Herd";
+                    userGrantEmail = "&user_grant=" + user_grant_email + "&grant_object=Precipitation";
                 }
                 string json;
 

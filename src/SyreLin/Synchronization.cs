@@ -323,6 +323,7 @@ namespace SyreLin
                             if (animal.animal.idApp == 0) // Es necesario guardarlo como nuevo, ya que no existe localmente
                             {
                                 animal.animal.updatedAtApp = animal.animal.updated_at;
+                                animal.animal.owner_idApp = currentUserSynchronization.idApp;
                                 data.InsertAnimal(animal.animal);
                             }
                             else //Es necesario actualizar la información que ya fue guardada localmente anteriormente
@@ -340,6 +341,7 @@ namespace SyreLin
                                     var updateAnimal = new Animal(); // Instancio un objeto de tipo Animal para cargarle la informción obtenida antes de proceder a realizar la actualización
                                     updateAnimal = animal.animal;
                                     updateAnimal.idApp = animalToUpdate.idApp;
+                                    updateAnimal.owner_idApp = currentUserSynchronization.idApp;
                                     updateAnimal.updatedAtApp = animal.animal.updated_at;
                                     data.UpdateAnimal(updateAnimal);
                                 }
@@ -1662,6 +1664,7 @@ namespace SyreLin
                                     var updateAnimalDetail = new AnimalDetail(); // Instancio un objeto de tipo AnimalDetail para cargarle la informción obtenida antes de proceder a realizar la actualización
                                     updateAnimalDetail = animalDetail;
                                     updateAnimalDetail.idApp = resultAnimalDetail.idApp;
+                                    updateAnimalDetail.animalIdApp = resultAnimalDetail.animalIdApp;
                                     updateAnimalDetail.updatedAtApp = DateTime.UtcNow;
                                     updateAnimalDetail.owner_idApp = currentUserSynchronization.idApp;
 

@@ -261,6 +261,9 @@ namespace SyreLin
 
 			entryBiography.Text = currentUser.biography;
 			labelBiographyValue.Text = currentUser.biography;
+			labelLanguageValue.Text = pickerLanguage.Items [pickerLanguage.SelectedIndex];
+			labelCountryValue.Text = pickerCountry.Items [pickerCountry.SelectedIndex];
+			labelFarmProfileValue.Text = pickerFarmProfile.Items [pickerFarmProfile.SelectedIndex];
 
 			blockObjects ();
 

@@ -45,6 +45,7 @@ namespace SyreLin.Tests
 
         protected App Start()
         {
+            Global.globalCurrentUser = null; // a new start is a new process on the phone
             App = new App("en", "test-device");
             return App;
         }

@@ -329,7 +329,7 @@ namespace SyreLin
 		}
 		public List<AnimalEvent> GetAnimalEventCurrentByHerd(Herd herd)
 		{
-			var result = connection.Query<AnimalEvent>("SELECT ae.* from AnimalEvent ae INNER JOIN Animal a ON a.id = ae.animal_id INNER JOIN Herd h ON h.id = a.herd_id where ae.date <= ? and end_date >= ? and h.id = ? order by ae.event_type", DateTime.UtcNow, DateTime.UtcNow, herd.id).ToList();
+			var result = connection.Query<AnimalEvent>("SELECT ae.* from AnimalEvent ae INNER JOIN Animal a ON a.rp_number = ae.rp_number and a.owner_idApp = ae.owner_idApp where ae.date <= ? and end_date >= ? and a.herd_idApp = ? order by ae.event_type", DateTime.UtcNow, DateTime.UtcNow, herd.idApp).ToList();
 			return result;
 		}
 
@@ -1406,9 +1406,9 @@ namespace SyreLin
 		{
 			connection.Delete(herd);
 
-			connection.Query<Animal>("Delete from Animal where herd_id = ?", herd.id);
-			connection.Query<ControlDetail>("Delete from ControlDetail where herd_id = ?", herd.id);
-			connection.Query<Weighing>("Delete from Weighing where herd_id = ?", herd.id);
+			connection.Query<Animal>("Delete from Animal where herd_idApp = ?", herd.idApp);
+			connection.Query<ControlDetail>("Delete from ControlDetail where herd_id = ? and herd_id != 0", herd.id);
+			connection.Query<Weighing>("Delete from Weighing where herd_id = ? and herd_id != 0", herd.id);
 		}
 
 		public void UpdateHerd(Herd herd)
@@ -1529,7 +1529,7 @@ namespace SyreLin
 
 		public List<Weighing> GetWeighingLastForAnimal(int currentUserIdApp)
 		{
-			var result = connection.Query<Weighing>("select idApp, id, owner_id, owner_idApp, comments, hour, weight, herd_id, animal_id, charging_method, dated_at, updatedAtApp, createdAtApp, updated_at, icon_animal, rp_number FROM Weighing where owner_idApp = ? group by animal_id ORDER BY dated_at desc", currentUserIdApp).ToList() ;
+			var result = connection.Query<Weighing>("select idApp, id, owner_id, owner_idApp, comments, hour, weight, herd_id, animal_id, charging_method, max(dated_at) as dated_at, updatedAtApp, createdAtApp, updated_at, icon_animal, rp_number FROM Weighing where owner_idApp = ? group by rp_number ORDER BY dated_at desc", currentUserIdApp).ToList() ;
 			return result;
 		}
 		#endregion

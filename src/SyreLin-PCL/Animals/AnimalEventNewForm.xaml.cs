@@ -144,9 +144,10 @@ namespace SyreLin
                 }
 
                 foreach(var animal in animals){
-                    if (animal.id != 0) {
+                    if (animal.rp_number != null) {
                         var animalEvent = new AnimalEvent {
                             animal_id = int.Parse (animal.id.ToString ()),
+                            rp_number = animal.rp_number,
                             owner_id = currentHerd.owner_id,
                             date = pickerDate.Date,
                             end_date = pickerEndDate.Date,

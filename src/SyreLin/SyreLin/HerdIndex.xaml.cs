@@ -112,7 +112,7 @@ namespace SyreLin
                     {
                         Herd hValbetra = data.getHerdValbetra(Int32.Parse(herdIdValbetra.ToString()));
 
-                        synchronization.herdDetailSynchronization(currentUser, user_grant_email,user_grant_id, hValbetra);
+                        await synchronization.herdDetailSynchronization(currentUser, user_grant_email,user_grant_id, hValbetra);
 
                         await Navigation.PushAsync(new HerdDetailShow(hValbetra.id, null, null));
                     }

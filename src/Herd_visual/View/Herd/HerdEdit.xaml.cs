@@ -366,7 +366,16 @@ namespace SyreLin
                 }
             }
             buttonUpdate.Clicked += ButtonUpdate_Clicked;
+            buttonDelete.Clicked += ButtonDelete_Clicked;
 		}
+
+        private async void ButtonDelete_Clicked (object sender, EventArgs e) {
+			using (DataAccess DA = new DataAccess()) {
+				DA.deleteHerd (currentHerd);
+			}
+			await Navigation.PopAsync (true);
+			await Navigation.PopAsync (true);
+        }
 
         private async void ButtonUpdate_Clicked (object sender, EventArgs e) {
 

@@ -20,6 +20,7 @@ namespace SyreLin
         IList<string> listUnit = new List<string>();
         User globalUser = Global.globalCurrentUser;
         string user_grant_email = string.Empty;
+        bool writePermission;
 
         public PrecipitationShow(Precipitation precipitation, User user)
         {
@@ -121,6 +122,7 @@ namespace SyreLin
                 }
 
                 UserGrant userGrant = dataAccess.GetUserGrantByFeature(currentUser.id, globalUser.id, "Precipitation");
+                writePermission = userGrant != null && userGrant.write_permission;
 
                 if (userGrant != null && userGrant.write_permission)
                 {
@@ -237,7 +239,7 @@ namespace SyreLin
             entryComments.IsVisible = false;
             labelCommentsValue.IsVisible = true;
             buttonSave.IsVisible = false;
-            buttonEdit.IsVisible = true;
+            buttonEdit.IsVisible = writePermission;
         }
 
         public void unblockObjects()
@@ -315,6 +317,7 @@ namespace SyreLin
             entryValue.Text = currentPrecipitation.value.ToString();
             labelValueValue.Text = currentPrecipitation.value.ToString();
             labelDateValue.Text = currentPrecipitation.dated_at.ToString(currentUser.dateFormat);
+            pickerDate.Date = currentPrecipitation.dated_at;
             entryComments.Text = currentPrecipitation.comments;
             labelCommentsValue.Text = currentPrecipitation.comments;
 

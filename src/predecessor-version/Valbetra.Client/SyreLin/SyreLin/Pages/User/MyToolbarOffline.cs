@@ -101,9 +101,9 @@ namespace SyreLin
 			}
 			else
 			{
+				App.runSynchronization = false;
 				itemSync.Icon  = "sync1.png";
 				itemSyncLabel.Text = textLabelSync();
-				App.runSynchronization = false;
 			}
 			return App.statusSynchonization;
 		}

@@ -1,0 +1,200 @@
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SyreLin.Tests
+{
+    // Milk controls, their records, and rainfall of the paid tier, from the MenuOffline tiles.
+    public class ControlTests : Driver
+    {
+        // A paid user's farm, not yet synchronized: herd South (S1) first, then herd North (N1, N2),
+        // stored through the DataAccess calls of HerdNew and AnimalNew; ends on MenuOffline.
+        MenuOffline Farm()
+        {
+            var web = LoginAs(NewAccount(paid: true));
+            var me = CurrentUser;
+            using (var data = new DataAccess())
+            {
+                foreach (var (name, rps) in new[] { ("South", new[] { "S1" }), ("North", new[] { "N1", "N2" }) })
+                {
+                    var herd = new Herd { name = name, active_animals = true, owner_id = me.id, owner_idApp = me.idApp, User = me, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow };
+                    data.InsertHerd(herd);
+                    foreach (var rp in rps)
+                        data.InsertAnimal(new Animal { rp_number = rp, owner_id = me.id, owner_idApp = me.idApp, herd_idApp = herd.idApp, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
+                }
+            }
+            return OpenMenuOffline(web);
+        }
+
+        // New milking from the index, then opens it: ends on its AnimalControlShow.
+        AnimalControlShow NewControl(AnimalControlIndex index, string name)
+        {
+            Click(index, "buttonNewAnimalControl");
+            var form = WaitFor<AnimalControlNew>();
+            Type(form, "entryName", name);
+            Click(form, "buttonSave");
+            WaitFor<AnimalControlIndex>();
+            var list = Field<ListView>(index, "listViewAnimalControls");
+            list.SendItemTapped(list.RealizedCells.Select(c => c.BindingContext).Single(c => ((AnimalControl)c).name == name));
+            return WaitFor<AnimalControlShow>();
+        }
+
+        // One cow's values for this control, from the control's tile; herd is the picker's index or -1.
+        void NewRecord(AnimalControlShow show, string rp, string liters, int herd = -1)
+        {
+            Tap(show, "Create milking detail record");
+            var form = WaitFor<ControlDetailNew>();
+            Type(form, "entryAnimal", rp);
+            Type(form, "entryTotalValue", liters);
+            Field<Picker>(form, "pickerHerd").SelectedIndex = herd;
+            Click(form, "buttonSave");
+            Assert.Same(show, WaitFor<AnimalControlShow>());
+        }
+
+        static string Row(Cell cell) => string.Join(" ", Descendants(cell).OfType<Label>().Select(l => l.Text));
+
+        [Fact]
+        public void MilkControlsListTheirOwnCountTotalAndAverageAndAreEdited()
+        {
+            Tap(Farm(), "milkings");
+            var index = WaitFor<AnimalControlIndex>();
+            var morning = NewControl(index, "Morning");
+            NewRecord(morning, "N1", "20");
+            NewRecord(morning, "N2", "30");
+            Nav.PopAsync();
+            NewRecord(NewControl(WaitFor<AnimalControlIndex>(), "Evening"), "S1", "10");
+            Nav.PopAsync();
+            WaitFor<AnimalControlIndex>();
+
+            var controls = Field<ListView>(index, "listViewAnimalControls");
+            var rows = controls.RealizedCells.Select(Row).OrderBy(r => r).ToList();
+            Assert.Matches("^Evening .* 1 animals 10 lts. 10 average$", rows[0]);
+            Assert.Matches("^Morning .* 2 animals 50 lts. 25 average$", rows[1]);
+
+            controls.SendItemTapped(controls.RealizedCells.Select(c => c.BindingContext).Single(c => ((AnimalControl)c).name == "Morning"));
+            var show = WaitFor<AnimalControlShow>();
+            Assert.Equal(("2", "50", "25"), (Field<Label>(show, "labelAnimalsValue").Text, Field<Label>(show, "labelTotalValue").Text, Field<Label>(show, "labelAverageValue").Text));
+            Tap(show, "Edit");
+            var edit = WaitFor<AnimalControlEdit>();
+            Assert.Equal("Morning", Field<Entry>(edit, "entryName").Text);
+            Type(edit, "entryName", "Morning milking");
+            Click(edit, "buttonSave");
+            Assert.Same(show, WaitFor<AnimalControlShow>());
+            Assert.Equal("Morning milking", Field<Label>(show, "labelTitle").Text);
+        }
+
+        [Fact]
+        public void MilkControlsAreListedTwentyAPage()
+        {
+            var menu = Farm();
+            using (var data = new DataAccess())
+                for (int day = 0; day < 21; day++)
+                    data.InsertAnimalControl(new AnimalControl { name = "Day " + day, date = DateTime.Today.AddDays(-day), owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, User = CurrentUser, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
+            Tap(menu, "milkings");
+            var index = WaitFor<AnimalControlIndex>();
+            var list = Field<ListView>(index, "listViewAnimalControls");
+            Assert.Equal((20, true, false), (list.RealizedCells.Count, Field<Button>(index, "buttonNext").IsVisible, Field<Button>(index, "buttonBack").IsVisible));
+            Click(index, "buttonNext");
+            Assert.Equal("Day 20", ((AnimalControl)list.RealizedCells.Single().BindingContext).name);
+            Assert.Equal((false, true), (Field<Button>(index, "buttonNext").IsVisible, Field<Button>(index, "buttonBack").IsVisible));
+            Click(index, "buttonBack");
+            Assert.Equal("Day 0", ((AnimalControl)list.RealizedCells.First().BindingContext).name);
+        }
+
+        [Fact]
+        public void ControlRecordIsListedAndEditedKeepingItsHerd()
+        {
+            Tap(Farm(), "milkings");
+            var show = NewControl(WaitFor<AnimalControlIndex>(), "Morning");
+            NewRecord(show, "N1", "20", herd: 1);
+            Tap(show, "Milking details");
+            var records = Field<ListView>(WaitFor<AnimalControlAnimals>(), "listViewControlDetails");
+            var record = (ControlDetail)records.RealizedCells.Single().BindingContext;
+            Assert.Contains("N1", Row(records.RealizedCells.Single()));
+
+            records.SendItemTapped(record);
+            var detail = WaitFor<ControlDetailShow>();
+            Assert.Equal("North", Field<Label>(detail, "labelHerdValue").Text);
+            Click(detail, "buttonEdit");
+            Type(detail, "entryTotalValue", "22");
+            Click(detail, "buttonSave");
+            Until(() => Field<Label>(detail, "labelTotalValueValue").Text == "22", "the saved total");
+            using (var data = new DataAccess())
+            {
+                var saved = data.GetControlDetailApp(record.idApp);
+                Assert.Equal((22f, "North"), (saved.total_value, data.getHerdApp(saved.herd_id).name));
+            }
+        }
+
+        [Fact]
+        public void RainfallIsRecordedTotalledListedAndEditedKeepingItsDate()
+        {
+            Tap(Farm(), "precipitations");
+            var index = WaitFor<PrecipitationIndex>();
+            Click(index, "buttonNew");
+            var form = WaitFor<PrecipitationNew>();
+            Click(form, "buttonSave");
+            WaitForAlert("Type is empty");
+            Field<Picker>(form, "pickerType").SelectedIndex = 0;
+            Click(form, "buttonSave");
+            WaitForAlert("Unit is empty");
+            Field<Picker>(form, "pickerUnit").SelectedIndex = 0;
+            Type(form, "entryValue", "12");
+            Field<DatePicker>(form, "pickerDate").Date = DateTime.Today.AddDays(-20);
+            Click(form, "buttonSave");
+            WaitFor<PrecipitationIndex>();
+            Click(index, "buttonNew");
+            form = WaitFor<PrecipitationNew>();
+            Field<Picker>(form, "pickerType").SelectedIndex = 1;
+            Field<Picker>(form, "pickerUnit").SelectedIndex = 0;
+            Type(form, "entryValue", "5");
+            Click(form, "buttonSave");
+            WaitFor<PrecipitationIndex>();
+            Assert.Equal(("0", "12"), (Field<Label>(index, "labelLast15Value").Text, Field<Label>(index, "labelLast30Value").Text));
+
+            Click(index, "buttonList");
+            var list = Field<ListView>(WaitFor<PrecipitationList>(), "ListPrecipitations");
+            Assert.Equal(2, list.RealizedCells.Count);
+            var rain = list.RealizedCells.Select(c => (Precipitation)c.BindingContext).Single(p => p.precipitations_type == "rain");
+            list.SendItemTapped(rain);
+            var show = WaitFor<PrecipitationShow>();
+            Click(show, "buttonEdit");
+            Type(show, "entryValue", "15");
+            Click(show, "buttonSave");
+            Until(() => Field<Label>(show, "labelValueValue").Text == "15", "the saved value");
+            using (var data = new DataAccess())
+            {
+                var saved = data.GetPrecipitationApp(rain.idApp);
+                Assert.Equal((15.0, DateTime.Today.AddDays(-20)), (saved.value, saved.dated_at));
+            }
+        }
+
+        [Fact]
+        public void RainfallOfAFarmSharedReadOnlyCannotBeEdited()
+        {
+            string owner = NewAccount(paid: true), reader = NewAccount(paid: true);
+            var web = LoginAs(owner);
+            using (var data = new DataAccess())
+                data.InsertPrecipitation(new Precipitation { value = 7, precipitations_type = "rain", measurement_unit = "mm", dated_at = DateTime.Today, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, User = CurrentUser, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
+            Field<MyToolBarOnline>(web, "myT").itemSync.Activate();
+            Until(() => !App.runSynchronization && SyreLin.Host.Services.Running.IsCompleted, "the owner's sync", 60000);
+            Until(() => Field<MyToolBarOnline>(web, "myT").itemSyncLabel.Text.Contains("minutes"), "the owner's sync label", 60000);
+            using (var data = new DataAccess()) Assert.NotEqual(0, data.GetPrecipitationsApp(CurrentUser.idApp).Single().id);
+            Server.Store.Share(owner, reader, "Precipitation", read: true, write: false, delete: false);
+
+            SyreLin.Host.Program.Register(Server.Url, Data + "-reader");
+            Tap(OpenMenuOffline(LoginAs(reader)), "my permissions");
+            var grants = Field<ListView>(WaitFor<UserGrantIndex>(), "ListUserGrant");
+            grants.SendItemTapped(grants.RealizedCells.Single().BindingContext);
+            var farm = WaitFor<MenuUserGrant>();
+            Click(farm, "buttonSync");
+            Until(() => Field<Button>(farm, "buttonSync").IsEnabled, "the farm's sync", 60000);
+            Tap(farm, "precipitations");
+            Click(WaitFor<PrecipitationIndex>(), "buttonList");
+            var list = Field<ListView>(WaitFor<PrecipitationList>(), "ListPrecipitations");
+            list.SendItemTapped(list.RealizedCells.Single().BindingContext);
+            Assert.False(Field<Button>(WaitFor<PrecipitationShow>(), "buttonEdit").IsVisible);
+        }
+    }
+}
