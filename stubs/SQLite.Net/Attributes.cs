@@ -1,5 +1,5 @@
 // Stand-in for the attributes of SQLite.Net-PCL (SQLite.Net.Attributes): not served by NuGet here.
-// SQLiteConnection reads them to find a table's primary key and the properties that are not columns.
+// SQLiteConnection reads them to find a table's primary key.
 using System;
 
 namespace SQLite.Net.Attributes
@@ -11,11 +11,6 @@ namespace SQLite.Net.Attributes
 
     [AttributeUsage(AttributeTargets.Property)]
     public class AutoIncrementAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Property)]
-    public class IgnoreAttribute : Attribute
     {
     }
 }

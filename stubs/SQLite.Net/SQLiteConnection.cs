@@ -15,7 +15,7 @@ using SQLite.Net.Interop;
 
 namespace SQLite.Net
 {
-    public class SQLiteConnection : IDisposable
+    public class SQLiteConnection
     {
         readonly SqliteConnection connection;
 
@@ -153,16 +153,6 @@ namespace SQLite.Net
             }
         }
 
-        public void Close()
-        {
-            connection.Close();
-        }
-
-        public void Dispose()
-        {
-            connection.Dispose();
-        }
-
         internal int Execute(string sql, params object[] args)
         {
             using (var command = CreateCommand(sql, args))
@@ -286,7 +276,7 @@ namespace SQLite.Net
                 var map = new TableMapping { TableName = t.Name };
                 map.Columns = t.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                     .Where(p => p.GetGetMethod() != null && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0)
-                    .Where(p => SqlType(p.PropertyType) != null && !p.IsDefined(typeof(IgnoreAttribute), true))
+                    .Where(p => SqlType(p.PropertyType) != null)
                     .ToList();
                 map.PK = map.Columns.FirstOrDefault(p => p.IsDefined(typeof(PrimaryKeyAttribute), true));
                 map.AutoIncrement = map.PK != null && map.PK.IsDefined(typeof(AutoIncrementAttribute), true);

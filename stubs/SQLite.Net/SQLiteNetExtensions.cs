@@ -12,7 +12,6 @@ namespace SQLiteNetExtensions.Attributes
     [Flags]
     public enum CascadeOperation
     {
-        None = 0,
         All = 0xF
     }
 

@@ -9,41 +9,34 @@ using System.Runtime.CompilerServices;
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
-
     public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
 
     public sealed class BindableProperty
     {
         public string PropertyName { get; }
         public Type ReturnType { get; }
-        public Type DeclaringType { get; }
         public object DefaultValue { get; }
-        public BindingMode DefaultBindingMode { get; }
         internal BindingPropertyChangedDelegate PropertyChanged;
 
-        BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode, BindingPropertyChangedDelegate propertyChanged)
+        BindableProperty(string propertyName, Type returnType, object defaultValue, BindingPropertyChangedDelegate propertyChanged)
         {
             PropertyName = propertyName;
             ReturnType = returnType;
-            DeclaringType = declaringType;
             if (defaultValue == null && returnType.IsValueType)
                 defaultValue = Activator.CreateInstance(returnType);
             DefaultValue = defaultValue;
-            DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode;
             PropertyChanged = propertyChanged;
         }
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
+            BindingPropertyChangedDelegate propertyChanged = null)
         {
-            return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
+            return new BindableProperty(propertyName, returnType, defaultValue, propertyChanged);
         }
 
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
+        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null)
         {
-            return Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
+            return Create(propertyName, returnType, declaringType, defaultValue);
         }
     }
 
@@ -59,7 +52,6 @@ namespace Xamarin.Forms
         internal bool ContextSetExplicitly;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -73,23 +65,13 @@ namespace Xamarin.Forms
             return values.TryGetValue(property, out value) ? value : property.DefaultValue;
         }
 
-        public void SetValue(BindableProperty property, object value)
-        {
-            SetValueCore(property, value, true);
-        }
-
         public void ClearValue(BindableProperty property)
         {
-            SetValueCore(property, property.DefaultValue, true);
+            SetValue(property, property.DefaultValue);
             values.Remove(property);
         }
 
-        internal void SetValueFromBinding(BindableProperty property, object value)
-        {
-            SetValueCore(property, value, false);
-        }
-
-        void SetValueCore(BindableProperty property, object value, bool fromUser)
+        public void SetValue(BindableProperty property, object value)
         {
             value = BindingExpression.ConvertTo(value, property.ReturnType);
             if (property == BindingContextProperty && !inheritingContext)
@@ -103,9 +85,6 @@ namespace Xamarin.Forms
                 return;
             property.PropertyChanged?.Invoke(this, old, value);
             OnPropertyChanged(property.PropertyName);
-            BindingExpression expression;
-            if (fromUser && bindings.TryGetValue(property, out expression))
-                expression.PushBack(value);
         }
 
         internal void SetInheritedBindingContext(object context)
@@ -126,7 +105,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnBindingContextChanged()
         {
-            BindingContextChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -153,40 +131,21 @@ namespace Xamarin.Forms
         }
     }
 
-    public interface IValueConverter
-    {
-        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
-    }
-
     public abstract class BindingBase
     {
-        public BindingMode Mode { get; set; }
-        public string StringFormat { get; set; }
     }
 
     public sealed class Binding : BindingBase
     {
-        public Binding() { }
-
-        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null,
-            object converterParameter = null, string stringFormat = null, object source = null)
+        public Binding(string path)
         {
             Path = path;
-            Mode = mode;
-            Converter = converter;
-            ConverterParameter = converterParameter;
-            StringFormat = stringFormat;
-            Source = source;
         }
 
         public string Path { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-        public object Source { get; set; }
     }
 
-    // One applied binding: follows the path from the source (or the target's BindingContext)
+    // One applied binding: follows the path from the target's BindingContext
     // and listens to PropertyChanged of every object on the path.
     sealed class BindingExpression
     {
@@ -194,18 +153,12 @@ namespace Xamarin.Forms
         readonly BindableProperty property;
         readonly Binding binding;
         readonly List<INotifyPropertyChanged> listened = new List<INotifyPropertyChanged>();
-        bool pushing;
 
         public BindingExpression(BindableObject target, BindableProperty property, Binding binding)
         {
             this.target = target;
             this.property = property;
             this.binding = binding;
-        }
-
-        BindingMode Mode
-        {
-            get { return binding.Mode == BindingMode.Default ? property.DefaultBindingMode : binding.Mode; }
         }
 
         string[] Parts
@@ -228,14 +181,13 @@ namespace Xamarin.Forms
 
         void SourceChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (!pushing)
-                Apply();
+            Apply();
         }
 
         public void Apply()
         {
             Detach();
-            object current = binding.Source ?? target.BindingContext;
+            object current = target.BindingContext;
             bool resolved = current != null;
             foreach (string part in Parts)
             {
@@ -243,47 +195,17 @@ namespace Xamarin.Forms
                 Listen(current);
                 current = ReadMember(current, part);
             }
-            if (Mode == BindingMode.OneWayToSource)
-                return;
-            object value = resolved ? current : null;
-            if (binding.Converter != null)
-                value = binding.Converter.Convert(value, property.ReturnType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
-            if (binding.StringFormat != null && value != null)
-                value = string.Format(binding.StringFormat, value);
-            target.SetValueFromBinding(property, resolved || binding.Converter != null ? value : property.DefaultValue);
+            target.SetValue(property, resolved ? current : property.DefaultValue);
         }
 
         void Listen(object obj)
         {
             var n = obj as INotifyPropertyChanged;
-            if (n != null && Mode != BindingMode.OneTime)
+            if (n != null)
             {
                 n.PropertyChanged += SourceChanged;
                 listened.Add(n);
             }
-        }
-
-        public void PushBack(object value)
-        {
-            if (Mode != BindingMode.TwoWay && Mode != BindingMode.OneWayToSource)
-                return;
-            string[] parts = Parts;
-            if (parts.Length == 0)
-                return;
-            object current = binding.Source ?? target.BindingContext;
-            for (int i = 0; i < parts.Length - 1 && current != null; i++)
-                current = ReadMember(current, parts[i]);
-            if (current == null)
-                return;
-            PropertyInfo info = current.GetType().GetProperty(parts[parts.Length - 1]);
-            if (info == null || !info.CanWrite)
-                return;
-            if (binding.Converter != null)
-                value = binding.Converter.ConvertBack(value, info.PropertyType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
-            pushing = true;
-            try { info.SetValue(current, ConvertTo(value, info.PropertyType)); }
-            catch (FormatException) { }
-            finally { pushing = false; }
         }
 
         static object ReadMember(object obj, string name)
@@ -306,8 +228,6 @@ namespace Xamarin.Forms
                 return value.ToString();
             if (type == typeof(ImageSource) && value is string)
                 return (ImageSource)(string)value;
-            if (type == typeof(WebViewSource) && value is string)
-                return (WebViewSource)(string)value;
             Type underlying = Nullable.GetUnderlyingType(type) ?? type;
             if (underlying.IsEnum)
                 return Enum.Parse(underlying, value.ToString());

@@ -55,24 +55,13 @@ namespace Xamarin.Forms
         public object SelectedItem { get; }
     }
 
-    public class ItemTappedEventArgs : EventArgs
-    {
-        public ItemTappedEventArgs(object group, object item)
-        {
-            Group = group;
-            Item = item;
-        }
-        public object Group { get; }
-        public object Item { get; }
-    }
-
     public class ListView : View
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create("ItemsSource", typeof(IEnumerable), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).ItemsSourceSet((IEnumerable)o, (IEnumerable)n));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create("ItemTemplate", typeof(DataTemplate), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).Realize());
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create("SelectedItem", typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create("SelectedItem", typeof(object), typeof(ListView), null,
             (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create("HasUnevenRows", typeof(bool), typeof(ListView));
         public static readonly BindableProperty RowHeightProperty = BindableProperty.Create("RowHeight", typeof(int), typeof(ListView), -1);
@@ -89,14 +78,12 @@ namespace Xamarin.Forms
         public IReadOnlyList<Cell> RealizedCells { get { return cells; } }
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-        public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
         // User action: the user taps a row. As in Xamarin.Forms the row's item becomes SelectedItem
-        // (raising ItemSelected when it changes), then ItemTapped is raised.
+        // (raising ItemSelected when it changes).
         public void SendItemTapped(object item)
         {
             SelectedItem = item;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item));
         }
 
         void ItemsSourceSet(IEnumerable oldSource, IEnumerable newSource)

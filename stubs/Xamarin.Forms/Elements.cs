@@ -105,11 +105,8 @@ namespace Xamarin.Forms
         public double WidthRequest { get { return (double)GetValue(WidthRequestProperty); } set { SetValue(WidthRequestProperty, value); } }
         public double HeightRequest { get { return (double)GetValue(HeightRequestProperty); } set { SetValue(HeightRequestProperty, value); } }
 
-        public bool IsFocused { get; private set; }
-
         public bool Focus()
         {
-            IsFocused = true;
             return true;
         }
     }
@@ -128,25 +125,14 @@ namespace Xamarin.Forms
 
     public interface IGestureRecognizer { }
 
-    public class GestureRecognizer : Element, IGestureRecognizer { }
-
-    public sealed class TapGestureRecognizer : GestureRecognizer
+    public sealed class TapGestureRecognizer : Element, IGestureRecognizer
     {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(TapGestureRecognizer));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(TapGestureRecognizer));
-
-        public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
-
         public event EventHandler Tapped;
 
         // User action: the user taps the view that holds this recognizer.
         public void SendTapped(View sender)
         {
             Tapped?.Invoke(sender, EventArgs.Empty);
-            var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Part of the Xamarin.Forms stand-in: layouts (StackLayout, Grid, ScrollView, ContentView, Frame). No measuring, only the tree.
+// Part of the Xamarin.Forms stand-in: layouts (StackLayout, Grid, ScrollView, ContentView). No measuring, only the tree.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -53,7 +53,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
-        public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
 
         readonly List<RowDefinition> rowDefinitions = new List<RowDefinition>();
@@ -62,13 +61,8 @@ namespace Xamarin.Forms
         public IList<RowDefinition> RowDefinitions { get { return rowDefinitions; } }
         public IList<ColumnDefinition> ColumnDefinitions { get { return columnDefinitions; } }
 
-        public static int GetRow(BindableObject bindable) { return (int)bindable.GetValue(RowProperty); }
-        public static int GetColumn(BindableObject bindable) { return (int)bindable.GetValue(ColumnProperty); }
-        public static int GetRowSpan(BindableObject bindable) { return (int)bindable.GetValue(RowSpanProperty); }
-        public static int GetColumnSpan(BindableObject bindable) { return (int)bindable.GetValue(ColumnSpanProperty); }
         public static void SetRow(BindableObject bindable, int value) { bindable.SetValue(RowProperty, value); }
         public static void SetColumn(BindableObject bindable, int value) { bindable.SetValue(ColumnProperty, value); }
-        public static void SetRowSpan(BindableObject bindable, int value) { bindable.SetValue(RowSpanProperty, value); }
         public static void SetColumnSpan(BindableObject bindable, int value) { bindable.SetValue(ColumnSpanProperty, value); }
     }
 
@@ -84,24 +78,17 @@ namespace Xamarin.Forms
     }
 
     [ContentProperty("Content")]
-    public class Frame : ContentView { }
-
-    [ContentProperty("Content")]
     public class ScrollView : Layout
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create("Content", typeof(View), typeof(ScrollView), null,
             propertyChanged: (b, o, n) => { ((Element)b).Release((Element)o); ((Element)b).Adopt((Element)n); });
 
         public View Content { get { return (View)GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
 
         internal override IEnumerable<Element> ChildElements { get { return new Element[] { Content }; } }
 
         public Task ScrollToAsync(double x, double y, bool animated)
         {
-            ScrollX = x;
-            ScrollY = y;
             return Task.CompletedTask;
         }
     }

@@ -1,5 +1,5 @@
 // Part of the Xamarin.Forms stand-in: INavigation and the per-page navigation that routes to the NavigationPage
-// holding the page, and the application's modal stack. Every task is already completed when returned.
+// holding the page. Every task is already completed when returned.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -14,14 +14,6 @@ namespace Xamarin.Forms
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
-        Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
-        Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
-        void InsertPageBefore(Page page, Page before);
-        void RemovePage(Page page);
     }
 
     sealed class NavigationProxy : INavigation
@@ -59,20 +51,12 @@ namespace Xamarin.Forms
             get { var nav = Host; return nav == null ? new List<Page>() : new List<Page>(nav.Stack); }
         }
 
-        public IReadOnlyList<Page> ModalStack { get { return new List<Page>(Application.Modals); } }
+        // Nothing here shows modal pages.
+        public IReadOnlyList<Page> ModalStack { get { return new List<Page>(); } }
 
         public Task PushAsync(Page page) { RequireHost().Push(page); return Task.CompletedTask; }
         public Task PushAsync(Page page, bool animated) { return PushAsync(page); }
         public Task<Page> PopAsync() { return Task.FromResult(Host?.Pop()); }
         public Task<Page> PopAsync(bool animated) { return PopAsync(); }
-        public Task PopToRootAsync() { Host?.PopToRoot(); return Task.CompletedTask; }
-        public Task PopToRootAsync(bool animated) { return PopToRootAsync(); }
-        public void InsertPageBefore(Page page, Page before) { RequireHost().InsertPageBefore(page, before); }
-        public void RemovePage(Page page) { RequireHost().RemovePage(page); }
-
-        public Task PushModalAsync(Page page) { Application.PushModal(page); return Task.CompletedTask; }
-        public Task PushModalAsync(Page page, bool animated) { return PushModalAsync(page); }
-        public Task<Page> PopModalAsync() { return Task.FromResult(Application.PopModal()); }
-        public Task<Page> PopModalAsync(bool animated) { return PopModalAsync(); }
     }
 }

@@ -8,12 +8,10 @@ namespace Xamarin.Forms
     // One alert or action sheet a page shows; the host (Page.AlertAnswerer) chooses the answer.
     public class AlertRequest
     {
-        public Page Page { get; set; }
         public string Title { get; set; }
         public string Message { get; set; }
         public string Accept { get; set; }
         public string Cancel { get; set; }
-        public string Destruction { get; set; }
         public string[] Buttons { get; set; }
         public bool IsActionSheet { get; set; }
     }
@@ -48,11 +46,7 @@ namespace Xamarin.Forms
 
         internal NavigationProxy NavigationProxy { get { return navigation; } }
 
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-
         protected virtual void OnAppearing() { }
-        protected virtual void OnDisappearing() { }
 
         // The child page shown inside this one (NavigationPage: its current page).
         internal virtual Page VisibleChild { get { return null; } }
@@ -64,7 +58,6 @@ namespace Xamarin.Forms
             HasAppeared = true;
             Appeared?.Invoke(this);
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             VisibleChild?.SendAppearing();
         }
 
@@ -74,8 +67,6 @@ namespace Xamarin.Forms
                 return;
             HasAppeared = false;
             VisibleChild?.SendDisappearing();
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
         static string Answer(AlertRequest request)
@@ -86,20 +77,14 @@ namespace Xamarin.Forms
 
         public Task DisplayAlert(string title, string message, string cancel)
         {
-            Answer(new AlertRequest { Page = this, Title = title, Message = message, Cancel = cancel, Buttons = new string[0] });
+            Answer(new AlertRequest { Title = title, Message = message, Cancel = cancel, Buttons = new string[0] });
             return Task.CompletedTask;
         }
 
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
-            string answer = Answer(new AlertRequest { Page = this, Title = title, Message = message, Accept = accept, Cancel = cancel, Buttons = new string[0] });
+            string answer = Answer(new AlertRequest { Title = title, Message = message, Accept = accept, Cancel = cancel, Buttons = new string[0] });
             return Task.FromResult(answer != null && answer == accept);
-        }
-
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-        {
-            string answer = Answer(new AlertRequest { Page = this, Title = title, Cancel = cancel, Destruction = destruction, Buttons = buttons ?? new string[0], IsActionSheet = true });
-            return Task.FromResult(answer);
         }
     }
 
@@ -123,32 +108,21 @@ namespace Xamarin.Forms
 
         readonly List<Page> stack = new List<Page>();
 
-        public NavigationPage() { }
-
         public NavigationPage(Page root)
         {
             Push(root);
         }
 
-        public Color BarTextColor { get { return (Color)GetValue(BarTextColorProperty); } set { SetValue(BarTextColorProperty, value); } }
-        public Color BarBackgroundColor { get { return (Color)GetValue(BarBackgroundColorProperty); } set { SetValue(BarBackgroundColorProperty, value); } }
-
         public Page CurrentPage { get { return stack.Count > 0 ? stack[stack.Count - 1] : null; } }
-        public Page RootPage { get { return stack.Count > 0 ? stack[0] : null; } }
         internal IReadOnlyList<Page> Stack { get { return stack; } }
 
         internal override Page VisibleChild { get { return CurrentPage; } }
         internal override IEnumerable<Element> ChildElements { get { return stack.ToArray(); } }
 
-        public static bool GetHasBackButton(Page page) { return (bool)page.GetValue(HasBackButtonProperty); }
         public static void SetHasBackButton(Page page, bool value) { page.SetValue(HasBackButtonProperty, value); }
 
         public Task PushAsync(Page page) { Push(page); return Task.CompletedTask; }
-        public Task PushAsync(Page page, bool animated) { Push(page); return Task.CompletedTask; }
         public Task<Page> PopAsync() { return Task.FromResult(Pop()); }
-        public Task<Page> PopAsync(bool animated) { return Task.FromResult(Pop()); }
-        public Task PopToRootAsync() { PopToRoot(); return Task.CompletedTask; }
-        public Task PopToRootAsync(bool animated) { PopToRoot(); return Task.CompletedTask; }
 
         void Adopt(Page page)
         {
@@ -185,44 +159,6 @@ namespace Xamarin.Forms
             }
             Release(top);
             return top;
-        }
-
-        internal void PopToRoot()
-        {
-            if (stack.Count <= 1)
-                return;
-            Page top = CurrentPage;
-            var removed = stack.GetRange(1, stack.Count - 1);
-            stack.RemoveRange(1, stack.Count - 1);
-            if (HasAppeared)
-            {
-                top.SendDisappearing();
-                CurrentPage.SendAppearing();
-            }
-            foreach (var page in removed)
-                Release(page);
-        }
-
-        internal void InsertPageBefore(Page page, Page before)
-        {
-            int index = stack.IndexOf(before);
-            if (index < 0)
-                throw new ArgumentException("before must be in the navigation stack");
-            if (stack.Contains(page))
-                throw new ArgumentException("Cannot insert page which is already in the navigation stack");
-            stack.Insert(index, page);
-            Adopt(page);
-        }
-
-        internal void RemovePage(Page page)
-        {
-            if (page == CurrentPage)
-            {
-                Pop();
-                return;
-            }
-            if (stack.Remove(page))
-                Release(page);
         }
     }
 }

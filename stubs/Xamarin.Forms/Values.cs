@@ -26,14 +26,11 @@ namespace Xamarin.Forms
         public double G { get; }
         public double B { get; }
         public double A { get; }
-        public bool IsDefault { get { return isDefault; } }
 
         static double Clamp(double v) { return Math.Min(1, Math.Max(0, v)); }
 
         public static Color FromRgb(int r, int g, int b) { return new Color(r / 255d, g / 255d, b / 255d); }
-        public static Color FromRgb(double r, double g, double b) { return new Color(r, g, b); }
         public static Color FromRgba(int r, int g, int b, int a) { return new Color(r / 255d, g / 255d, b / 255d, a / 255d); }
-        public static Color FromRgba(double r, double g, double b, double a) { return new Color(r, g, b, a); }
 
         // "#RGB", "#ARGB", "#RRGGBB" or "#AARRGGBB".
         public static Color FromHex(string hex)
@@ -64,8 +61,6 @@ namespace Xamarin.Forms
             return isDefault ? "Default" : ToHex();
         }
 
-        public static bool operator ==(Color a, Color b) { return a.Equals(b); }
-        public static bool operator !=(Color a, Color b) { return !a.Equals(b); }
         public override bool Equals(object obj)
         {
             if (!(obj is Color)) return false;
@@ -75,26 +70,8 @@ namespace Xamarin.Forms
         public override int GetHashCode() { return HashCode.Combine(isDefault, R, G, B, A); }
 
         public static readonly Color Default = new Color(true);
-        public static readonly Color Transparent = new Color(1, 1, 1, 0);
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color White = FromRgb(255, 255, 255);
-        public static readonly Color Red = FromRgb(255, 0, 0);
-        public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Blue = FromRgb(0, 0, 255);
-        public static readonly Color Yellow = FromRgb(255, 255, 0);
-        public static readonly Color Gray = FromRgb(128, 128, 128);
-        public static readonly Color Silver = FromRgb(192, 192, 192);
-        public static readonly Color Orange = FromRgb(255, 165, 0);
-        public static readonly Color Purple = FromRgb(128, 0, 128);
-        public static readonly Color Navy = FromRgb(0, 0, 128);
-        public static readonly Color Lime = FromRgb(0, 255, 0);
-        public static readonly Color Aqua = FromRgb(0, 255, 255);
-        public static readonly Color Fuchsia = FromRgb(255, 0, 255);
-        public static readonly Color Maroon = FromRgb(128, 0, 0);
-        public static readonly Color Olive = FromRgb(128, 128, 0);
-        public static readonly Color Teal = FromRgb(0, 128, 128);
-        public static readonly Color Pink = FromRgb(255, 192, 203);
-        public static readonly Color Accent = FromRgb(0x33, 0x99, 0xFF);
     }
 
     public struct Thickness
@@ -110,11 +87,9 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-
-        public static implicit operator Thickness(double uniformSize) { return new Thickness(uniformSize); }
     }
 
-    public enum LayoutAlignment { Start, Center, End, Fill }
+    public enum LayoutAlignment { Start, Center, Fill }
 
     public struct LayoutOptions
     {
@@ -129,11 +104,7 @@ namespace Xamarin.Forms
 
         public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false);
         public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
-        public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
-        public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
-        public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
-        public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
         public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
     }
 
@@ -169,26 +140,15 @@ namespace Xamarin.Forms
 
         public static Keyboard Default { get; } = new Keyboard("Default");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Text { get; } = new Keyboard("Text");
-        public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
 
         public override string ToString() { return name; }
     }
 
-    public enum NamedSize { Default, Micro, Small, Medium, Large }
-
-    [Flags]
-    public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-
-    public enum TextAlignment { Start, Center, End }
+    public enum NamedSize { Micro, Medium, Large }
 
     public enum StackOrientation { Vertical, Horizontal }
 
-    public enum Aspect { AspectFit, AspectFill, Fill }
+    public enum Aspect { AspectFit, Fill }
 
     public class Easing
     {

@@ -13,14 +13,10 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(Label));
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(Label), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(Label), 14d);
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(Label));
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create("HorizontalTextAlignment", typeof(TextAlignment), typeof(Label));
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public Color TextColor { get { return (Color)GetValue(TextColorProperty); } set { SetValue(TextColorProperty, value); } }
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
-        public FontAttributes FontAttributes { get { return (FontAttributes)GetValue(FontAttributesProperty); } set { SetValue(FontAttributesProperty, value); } }
-        public TextAlignment HorizontalTextAlignment { get { return (TextAlignment)GetValue(HorizontalTextAlignmentProperty); } set { SetValue(HorizontalTextAlignmentProperty, value); } }
     }
 
     public class Button : View
@@ -30,7 +26,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(Button), 14d);
         public static readonly BindableProperty BorderRadiusProperty = BindableProperty.Create("BorderRadius", typeof(int), typeof(Button), 5);
         public static readonly BindableProperty ImageProperty = BindableProperty.Create("Image", typeof(FileImageSource), typeof(Button));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(Button));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(Button));
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
@@ -38,7 +33,6 @@ namespace Xamarin.Forms
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
         public int BorderRadius { get { return (int)GetValue(BorderRadiusProperty); } set { SetValue(BorderRadiusProperty, value); } }
         public FileImageSource Image { get { return (FileImageSource)GetValue(ImageProperty); } set { SetValue(ImageProperty, value); } }
-        public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
         public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
 
         public event EventHandler Clicked;
@@ -47,42 +41,23 @@ namespace Xamarin.Forms
         public void SendClicked()
         {
             Clicked?.Invoke(this, EventArgs.Empty);
-            var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
         }
-    }
-
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
-        {
-            OldTextValue = oldTextValue;
-            NewTextValue = newTextValue;
-        }
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
     }
 
     public class Entry : View
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(Entry), null, BindingMode.TwoWay,
-            (b, o, n) => ((Entry)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(Entry));
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create("Keyboard", typeof(Keyboard), typeof(Entry), Keyboard.Default);
         public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create("IsPassword", typeof(bool), typeof(Entry));
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public Keyboard Keyboard { get { return (Keyboard)GetValue(KeyboardProperty); } set { SetValue(KeyboardProperty, value); } }
         public bool IsPassword { get { return (bool)GetValue(IsPasswordProperty); } set { SetValue(IsPasswordProperty, value); } }
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
     }
 
     public class Picker : View
     {
-        public static readonly BindableProperty TitleProperty = BindableProperty.Create("Title", typeof(string), typeof(Picker));
-        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
-            (b, o, n) => ((Picker)b).SelectedIndexChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(Picker), -1);
 
         readonly ObservableCollection<string> items = new ObservableCollection<string>();
 
@@ -92,7 +67,6 @@ namespace Xamarin.Forms
         }
 
         public IList<string> Items { get { return items; } }
-        public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
 
         // As in Xamarin.Forms, the index is kept between -1 and the last item.
         public int SelectedIndex
@@ -106,52 +80,27 @@ namespace Xamarin.Forms
             get { int i = SelectedIndex; return i >= 0 && i < items.Count ? items[i] : null; }
             set { SelectedIndex = value == null ? -1 : items.IndexOf(value.ToString()); }
         }
-
-        public event EventHandler SelectedIndexChanged;
-    }
-
-    public class DateChangedEventArgs : EventArgs
-    {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
-        {
-            OldDate = oldDate;
-            NewDate = newDate;
-        }
-        public DateTime OldDate { get; }
-        public DateTime NewDate { get; }
     }
 
     public class DatePicker : View
     {
-        public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay,
-            (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)));
+        public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), DateTime.Today);
 
         public DateTime Date { get { return (DateTime)GetValue(DateProperty); } set { SetValue(DateProperty, value.Date); } }
-
-        public event EventHandler<DateChangedEventArgs> DateSelected;
     }
 
     public class TimePicker : View
     {
-        public static readonly BindableProperty TimeProperty = BindableProperty.Create("Time", typeof(TimeSpan), typeof(TimePicker), TimeSpan.Zero, BindingMode.TwoWay);
+        public static readonly BindableProperty TimeProperty = BindableProperty.Create("Time", typeof(TimeSpan), typeof(TimePicker), TimeSpan.Zero);
 
         public TimeSpan Time { get { return (TimeSpan)GetValue(TimeProperty); } set { SetValue(TimeProperty, value); } }
     }
 
-    public class ToggledEventArgs : EventArgs
-    {
-        public ToggledEventArgs(bool value) { Value = value; }
-        public bool Value { get; }
-    }
-
     public class Switch : View
     {
-        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create("IsToggled", typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
-            (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create("IsToggled", typeof(bool), typeof(Switch), false);
 
         public bool IsToggled { get { return (bool)GetValue(IsToggledProperty); } set { SetValue(IsToggledProperty, value); } }
-
-        public event EventHandler<ToggledEventArgs> Toggled;
     }
 
     public class Image : View
@@ -177,11 +126,6 @@ namespace Xamarin.Forms
                 return FromUri(uri);
             return FromFile(source);
         }
-
-        public static implicit operator ImageSource(Uri uri)
-        {
-            return uri == null ? null : FromUri(uri);
-        }
     }
 
     public sealed class FileImageSource : ImageSource
@@ -191,7 +135,6 @@ namespace Xamarin.Forms
         public string File { get { return (string)GetValue(FileProperty); } set { SetValue(FileProperty, value); } }
 
         public static implicit operator FileImageSource(string file) { return file == null ? null : new FileImageSource { File = file }; }
-        public static implicit operator string(FileImageSource file) { return file?.File; }
 
         public override string ToString() { return "File: " + File; }
     }
@@ -251,39 +194,11 @@ namespace Xamarin.Forms
         public string Url { get { return (string)GetValue(UrlProperty); } set { SetValue(UrlProperty, value); } }
     }
 
-    public enum WebNavigationEvent { Back = 1, Forward, NewPage, Refresh }
-
-    public enum WebNavigationResult { Success = 1, Cancel, Timeout, Failure }
-
-    public class WebNavigationEventArgs : EventArgs
+    public class WebNavigatedEventArgs : EventArgs
     {
-        protected WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url)
-        {
-            NavigationEvent = navigationEvent;
-            Source = source;
-            Url = url;
-        }
-        public WebNavigationEvent NavigationEvent { get; }
-        public WebViewSource Source { get; }
-        public string Url { get; }
     }
 
-    public class WebNavigatingEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(navigationEvent, source, url) { }
-        public bool Cancel { get; set; }
-    }
-
-    public class WebNavigatedEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(navigationEvent, source, url)
-        {
-            Result = result;
-        }
-        public WebNavigationResult Result { get; }
-    }
-
-    // No page is fetched: setting Source raises Navigating and, unless cancelled, Navigated with the url.
+    // No page is fetched: setting Source raises Navigated.
     public class WebView : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create("Source", typeof(WebViewSource), typeof(WebView), null,
@@ -291,18 +206,13 @@ namespace Xamarin.Forms
 
         public WebViewSource Source { get { return (WebViewSource)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
 
-        public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;
 
         void Load(WebViewSource source)
         {
             if (source == null)
                 return;
-            string url = (source as UrlWebViewSource)?.Url;
-            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
-            Navigating?.Invoke(this, navigating);
-            var result = navigating.Cancel ? WebNavigationResult.Cancel : WebNavigationResult.Success;
-            Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
+            Navigated?.Invoke(this, new WebNavigatedEventArgs());
         }
     }
 
@@ -310,13 +220,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(MenuItem));
         public static readonly BindableProperty IconProperty = BindableProperty.Create("Icon", typeof(FileImageSource), typeof(MenuItem));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(MenuItem));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(MenuItem));
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public FileImageSource Icon { get { return (FileImageSource)GetValue(IconProperty); } set { SetValue(IconProperty, value); } }
-        public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
 
         public event EventHandler Clicked;
 
@@ -324,9 +230,6 @@ namespace Xamarin.Forms
         public void Activate()
         {
             Clicked?.Invoke(this, EventArgs.Empty);
-            var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
         }
     }
 
@@ -350,24 +253,5 @@ namespace Xamarin.Forms
 
         public bool CanExecute(object parameter) { return canExecute == null || canExecute(parameter); }
         public void Execute(object parameter) { execute(parameter); }
-        public void ChangeCanExecute() { CanExecuteChanged?.Invoke(this, EventArgs.Empty); }
-    }
-
-    public sealed class Command<T> : ICommand
-    {
-        readonly Action<T> execute;
-        readonly Func<T, bool> canExecute;
-
-        public Command(Action<T> execute, Func<T, bool> canExecute = null)
-        {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter) { return canExecute == null || canExecute((T)parameter); }
-        public void Execute(object parameter) { execute((T)parameter); }
-        public void ChangeCanExecute() { CanExecuteChanged?.Invoke(this, EventArgs.Empty); }
     }
 }
