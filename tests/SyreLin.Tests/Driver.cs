@@ -128,6 +128,27 @@ namespace SyreLin.Tests
             return WaitFor<MenuOffline>();
         }
 
+        // A paid user's farm, not yet synchronized: herd South (S1) first, then herd North (N1, N2),
+        // stored through the DataAccess calls of HerdNew and AnimalNew; ends on MenuOffline.
+        protected MenuOffline Farm()
+        {
+            var web = LoginAs(NewAccount(paid: true));
+            var me = CurrentUser;
+            using (var data = new DataAccess())
+            {
+                foreach (var (name, rps) in new[] { ("South", new[] { "S1" }), ("North", new[] { "N1", "N2" }) })
+                {
+                    var herd = new Herd { name = name, active_animals = true, owner_id = me.id, owner_idApp = me.idApp, User = me, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow };
+                    data.InsertHerd(herd);
+                    foreach (var rp in rps)
+                        data.InsertAnimal(new Animal { rp_number = rp, owner_id = me.id, owner_idApp = me.idApp, herd_idApp = herd.idApp, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
+                }
+            }
+            return OpenMenuOffline(web);
+        }
+
+        protected static string Row(Cell cell) => string.Join(" ", Descendants(cell).OfType<Label>().Select(l => l.Text));
+
         // Elements below a page or view, through Content, Children and the cells of lists.
         protected static IEnumerable<object> Descendants(object root)
         {
