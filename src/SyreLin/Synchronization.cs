@@ -275,6 +275,17 @@ namespace SyreLin
                         animals = data.GetAnimalsUpdated(currentUser.id, dateLastApilog); // Obtengo los animales que el usuario sincronizo luego de la ultima vez que se sinronizo
                     }
                     
+                    //Completo el id del servidor del Herd en los animales que todavia no lo tienen
+                    foreach (var itemAnimal in animals)
+                    {
+                        if (itemAnimal.herd_id == 0)
+                        {
+                            Herd currentHerd2 = data.getHerdApp(itemAnimal.herd_idApp);
+                            if (currentHerd2 != null)
+                                itemAnimal.herd_id = currentHerd2.id;
+                        }
+                    }
+
                     var allAnimalsResult = await connectionSync.synchronizationAnimals(currentUser, animals, user_grant_email, currentUserSynchronization.idApp, timesapi,null);
 
 
@@ -324,6 +335,7 @@ namespace SyreLin
                             {
                                 animal.animal.updatedAtApp = animal.animal.updated_at;
                                 animal.animal.owner_idApp = currentUserSynchronization.idApp;
+                                animal.animal.herd_idApp = data.getHerdValbetra(animal.animal.herd_id)?.idApp ?? animal.animal.herd_idApp;
                                 data.InsertAnimal(animal.animal);
                             }
                             else //Es necesario actualizar la información que ya fue guardada localmente anteriormente
@@ -342,6 +354,7 @@ namespace SyreLin
                                     updateAnimal = animal.animal;
                                     updateAnimal.idApp = animalToUpdate.idApp;
                                     updateAnimal.owner_idApp = currentUserSynchronization.idApp;
+                                    updateAnimal.herd_idApp = data.getHerdValbetra(updateAnimal.herd_id)?.idApp ?? updateAnimal.herd_idApp;
                                     updateAnimal.updatedAtApp = animal.animal.updated_at;
                                     data.UpdateAnimal(updateAnimal);
                                 }
@@ -415,6 +428,17 @@ namespace SyreLin
 
 
                     var connectionSync = new ConnectionValbetraAsync(); // Para querer realizar los metodos de la API que se encuentran en el objeto ConnectionValbetra
+
+                    //Completo el id del servidor del animal (por su rp_number) en los que todavia no lo tienen
+                    foreach (var itemHeat in heat)
+                    {
+                        if (itemHeat.animal_id == 0)
+                        {
+                            Animal currentAnimal2 = data.GetAnimalByRpNumber(itemHeat.rp_number, currentUserSynchronization.idApp);
+                            if (currentAnimal2 != null)
+                                itemHeat.animal_id = currentAnimal2.id;
+                        }
+                    }
 
                     var allHeatResult = await connectionSync.synchronizationHeats(currentUser, heat, user_grant_email, currentUserSynchronization.idApp, times_api); //Envio la información al servidor valbetra.
 
@@ -951,6 +975,17 @@ namespace SyreLin
                         weighing = data.GetWeighingUpdated(currentUser.idApp, dateLastApilog); // Obtengo las Weighings que el usuario modifico luego de la ultima sincronización 
                     }
                     var connectionSync = new ConnectionValbetraAsync(); // Para querer realizar los metodos de la API que se encuentran en el objeto ConnectionValbetra
+
+                    //Completo el id del servidor del animal (por su rp_number) en los que todavia no lo tienen
+                    foreach (var itemWeighing in weighing)
+                    {
+                        if (itemWeighing.animal_id == 0)
+                        {
+                            Animal currentAnimal2 = data.GetAnimalByRpNumber(itemWeighing.rp_number, currentUserSynchronization.idApp);
+                            if (currentAnimal2 != null)
+                                itemWeighing.animal_id = currentAnimal2.id;
+                        }
+                    }
 
                     var allWeighingsResult = await connectionSync.synchronizationWeighing(currentUser, weighing, user_grant_email, currentUserSynchronization.idApp, times_api); //Envio la información al servidor valbetra.
 
@@ -2063,6 +2098,17 @@ namespace SyreLin
                     }
                     var connectionSync = new ConnectionValbetraAsync(); // Para querer realizar los metodos de la API que se encuentran en el objeto ConnectionValbetra
 
+                    //Completo el id del servidor del animal (por su rp_number) en los que todavia no lo tienen
+                    foreach (var itemAnimalEvent in animalEvent)
+                    {
+                        if (itemAnimalEvent.animal_id == 0)
+                        {
+                            Animal currentAnimal2 = data.GetAnimalByRpNumber(itemAnimalEvent.rp_number, currentUserSynchronization.idApp);
+                            if (currentAnimal2 != null)
+                                itemAnimalEvent.animal_id = currentAnimal2.id;
+                        }
+                    }
+
                     var allAnimalEventsResult = await connectionSync.synchronizationAnimalEvents(currentUser, animalEvent, user_grant_email, currentUserSynchronization.idApp, times_api); //Envio la información al servidor valbetra.
 
                     if (allAnimalEventsResult.Count > 0) // si existe algo, entonces guardo la información localmente de toda la que esta recibiendo del servidor.
@@ -2435,6 +2481,23 @@ namespace SyreLin
 
                     var connectionSync = new ConnectionValbetraAsync(); // Para querer realizar los metodos de la API que se encuentran en el objeto ConnectionValbetra
 
+                    //Completo los ids del servidor del animal y del recurso genetico en los servicios que todavia no los tienen
+                    foreach (var itemBreeding in breeding)
+                    {
+                        if (itemBreeding.animal_id == 0)
+                        {
+                            Animal currentAnimal2 = data.GetAnimal(itemBreeding.animal_idApp);
+                            if (currentAnimal2 != null)
+                                itemBreeding.animal_id = currentAnimal2.id;
+                        }
+                        if (itemBreeding.genetic_resource_id == 0)
+                        {
+                            GeneticResource currentGenetic2 = data.GetGeneticApp(itemBreeding.genetic_resource_idApp);
+                            if (currentGenetic2 != null)
+                                itemBreeding.genetic_resource_id = currentGenetic2.id;
+                        }
+                    }
+
                     var allBreedingsResult = await connectionSync.synchronizationBreedings(currentUser, breeding, user_grant_email, currentUserSynchronization.idApp, times_api); //Envio la información al servidor valbetra.
 
                     if (allBreedingsResult.Count > 0) // si existe algo, entonces guardo la información localmente de toda la que esta recibiendo del servidor.
@@ -2481,7 +2544,12 @@ namespace SyreLin
                                             updateBreeding.owner_idApp = currentUserSynchronization.idApp;
                                             updateBreeding.updatedAtApp = item_breeding.breeding.updated_at;
 
-                                            var BreedingValidates = new BreedingValidates(local, updateBreeding);
+                                            if (local.status == updateBreeding.status && local.end_of_lactancy == updateBreeding.end_of_lactancy) // el mismo estado que el local (p. ej. lo que subi): sin un nuevo log
+                                                data.updateBreeding(updateBreeding);
+                                            else
+                                            {
+                                                var BreedingValidates = new BreedingValidates(local, updateBreeding);
+                                            }
                                     }
                                 }
                             }                            
@@ -2563,6 +2631,17 @@ namespace SyreLin
 
 
                     var connectionSync = new ConnectionValbetraAsync(); // Para querer realizar los metodos de la API que se encuentran en el objeto ConnectionValbetra
+
+                    //Completo el id del servidor del Breeding (y su animal) en los logs que todavia no lo tienen
+                    foreach (var itemBreedingLog in breedingLog)
+                    {
+                        if (itemBreedingLog.breeding_id == 0 && itemBreedingLog.breeding_idApp != 0)
+                        {
+                            Breeding currentBreeding2 = data.GetBreedingApp(itemBreedingLog.breeding_idApp);
+                            itemBreedingLog.breeding_id = currentBreeding2.id;
+                            itemBreedingLog.animal_id = currentBreeding2.animal_id;
+                        }
+                    }
 
                     var allBreedingLogsResult = await connectionSync.synchronizationBreedingLogs(currentUser, breedingLog, user_grant_email, currentUserSynchronization.idApp, times_api); //Envio la información al servidor valbetra.
 

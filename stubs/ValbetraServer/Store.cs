@@ -1,6 +1,7 @@
 // Stand-in for the Valbetra server (the app's Global.server): the accounts, sessions, grants and records it keeps
 // in memory, and its reference data read from the files in Data/. Herd and animal alerts are the real server's
-// analytics: here the herd and animal detail records carry only what the records it holds say.
+// analytics: here the herd and animal detail records carry only what the records it holds say. Times are kept to
+// whole seconds (updated_at as stored and sent), as the app's recorddate is: "changed after recorddate" compares seconds.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -426,6 +427,10 @@ namespace ValbetraServer
                 detail["Id"] = herdId;
                 detail["HerdIdApp"] = herdIdApp;
                 detail["Alert_to_discard"] = AnimalsOf(owner, herdId).Count(a => (bool?)a.Data["to_discard"] == true).ToString(CultureInfo.InvariantCulture);
+                // Animals under medication today: a medication event (linked by animal_id, or rp_number) with date <= today <= end_date.
+                detail["Alert_medication"] = AnimalsOf(owner, herdId).Count(a => records.Any(e => e.Kind == "animal_events" && e.OwnerId == owner.Id
+                    && (string)e.Data["event_type"] == "medication" && (Int(e.Data["animal_id"]) == a.Id || (string)e.Data["rp_number"] == (string)a.Data["rp_number"])
+                    && Day(e.Data["date"]) <= DateTime.Today && DateTime.Today <= Day(e.Data["end_date"]))).ToString(CultureInfo.InvariantCulture);
                 return new JArray(new JObject { { "herd", detail } });
             }
         }
@@ -503,7 +508,7 @@ namespace ValbetraServer
 
         Rec NewRecord(string kind, int ownerId)
         {
-            var rec = new Rec { Id = nextRecordId++, Kind = kind, OwnerId = ownerId, CreatedAt = DateTime.UtcNow };
+            var rec = new Rec { Id = nextRecordId++, Kind = kind, OwnerId = ownerId, CreatedAt = Now() };
             records.Add(rec);
             return rec;
         }
@@ -511,7 +516,7 @@ namespace ValbetraServer
         // The server's own fields: id, owner, updated_at (and the note's author and creation time).
         void Stamp(Rec rec, Account user, Account owner)
         {
-            rec.UpdatedAt = DateTime.UtcNow;
+            rec.UpdatedAt = Now();
             rec.Data["id"] = rec.Id;
             rec.Data["updated_at"] = Iso(rec.UpdatedAt);
             if (rec.Kind == "notes")
@@ -576,7 +581,20 @@ namespace ValbetraServer
 
         static string Iso(DateTime utc)
         {
-            return utc.ToString("yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'", CultureInfo.InvariantCulture);
+            return utc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+        }
+
+        // This second, UTC: no fraction, as recorddate has none.
+        static DateTime Now()
+        {
+            DateTime now = DateTime.UtcNow;
+            return now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+        }
+
+        // The day of a date as the app sent it (an event's date or end_date).
+        static DateTime Day(JToken date)
+        {
+            return DateTime.ParseExact(((string)date).Substring(0, 10), "yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         static string Base64(string text)

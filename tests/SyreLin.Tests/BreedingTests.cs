@@ -78,7 +78,8 @@ namespace SyreLin.Tests
             using (var data = new DataAccess())
             {
                 var cow = data.GetAnimalByRpNumber(rp, CurrentUser.idApp);
-                new BreedingValidates(new Breeding(), new Breeding { status = "service", breeding_method = "natural", service_at = at, end_of_lactancy = false, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, animal_id = cow.id, animal_idApp = cow.idApp });
+                var bull = data.GetGeneticsApp(CurrentUser.idApp).Single();
+                new BreedingValidates(new Breeding(), new Breeding { status = "service", breeding_method = "natural", service_at = at, end_of_lactancy = false, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, animal_id = cow.id, animal_idApp = cow.idApp, genetic_resource_id = bull.id, genetic_resource_idApp = bull.idApp, updatedAtApp = DateTime.UtcNow });
             }
         }
 
@@ -102,6 +103,8 @@ namespace SyreLin.Tests
         {
             var menu = Farm("C1");
             Serve("C1", DateTime.Today.AddDays(-290));
+            Sync(menu);
+            Sync(menu);
             Tap(menu, "breedings");
             WaitFor<BreedingIndex>();
 
@@ -117,7 +120,10 @@ namespace SyreLin.Tests
             {
                 var breeding = data.getBreedingsApp(CurrentUser.idApp).Single();
                 Assert.Equal(("calving", true, DateTime.Today.AddDays(-5)), (breeding.status, breeding.end_of_lactancy.Value, breeding.calving_at));
-                Assert.Equal(new[] { "service", "pregnant", "calving", "end_of_lactancy" }, data.getBreedingLogsOfBreeding(breeding.idApp).Select(l => l.current_state));
+                Assert.NotEqual(0, breeding.genetic_resource_id); // synced, linked by the server's ids
+                var logs = data.getBreedingLogsOfBreeding(breeding.idApp);
+                Assert.Equal(new[] { "service", "pregnant", "calving", "end_of_lactancy" }, logs.Select(l => l.current_state));
+                Assert.Equal(breeding.id, logs[0].breeding_id);
             }
         }
 

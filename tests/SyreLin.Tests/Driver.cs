@@ -147,6 +147,15 @@ namespace SyreLin.Tests
             return OpenMenuOffline(web);
         }
 
+        // The sync item of MenuOffline's toolbar, waited for (the toolbar's timer clears runSynchronization when it ends).
+        protected void Sync(MenuOffline menu)
+        {
+            Until(() => !App.runSynchronization, "the last sync to end");
+            Field<MyToolBarOffline>(menu, "myT").itemSync.Activate();
+            Until(() => !App.runSynchronization, "the sync", 60000);
+            Thread.Sleep(2000); // the app stamps its sync logs 2 s ahead: a user's next edit comes after that
+        }
+
         protected static string Row(Cell cell) => string.Join(" ", Descendants(cell).OfType<Label>().Select(l => l.Text));
 
         // Elements below a page or view, through Content, Children and the cells of lists.

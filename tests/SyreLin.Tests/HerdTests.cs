@@ -16,10 +16,12 @@ namespace SyreLin.Tests
             var menu = OpenMenuOffline(Web());
             var milkers = AddHerd("Milkers");
             AddHerd("Heifers");
+            AddAnimal(milkers, "A3", discard: true); // registered before its herd's first sync
             Sync(menu);
             AddAnimal(milkers, "A1");
             AddAnimal(milkers, "A2");
-            AddAnimal(milkers, "A3", discard: true);
+            using (var data = new DataAccess())
+                data.InsertAnimalEvent(new AnimalEvent { rp_number = "A1", event_type = "medication", event_name = "Mastitis", date = DateTime.Today, end_date = DateTime.Today, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, createdAtApp = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow });
             Sync(menu);
 
             Tap(menu, "herds");
@@ -30,8 +32,9 @@ namespace SyreLin.Tests
 
             ClickInRow(list, h => ((Herd)h).name == "Milkers", "View alerts");
             var alerts = WaitFor<HerdDetailShow>();
-            Until(() => alerts.Title == "Milkers" && Descendants(alerts).OfType<Label>().Any(l => l.Text == "1"), "the herd's to-discard alert");
-            Assert.Contains(Descendants(alerts).OfType<Image>(), i => (i.Source as FileImageSource)?.File == "to_discard.png");
+            Until(() => alerts.Title == "Milkers" && Descendants(alerts).OfType<Label>().Any(l => l.Text == "1"), "the herd's alerts");
+            Assert.Equal(new[] { "medicine.png 1", "to_discard.png 1" }, Descendants(alerts).OfType<Grid>().Single().Children
+                .Select(a => ((FileImageSource)Descendants(a).OfType<Image>().Single().Source).File + " " + Descendants(a).OfType<Label>().Single().Text));
             Back();
 
             list.SelectedItem = list.RealizedCells[1].BindingContext;
@@ -309,14 +312,6 @@ namespace SyreLin.Tests
             };
             using (var data = new DataAccess()) data.InsertAnimal(animal);
             return animal;
-        }
-
-        // The sync item of MenuOffline's toolbar, waited for (the toolbar's timer clears runSynchronization when it ends).
-        void Sync(MenuOffline menu)
-        {
-            Until(() => !App.runSynchronization, "the last sync to end");
-            Field<MyToolBarOffline>(menu, "myT").itemSync.Activate();
-            Until(() => !App.runSynchronization, "the sync", 60000);
         }
 
         void Back() => Nav.PopAsync();

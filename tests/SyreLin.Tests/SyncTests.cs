@@ -27,8 +27,8 @@ namespace SyreLin.Tests
             return LoginAs(email);
         }
 
-        // A paid owner who made, on his device, a herd, then in it animal RP1 with a heat, a weighing and a breeding
-        // log, and a rainfall, each batch synchronized (an animal takes its herd's server id, as AnimalNew does).
+        // A paid owner who made, on his device, a herd with animal RP0, then in it animal RP1 with a heat, a weighing and a
+        // breeding log, and a rainfall, each batch synchronized (an animal takes its herd's server id, as AnimalNew does).
         string OwnerWithAHerd()
         {
             string owner = NewAccount(paid: true);
@@ -36,7 +36,9 @@ namespace SyreLin.Tests
             var me = CurrentUser;
             using (var data = new DataAccess())
             {
-                data.InsertHerd(new Herd { name = "North", active_animals = true, owner_id = me.id, owner_idApp = me.idApp, User = me, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
+                var north = new Herd { name = "North", active_animals = true, owner_id = me.id, owner_idApp = me.idApp, User = me, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow };
+                data.InsertHerd(north);
+                data.InsertAnimal(new Animal { rp_number = "RP0", owner_id = me.id, owner_idApp = me.idApp, herd_idApp = north.idApp, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
             }
             Sync(web);
             DateTime now = DateTime.UtcNow;
@@ -57,22 +59,28 @@ namespace SyreLin.Tests
         public void SyncMyDataNowSendsOfflineRecordsAndBringsThemToAnotherDevice()
         {
             string email = OwnerWithAHerd();
-            using (var data = new DataAccess())
+            Sync((MenuWeb)Top);
+            using (var data = new DataAccess()) // after a third sync, each record once, linked by the server's ids
             {
                 int mine = CurrentUser.idApp;
-                Assert.NotEqual(0, data.GetHerdsApp(mine).Single().id);
-                Assert.NotEqual(0, data.GetAnimalByRpNumber("RP1", mine).id);
-                Assert.NotEqual(0, data.GetHeatsApp(mine).Single().id);
-                Assert.NotEqual(0, data.GetWeightsApp(mine).Single().id);
+                int herd = data.GetHerdsApp(mine).Single().id, rp1 = data.GetAnimalByRpNumber("RP1", mine).id;
+                Assert.NotEqual(0, herd);
+                Assert.Equal(new[] { herd, herd }, data.GetAnimalsApp(mine).Select(a => a.herd_id));
+                Assert.NotEqual(0, rp1);
+                Assert.Equal(rp1, data.GetHeatsApp(mine).Single().animal_id);
+                Assert.Equal(rp1, data.GetWeightsApp(mine).Single().animal_id);
             }
 
-            Sync(OtherDevice(email));
+            var other = OtherDevice(email);
+            using (var data = new DataAccess()) // a herd of this device's own first: the owner's herd takes another local id here
+                data.InsertHerd(new Herd { name = "Calves", active_animals = true, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, User = CurrentUser, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
+            Sync(other);
 
             using (var data = new DataAccess())
             {
                 int mine = CurrentUser.idApp;
-                Assert.Equal("North", data.GetHerdsApp(mine).Single().name);
-                Assert.NotNull(data.GetAnimalByRpNumber("RP1", mine));
+                var north = data.GetHerdsApp(mine).Single(h => h.name == "North");
+                Assert.Equal(new[] { "RP0", "RP1" }, data.GetAnimalsByHerd(north.idApp).Select(a => a.rp_number).OrderBy(rp => rp));
                 Assert.Equal("RP1", data.GetHeatsApp(mine).Single().rp_number);
                 Assert.Equal(412, data.GetWeightsApp(mine).Single().weight);
                 Assert.Equal("pregnant", data.GetBreedingLogsUpdated(mine, DateTime.MinValue).Single().current_state);
@@ -112,7 +120,7 @@ namespace SyreLin.Tests
 
             SyncSharedFarm(menu);
 
-            Assert.Equal("1 animals", Field<Label>(menu, "labelStackAnimal").Text);
+            Assert.Equal("2 animals", Field<Label>(menu, "labelStackAnimal").Text);
             Tap(menu, "herds");
             Until(() => Top is HerdIndex && Descendants(Top).OfType<Label>().Any(l => l.Text == "North"), "the owner's herd in HerdIndex");
             Nav.Navigation.PopAsync();
