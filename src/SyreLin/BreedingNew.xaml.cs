@@ -103,6 +103,7 @@ namespace SyreLin
             breeding.animal_idApp = currentAnimal.idApp;
             breeding.animal_id = int.Parse(currentAnimal.id.ToString());
             breeding.status = "service";
+            breeding.end_of_lactancy = false;
             breeding.service_at = pickerServiceDate.Date;
             breeding.genetic_resource_id = genetic_id;
             breeding.genetic_resource_idApp = geneticResources[pickerGenetic.SelectedIndex].idApp;

@@ -31,6 +31,8 @@ namespace SyreLin.Tests
         public void ServesADueCowFromTheBreedingMenu()
         {
             var menu = Farm("C1");
+            using (var data = new DataAccess())
+                data.InsertGenetic(new GeneticResource { name = "Zeus", owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, User = CurrentUser, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
             Tap(menu, "breedings");
             var index = WaitFor<BreedingIndex>();
             Assert.Equal("breedings", Field<Label>(index, "labelTitle").Text);
@@ -39,8 +41,8 @@ namespace SyreLin.Tests
             var page = WaitFor<BreedingInsemination>();
             var list = Field<ListView>(page, "listViewBreedings");
             Assert.Equal(new[] { "C1" }, Rows(list));
-            Field<Picker>(page, "pickerGenetic").SelectedIndex = 0;
-            Field<Picker>(page, "pickerMethod").SelectedIndex = 0;
+            Field<Picker>(page, "pickerGenetic").SelectedIndex = 1;
+            Field<Picker>(page, "pickerMethod").SelectedIndex = 1;
             Field<DatePicker>(page, "pickerDate").Date = DateTime.Today.AddDays(-3);
             ClickInRow(list, a => true, "Add");
             Until(() => !list.RealizedCells.Any(), "the served cow to leave the list");
@@ -48,8 +50,8 @@ namespace SyreLin.Tests
             using (var data = new DataAccess())
             {
                 var breeding = data.getBreedingsApp(CurrentUser.idApp).Single();
-                Assert.Equal(("service", "natural", DateTime.Today.AddDays(-3)), (breeding.status, breeding.breeding_method, breeding.service_at));
-                Assert.Equal("Bravo", data.GetGeneticApp(breeding.genetic_resource_idApp).name);
+                Assert.Equal(("service", "artificial", DateTime.Today.AddDays(-3)), (breeding.status, breeding.breeding_method, breeding.service_at));
+                Assert.Equal("Zeus", data.GetGeneticApp(breeding.genetic_resource_idApp).name);
                 Assert.Equal("service", data.getBreedingLogsOfBreeding(breeding.idApp).Single().current_state);
             }
         }
@@ -149,6 +151,13 @@ namespace SyreLin.Tests
             Field<Picker>(page, "pickerGenetic").SelectedIndex = 0;
             Field<Picker>(page, "pickerMethod").SelectedIndex = 1;
             Field<DatePicker>(page, "pickerServiceDate").Date = DateTime.Today.AddDays(-2);
+            Click(page, "buttonSave");
+            WaitFor<AnimalShow>();
+            // A second open service for the cow is refused: one breeding below.
+            Tap(Top, "Add Breeding");
+            page = WaitFor<BreedingNew>();
+            Field<Picker>(page, "pickerGenetic").SelectedIndex = 0;
+            Field<Picker>(page, "pickerMethod").SelectedIndex = 0;
             Click(page, "buttonSave");
             WaitFor<AnimalShow>();
 

@@ -84,7 +84,8 @@ namespace SyreLin.Tests
         [Fact]
         public void ControlRecordIsListedAndEditedKeepingItsHerd()
         {
-            Tap(Farm(), "milkings");
+            var menu = Farm();
+            Tap(menu, "milkings");
             var show = NewControl(WaitFor<AnimalControlIndex>(), "Morning");
             NewRecord(show, "N1", "20", herd: 1);
             Tap(show, "Milking details");
@@ -104,6 +105,10 @@ namespace SyreLin.Tests
                 var saved = data.GetControlDetailApp(record.idApp);
                 Assert.Equal((22f, "North"), (saved.total_value, data.getHerdApp(saved.herd_id).name));
             }
+            // The first sync's one-time purge keeps the record the server never had, and sends it.
+            Field<MyToolBarOffline>(menu, "myT").itemSync.Activate();
+            Until(() => !App.runSynchronization && SyreLin.Host.Services.Running.IsCompleted, "the sync", 60000);
+            using (var data = new DataAccess()) Assert.NotEqual(0, data.GetControlDetailApp(record.idApp)?.id ?? 0);
         }
 
         [Fact]

@@ -20,7 +20,6 @@ namespace SyreLin.Tests
 
             ClickInRow(herds, h => Named(h, "North"), "New");
             var form = WaitFor<AnimalEventNewForm>();
-            Field<DatePicker>(form, "pickerEndDate").Date = DateTime.Today.AddDays(5);
             Field<Picker>(form, "pickerEventType").SelectedIndex = 1;
             Type(form, "entryName", "Aftosa");
             Click(form, "buttonSave");
@@ -38,6 +37,7 @@ namespace SyreLin.Tests
             var chosen = (AnimalEvent)events.RealizedCells.First().BindingContext;
             events.SendItemTapped(chosen);
             var show = WaitFor<AnimalEventShow>();
+            Assert.Equal("Aftosa", Field<Label>(show, "labelName").Text);
             Click(show, "buttonEdit");
             Type(show, "entryTreatment", "2 ml");
             Click(show, "buttonSave");

@@ -14,9 +14,10 @@ namespace SyreLin.Tests
         public void HerdIndexListsHerdsWithTheirAnimalsAndOpensHerdShowHerdNewAndTheAlerts()
         {
             var menu = OpenMenuOffline(Web());
-            var milkers = AddHerd("Milkers");
+            var milkers = AddHerd("Milkers", weaning: 180);
             AddHerd("Heifers");
             Sync(menu);
+            using (var data = new DataAccess()) Assert.Equal(180, data.getHerdApp(milkers.idApp).weaning_alert);
             AddAnimal(milkers, "A1");
             AddAnimal(milkers, "A2");
             AddAnimal(milkers, "A3", discard: true);
@@ -121,6 +122,10 @@ namespace SyreLin.Tests
                 Assert.Empty(data.GetAnimalsByHerd(herd.idApp));
                 Assert.Single(data.GetAnimalsByHerd(bulls.idApp));
             }
+            herds.SelectedItem = herds.RealizedCells.Single().BindingContext;
+            Tap(WaitFor<HerdShow>(), "Edit");
+            Click(WaitFor<HerdEdit>(), "buttonDelete");
+            Assert.Empty(Field<ListView>(WaitFor<HerdIndex>(), "listViewHerds").RealizedCells);
         }
 
         [Fact]
@@ -287,11 +292,11 @@ namespace SyreLin.Tests
         static List<string> Texts(Page page, string stack) =>
             Descendants(Field<StackLayout>(page, stack)).OfType<Label>().Select(l => l.Text).ToList();
 
-        Herd AddHerd(string name, bool weights = false)
+        Herd AddHerd(string name, bool weights = false, int? weaning = null)
         {
             var herd = new Herd
             {
-                name = name, herd_class = "cow", herd_icon = "green", active_animals = true, weight_management = weights, weight_move_before = 350,
+                name = name, herd_class = "cow", herd_icon = "green", active_animals = true, weight_management = weights, weight_move_before = 350, weaning_alert = weaning,
                 owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, createdAtApp = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow
             };
             using (var data = new DataAccess()) data.InsertHerd(herd);

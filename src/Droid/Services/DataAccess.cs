@@ -223,7 +223,7 @@ namespace SyreLin
 
 		public void deleteAllControlDetails()
 		{
-			connection.Query<ControlDetail>("Delete from ControlDetail");
+			connection.Query<ControlDetail>("Delete from ControlDetail where id != 0");
 			connection.Query<ControlDetail>("Delete from ApiLog where ProcessName = ?", "ControlDetail");
 		}
 		#endregion
@@ -329,7 +329,7 @@ namespace SyreLin
 		}
 		public List<AnimalEvent> GetAnimalEventCurrentByHerd(Herd herd)
 		{
-			var result = connection.Query<AnimalEvent>("SELECT ae.* from AnimalEvent ae INNER JOIN Animal a ON a.rp_number = ae.rp_number and a.owner_idApp = ae.owner_idApp where ae.date <= ? and end_date >= ? and a.herd_idApp = ? order by ae.event_type", DateTime.UtcNow, DateTime.UtcNow, herd.idApp).ToList();
+			var result = connection.Query<AnimalEvent>("SELECT ae.* from AnimalEvent ae INNER JOIN Animal a ON a.rp_number = ae.rp_number and a.owner_idApp = ae.owner_idApp where ae.date <= ? and end_date >= ? and a.herd_idApp = ? order by ae.event_type", DateTime.UtcNow, DateTime.Today, herd.idApp).ToList();
 			return result;
 		}
 
@@ -1436,13 +1436,13 @@ namespace SyreLin
 
 		public Herd getHerdApp(int idapp)
 		{
-			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name,move_after,description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals from Herd where idApp = ?", idapp).FirstOrDefault();
+			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name,move_after,description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals, weaning_alert from Herd where idApp = ?", idapp).FirstOrDefault();
 			return result;
 		}
 
 		public Herd getHerdValbetra(int idValbetra)
 		{
-			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name,move_after,description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals from Herd where id = ?", idValbetra).FirstOrDefault();
+			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name,move_after,description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals, weaning_alert from Herd where id = ?", idValbetra).FirstOrDefault();
 			return result;
 		}
 
@@ -1681,13 +1681,13 @@ namespace SyreLin
 
 		public List<Herd> GetHerdsUpdatedValbetra(int currentUserIdValbetra, DateTime lastSync)
 		{
-			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, updatedAtApp, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name, move_after, description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals from Herd where owner_id = ? and updatedAtApp >= ?", currentUserIdValbetra, lastSync);
+			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, updatedAtApp, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name, move_after, description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals, weaning_alert from Herd where owner_id = ? and updatedAtApp >= ?", currentUserIdValbetra, lastSync);
 			return result;
 		}
 
 		public List<Herd> GetHerdsUpdated(int currentUserIdApp, DateTime lastSync)
 		{
-			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, updatedAtApp, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name, move_after, description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals from Herd where owner_idApp = ? and updatedAtApp >= ?", currentUserIdApp, lastSync);
+			var result = connection.Query<Herd>("Select idApp, id, owner_idApp, owner_id, updatedAtApp, herd_icon, exist_animal_control, weight_warning_days, weight_management, farm_id, exist_breeding, active_animals, weight_warning_rate, name, move_after, description, move_before, weight_move_after, herd_class, dairy_herd, weight_move_before, production_warning, basicCantAnimals, weaning_alert from Herd where owner_idApp = ? and updatedAtApp >= ?", currentUserIdApp, lastSync);
 			return result;
 		}
 

@@ -75,7 +75,7 @@ namespace SyreLin
             buttonNext.Clicked += ButtonNext_Clicked;
             buttonBack.Clicked += ButtonBack_Clicked;
             pickerMethod.Items.Add("natural");
-            pickerMethod.Items.Add("artifical");
+            pickerMethod.Items.Add("artificial");
         }
 
         private List<Animal> listAnimalsPagination(int offset)
@@ -177,7 +177,7 @@ namespace SyreLin
 
                 using (DataAccess data = new DataAccess())
                 {
-                    GeneticResource genetic = data.GetGeneticValbetra(geneticId);
+                    GeneticResource genetic = listGeneticResources[pickerGenetic.SelectedIndex];
                     Animal animalSelected = data.GetAnimal(animalIdApp);
 
                     Breeding newBreeding = new Breeding();

@@ -169,6 +169,7 @@ namespace SyreLin
 
                     else
                     {
+                        listViewHerds.ItemsSource = null;
                         labelEmpty.Text = "No records to display";
                         labelEmpty.FontSize = 20;
                     }

@@ -31,7 +31,6 @@ namespace SyreLin
 
             using (DataAccess Dao = new DataAccess())
             {
-                labelName.Text = currentAnimalEvent.event_name;
                 labelName.FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));
 
                 string label_rp_number = Dao.GetTranslationText(language, "animals.rp_number");
@@ -175,6 +174,7 @@ namespace SyreLin
                 this.labelEventTypeValue.Text = pickerEventType.Items[pickerEventType.SelectedIndex];
             }
 
+            labelName.Text = currentAnimalEvent.event_name;
             pickerDate.Date = currentAnimalEvent.date;
             labelDateValue.Text = currentAnimalEvent.date.ToString(currentUser.dateFormat);
 
