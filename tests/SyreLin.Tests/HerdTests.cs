@@ -131,7 +131,8 @@ namespace SyreLin.Tests
         [Fact]
         public void HerdNewSavesTheHerdOfAUserWhoseLocalIdIsNotThatOfItsFarm()
         {
-            string email = NewAccount(true);
+            string email = NewAccount(true), owner = NewAccount(true);
+            Server.Store.Share(owner, email, "Herd", true, true, false);
             Start();
             Click(WaitFor<FirstTime>(), "button1");
             Click(WaitFor<SignUp>(), "buttonLogin");
@@ -144,7 +145,8 @@ namespace SyreLin.Tests
             Type(login, "entryUserName", email);
             Type(login, "entryUserPass", Password);
             Click(login, "buttonLogin");
-            Tap(OpenMenuOffline(WaitFor<MenuWeb>(60000)), "herds");
+            var menu = OpenMenuOffline(WaitFor<MenuWeb>(60000));
+            Tap(menu, "herds");
             Click(WaitFor<HerdIndex>(), "buttonNewHerd");
             var form = WaitFor<HerdNew>();
             Type(form, "entryName", "Calves");
@@ -157,6 +159,20 @@ namespace SyreLin.Tests
             {
                 Assert.Equal(data.GetFarmsApp(CurrentUser.idApp)[0].id, herd.farm_id);
             }
+
+            // A farm shared with me (write): its farm row is not on this phone, so the herd takes farm id 0.
+            Field<MyToolBarOffline>(menu, "myT").itemMultiuser.Activate();
+            var grants = Field<ListView>(WaitFor<UserGrantIndex>(), "ListUserGrant");
+            grants.SelectedItem = grants.RealizedCells.Single().BindingContext;
+            Tap(WaitFor<MenuUserGrant>(), "herds");
+            Click(WaitFor<HerdIndex>(), "buttonNewHerd");
+            form = WaitFor<HerdNew>();
+            Type(form, "entryName", "Heifers");
+            Field<Picker>(form, "pickerHerdClass").SelectedIndex = 0;
+            Field<Picker>(form, "pickerHerdIcon").SelectedIndex = 0;
+            Click(form, "buttonSave");
+            herd = (Herd)Field<ListView>(WaitFor<HerdIndex>(), "listViewHerds").RealizedCells.Single().BindingContext;
+            Assert.Equal(("Heifers", 0), (herd.name, herd.farm_id));
         }
 
         [Fact]

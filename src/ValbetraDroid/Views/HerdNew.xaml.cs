@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace SyreLin
@@ -476,14 +477,14 @@ namespace SyreLin
 				Farm theFarm = new Farm();
 				using (DataAccess dataAccess = new DataAccess())
 				{
-					theFarm = dataAccess.GetFarmsApp(currentUser.idApp)[0];
+					theFarm = dataAccess.GetFarmsApp(currentUser.idApp).FirstOrDefault() ?? theFarm;
 					if (theFarm.id != 0)
 					{
 						iFarmId = theFarm.id;
 					}
 					else
 					{
-						theFarm = dataAccess.GetFarmsApp(currentUser.idApp)[0];
+						theFarm = dataAccess.GetFarmsApp(currentUser.idApp).FirstOrDefault() ?? theFarm;
 						if (theFarm.id != 0)
 						{
 							iFarmId = theFarm.id;
