@@ -14,10 +14,11 @@ namespace SyreLin.Tests
         public void HerdIndexListsHerdsWithTheirAnimalsAndOpensHerdShowHerdNewAndTheAlerts()
         {
             var menu = OpenMenuOffline(Web());
-            var milkers = AddHerd("Milkers");
+            var milkers = AddHerd("Milkers", weaning: 180);
             AddHerd("Heifers");
             AddAnimal(milkers, "A3", discard: true); // registered before its herd's first sync
             Sync(menu);
+            using (var data = new DataAccess()) Assert.Equal(180, data.getHerdApp(milkers.idApp).weaning_alert);
             AddAnimal(milkers, "A1");
             AddAnimal(milkers, "A2");
             using (var data = new DataAccess())
@@ -124,12 +125,17 @@ namespace SyreLin.Tests
                 Assert.Empty(data.GetAnimalsByHerd(herd.idApp));
                 Assert.Single(data.GetAnimalsByHerd(bulls.idApp));
             }
+            herds.SelectedItem = herds.RealizedCells.Single().BindingContext;
+            Tap(WaitFor<HerdShow>(), "Edit");
+            Click(WaitFor<HerdEdit>(), "buttonDelete");
+            Assert.Empty(Field<ListView>(WaitFor<HerdIndex>(), "listViewHerds").RealizedCells);
         }
 
         [Fact]
         public void HerdNewSavesTheHerdOfAUserWhoseLocalIdIsNotThatOfItsFarm()
         {
-            string email = NewAccount(true);
+            string email = NewAccount(true), owner = NewAccount(true);
+            Server.Store.Share(owner, email, "Herd", true, true, false);
             Start();
             Click(WaitFor<FirstTime>(), "button1");
             Click(WaitFor<SignUp>(), "buttonLogin");
@@ -142,7 +148,8 @@ namespace SyreLin.Tests
             Type(login, "entryUserName", email);
             Type(login, "entryUserPass", Password);
             Click(login, "buttonLogin");
-            Tap(OpenMenuOffline(WaitFor<MenuWeb>(60000)), "herds");
+            var menu = OpenMenuOffline(WaitFor<MenuWeb>(60000));
+            Tap(menu, "herds");
             Click(WaitFor<HerdIndex>(), "buttonNewHerd");
             var form = WaitFor<HerdNew>();
             Type(form, "entryName", "Calves");
@@ -155,6 +162,20 @@ namespace SyreLin.Tests
             {
                 Assert.Equal(data.GetFarmsApp(CurrentUser.idApp)[0].id, herd.farm_id);
             }
+
+            // A farm shared with me (write): its farm row is not on this phone, so the herd takes farm id 0.
+            Field<MyToolBarOffline>(menu, "myT").itemMultiuser.Activate();
+            var grants = Field<ListView>(WaitFor<UserGrantIndex>(), "ListUserGrant");
+            grants.SelectedItem = grants.RealizedCells.Single().BindingContext;
+            Tap(WaitFor<MenuUserGrant>(), "herds");
+            Click(WaitFor<HerdIndex>(), "buttonNewHerd");
+            form = WaitFor<HerdNew>();
+            Type(form, "entryName", "Heifers");
+            Field<Picker>(form, "pickerHerdClass").SelectedIndex = 0;
+            Field<Picker>(form, "pickerHerdIcon").SelectedIndex = 0;
+            Click(form, "buttonSave");
+            herd = (Herd)Field<ListView>(WaitFor<HerdIndex>(), "listViewHerds").RealizedCells.Single().BindingContext;
+            Assert.Equal(("Heifers", 0), (herd.name, herd.farm_id));
         }
 
         [Fact]
@@ -290,11 +311,11 @@ namespace SyreLin.Tests
         static List<string> Texts(Page page, string stack) =>
             Descendants(Field<StackLayout>(page, stack)).OfType<Label>().Select(l => l.Text).ToList();
 
-        Herd AddHerd(string name, bool weights = false)
+        Herd AddHerd(string name, bool weights = false, int? weaning = null)
         {
             var herd = new Herd
             {
-                name = name, herd_class = "cow", herd_icon = "green", active_animals = true, weight_management = weights, weight_move_before = 350,
+                name = name, herd_class = "cow", herd_icon = "green", active_animals = true, weight_management = weights, weight_move_before = 350, weaning_alert = weaning,
                 owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, createdAtApp = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow
             };
             using (var data = new DataAccess()) data.InsertHerd(herd);
