@@ -106,8 +106,7 @@ namespace SyreLin.Tests
                 Assert.Equal((22f, "North"), (saved.total_value, data.getHerdApp(saved.herd_id).name));
             }
             // The first sync's one-time purge keeps the record the server never had, and sends it.
-            Field<MyToolBarOffline>(menu, "myT").itemSync.Activate();
-            Until(() => !App.runSynchronization && SyreLin.Host.Services.Running.IsCompleted, "the sync", 60000);
+            Sync(menu);
             using (var data = new DataAccess()) Assert.NotEqual(0, data.GetControlDetailApp(record.idApp)?.id ?? 0);
         }
 

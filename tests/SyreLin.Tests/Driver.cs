@@ -152,7 +152,7 @@ namespace SyreLin.Tests
         {
             Until(() => !App.runSynchronization, "the last sync to end");
             Field<MyToolBarOffline>(menu, "myT").itemSync.Activate();
-            Until(() => !App.runSynchronization, "the sync", 60000);
+            Until(() => !App.runSynchronization && Services.Running.IsCompleted, "the sync", 60000);
             Thread.Sleep(2000); // the app stamps its sync logs 2 s ahead: a user's next edit comes after that
         }
 
