@@ -194,6 +194,11 @@ namespace SyreLin.Tests
             foreach (string picker in new[] { "pickerResourceType", "pickerSpeciesType", "pickerSexedStraws", "pickerTestType", "pickerStatus" })
                 Field<Picker>(form, picker).SelectedIndex = 0;
             Field<DatePicker>(form, "pickerBirthDate").Date = new DateTime(2012, 6, 1);
+            Type(form, "entryStraws", "ten");
+            Click(form, "buttonSave");
+            WaitForAlert("ten"); // a straw count that is no number is shown, and the form stays
+            Assert.Same(form, Top);
+            Type(form, "entryStraws", "10");
             Click(form, "buttonSave");
             WaitFor<GeneticResourceIndex>();
             var list = Field<ListView>(index, "listGeneticResources");
@@ -203,13 +208,26 @@ namespace SyreLin.Tests
             Assert.Equal("Jersey", Field<Label>(show, "labelBreedValue").Text);
             Click(show, "buttonEdit");
             Type(show, "entryBreed", "Jersey cross");
+            Type(show, "entryStraws", "many");
+            Click(show, "buttonSave");
+            WaitForAlert("many"); // shown, and the edit stays open
+            Assert.Same(show, Top);
+            Type(show, "entryStraws", "4");
             Click(show, "buttonSave");
             Until(() => Field<Label>(show, "labelBreedValue").Text == "Jersey cross", "the saved breed");
             Assert.True(Field<Button>(show, "buttonEdit").IsVisible);
+            // A lost connection opens CheckConnection on top; back on the card, each choice is listed once.
+            Plugin.Connectivity.CrossConnectivity.Current.Report(false);
+            var check = WaitFor<CheckConnection>();
+            Plugin.Connectivity.CrossConnectivity.Current.Report(true);
+            Click(check, "buttonCheck");
+            Assert.Same(show, WaitFor<GeneticResourceShow>());
+            Assert.Equal(Enum.GetNames(typeof(GeneticResource.Status)), Field<Picker>(show, "pickerStatus").Items);
+            Assert.Equal(Enum.GetNames(typeof(GeneticResource.Sexed_straws)).Length, Field<Picker>(show, "pickerSexedStraws").Items.Count);
             using (var data = new DataAccess())
             {
                 var saved = data.GetGeneticsApp(CurrentUser.idApp).Single(g => g.name == "Zeus");
-                Assert.Equal(("Jersey cross", new DateTime(2012, 6, 1)), (saved.breed, saved.birth));
+                Assert.Equal(("Jersey cross", new DateTime(2012, 6, 1), 4), (saved.breed, saved.birth, saved.straws));
             }
         }
 

@@ -461,7 +461,7 @@ namespace SyreLin
             catch (Exception er)
             {
                  er.Message.ToString();
-                await Navigation.PopAsync(true);
+                await DisplayAlert("Error", er.Message, "Ok");
             }
             
         }

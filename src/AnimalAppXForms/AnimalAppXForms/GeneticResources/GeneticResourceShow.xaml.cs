@@ -419,7 +419,7 @@ namespace SyreLin
                 await scrollPage.ScrollToAsync(0, 0, true);
             }catch(Exception exception){
                 string exceptionMessage = exception.Message;
-                await Navigation.PopAsync(true);
+                await DisplayAlert("Error", exceptionMessage, "Ok");
             }
 
         }
@@ -514,6 +514,8 @@ namespace SyreLin
                 int countEnum = 0;
                 int countEnumIndex = 0;
 
+                pickerSexedStraws.Items.Clear();
+                listStraws.Clear();
                 foreach (var name in Enum.GetValues(typeof(GeneticResource.Sexed_straws)))
                 {
                     string tmpString = dataAccess.GetTranslationText(language, "activerecord.attributes.genetic_resource/sexed_straws."+name);
@@ -537,6 +539,8 @@ namespace SyreLin
 
                 countEnum = 0;
                 countEnumIndex = 0;
+                pickerResourceType.Items.Clear();
+                listResources.Clear();
                 foreach (var name in Enum.GetValues(typeof(GeneticResource.Resource_type)))
                 {
                     string tmpString = dataAccess.GetTranslationText(language, "activerecord.attributes.genetic_resource/resource_types."+name);
@@ -560,6 +564,8 @@ namespace SyreLin
 
                 countEnum = 0;
                 countEnumIndex = 0;
+                pickerSpeciesType.Items.Clear();
+                listSpecies.Clear();
                 foreach (var name in Enum.GetValues(typeof(GeneticResource.Species_type)))
                 {
                     string tmpString = dataAccess.GetTranslationText(language, "activerecord.attributes.animal/species_types."+name);
@@ -584,6 +590,8 @@ namespace SyreLin
 
                 countEnum = 0;
                 countEnumIndex = 0;
+                pickerTestType.Items.Clear();
+                listTest.Clear();
                 foreach (var name in Enum.GetValues(typeof(GeneticResource.Test_type)))
                 {
                     string tmpString = dataAccess.GetTranslationText(language, "activerecord.attributes.genetic_resource/test_types."+name);
@@ -608,6 +616,7 @@ namespace SyreLin
 
                 countEnum = 0;
                 countEnumIndex = 0;
+                pickerStatus.Items.Clear();
                 foreach (var name in Enum.GetValues(typeof(GeneticResource.Status)))
                 {
                     pickerStatus.Items.Add(name.ToString());
