@@ -76,6 +76,7 @@ namespace SyreLin
             catch(Exception ex)
             {
                 var x = ex.Message;
+                await DisplayAlert("Error", x, "Ok");
             }
         }
     }

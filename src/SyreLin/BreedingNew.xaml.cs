@@ -111,7 +111,15 @@ namespace SyreLin
             breeding.id = 0;
             using (DataAccess conn = new DataAccess())
             {
+                try
+                {
                             new BreedingValidates(new Breeding(), breeding);
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Error", ex.Message, "Ok");
+                    return;
+                }
             }
             await this.Navigation.PopAsync (true);
         }

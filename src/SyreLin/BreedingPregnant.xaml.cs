@@ -46,7 +46,7 @@ namespace SyreLin
             listViewBreedings.ItemsSource = listPregnants;
         }
 
-        void buttonSet_calving_Clicked (object sender, EventArgs e)
+        async void buttonSet_calving_Clicked (object sender, EventArgs e)
         {
             try
             {
@@ -64,13 +64,13 @@ namespace SyreLin
                     listViewBreedings.ItemsSource = listPregnants;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 
-        void buttonSet_abortion_Clicked (object sender, EventArgs e)
+        async void buttonSet_abortion_Clicked (object sender, EventArgs e)
         {
             try
             {
@@ -88,8 +88,9 @@ namespace SyreLin
                     listViewBreedings.ItemsSource = listPregnants;
                 }
             }
-            catch
-            {  
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }  
 

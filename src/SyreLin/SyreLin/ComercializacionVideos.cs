@@ -30,6 +30,7 @@ namespace SyreLin
             listViewBreedings.ItemsSource = listPendingInseminations;
             listAnimalsBreedings = listPendingInseminations;
             offset = 0;
+            buttonBack.IsVisible = false;
 
             if (currentUser.id != globalUser.id)
             {
@@ -108,8 +109,10 @@ namespace SyreLin
                             animalsPendingInseminations.Add(animal);
                         }
                     }
-                    listViewBreedings.ItemsSource = animalsPendingInseminations;
+                    listAnimalsBreedings = new ObservableCollection<Animal>(animalsPendingInseminations);
+                    listViewBreedings.ItemsSource = listAnimalsBreedings;
                 }
+                buttonBack.IsVisible = true;
             }
             catch (Exception)
             {
@@ -139,7 +142,8 @@ namespace SyreLin
                             animalsPendingInseminations.Add(animal);
                         }
                     }
-                    listViewBreedings.ItemsSource = animalsPendingInseminations;
+                    listAnimalsBreedings = new ObservableCollection<Animal>(animalsPendingInseminations);
+                    listViewBreedings.ItemsSource = listAnimalsBreedings;
                 }
 
                 buttonNext.IsVisible = true;
@@ -203,8 +207,9 @@ namespace SyreLin
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 

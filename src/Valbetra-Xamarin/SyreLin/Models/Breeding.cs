@@ -95,7 +95,7 @@ namespace SyreLin
 		{
 			get{
 				using (DataAccess data = new DataAccess ()) {
-					int lact = data.GetAnimal (animal_idApp).Lactancy ();
+					int lact = data.GetAnimal (animal_idApp)?.Lactancy () ?? 0;
 					if (lact != 0) {
 						lact = lact + 1;
 					}
@@ -268,6 +268,7 @@ namespace SyreLin
 				}
 			} catch (Exception ex) {
 				string error = ex.Message;
+				throw;
 			}
 		}
 	}

@@ -58,7 +58,7 @@ namespace SyreLin
 			}
 		}
 
-		void buttonSet_pregnant_Clicked(object sender, EventArgs e)
+		async void buttonSet_pregnant_Clicked(object sender, EventArgs e)
 		{
 			try
 			{
@@ -87,10 +87,11 @@ namespace SyreLin
 			catch (Exception ex)
 			{
 				var mensaje = ex.Message;
+				await this.DisplayAlert("Error", mensaje, "Ok");
 			}
 		}
 
-		void buttonSet_infertile_service_Clicked(object sender, EventArgs e)
+		async void buttonSet_infertile_service_Clicked(object sender, EventArgs e)
 		{
 			try
 			{
@@ -119,6 +120,7 @@ namespace SyreLin
 			catch (Exception ex)
 			{
 				var mensaje = ex.Message;
+				await this.DisplayAlert("Error", mensaje, "Ok");
 			}
 		}
 
