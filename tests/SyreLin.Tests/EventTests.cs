@@ -22,13 +22,17 @@ namespace SyreLin.Tests
             var form = WaitFor<AnimalEventNewForm>();
             Field<Picker>(form, "pickerEventType").SelectedIndex = 1;
             Type(form, "entryName", "Aftosa");
+            Type(form, "entryDays", "two");
+            Click(form, "buttonSave");
+            WaitForAlert("'two'");
+            Assert.Same(form, Top);
+            Type(form, "entryDays", "2");
             Click(form, "buttonSave");
             WaitFor<AnimalEventIndex>();
 
             ClickInRow(herds, h => Named(h, "South"), "Show");
-            Assert.Empty(Field<ListView>(WaitFor<AnimalEventHerdShow>(), "listAnimalEvents").RealizedCells);
-            Nav.PopAsync();
-            WaitFor<AnimalEventIndex>();
+            WaitForAlert("No records to display");
+            Assert.Same(index, Top);
             ClickInRow(herds, h => Named(h, "North"), "Show");
             var events = Field<ListView>(WaitFor<AnimalEventHerdShow>(), "listAnimalEvents");
             Assert.Equal(new[] { "N1", "N2" }, events.RealizedCells.Select(c => ((AnimalEvent)c.BindingContext).rp_number).OrderBy(rp => rp));
@@ -40,6 +44,10 @@ namespace SyreLin.Tests
             Assert.Equal("Aftosa", Field<Label>(show, "labelName").Text);
             Click(show, "buttonEdit");
             Type(show, "entryTreatment", "2 ml");
+            Type(show, "entryDays", "three");
+            Click(show, "buttonSave");
+            WaitForAlert("'three'");
+            Type(show, "entryDays", "3");
             Click(show, "buttonSave");
             Until(() => Field<Label>(show, "labelTreatmentValue").Text == "2 ml", "the saved treatment");
             using (var data = new DataAccess())
@@ -64,6 +72,11 @@ namespace SyreLin.Tests
             Assert.Same(form, Top);
 
             Field<DatePicker>(form, "pickerEndDate").Date = DateTime.Today.AddDays(2);
+            Type(form, "entryDays", "two");
+            Click(form, "buttonSave");
+            WaitForAlert("'two'");
+            Assert.Same(form, Top);
+            Type(form, "entryDays", "2");
             Click(form, "buttonSave");
             Assert.Same(card, WaitFor<AnimalShow>());
             Assert.Contains("Medication - Mastitis", Descendants(Field<StackLayout>(card, "stackAnimalEvents")).OfType<Label>().Select(l => l.Text));
@@ -102,6 +115,15 @@ namespace SyreLin.Tests
         {
             Tap(Farm(), "weighings");
             var index = WaitFor<WeightIndex>();
+            Click(index, "buttonWeightNew");
+            var wrong = WaitFor<WeightNew>();
+            Type(wrong, "entryAnimal", "N2");
+            Type(wrong, "entryWeight", "heavy");
+            Click(wrong, "buttonSave");
+            WaitForAlert("'heavy'");
+            Assert.Same(wrong, Top);
+            Nav.PopAsync();
+            WaitFor<WeightIndex>();
             foreach (var (rp, days, kg) in new[] { ("N1", -30, "300"), ("N1", -2, "320"), ("N2", -5, "250") })
             {
                 Click(index, "buttonWeightNew");

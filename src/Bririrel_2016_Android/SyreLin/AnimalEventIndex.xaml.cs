@@ -81,7 +81,7 @@ namespace SyreLin
                 List<Animal> animals = new List<Animal>();
                 Synchronization synchronization = new Synchronization();
                 data.HerdShow_GetAnimals(herd.idApp);
-                listAnimalEvents = data.GetAnimalEventsApp(currentUser.idApp);
+                listAnimalEvents = data.GetAnimalEventCurrentByHerd(herd);
             }
 
             if (listAnimalEvents.Count > 0)

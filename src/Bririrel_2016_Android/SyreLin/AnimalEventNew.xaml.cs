@@ -167,7 +167,7 @@ namespace SyreLin
             catch (Exception ex)
             {
                 var message = ex.Message;
-                await this.Navigation.PopAsync(true);
+                await DisplayAlert("Error", message, "Ok");
             }
         }
     }

@@ -177,6 +177,7 @@ namespace SyreLin
             catch (Exception error)
             {
                 var err = error.Message;
+                await DisplayAlert ("Error", err, "Ok");
             }
         }
 

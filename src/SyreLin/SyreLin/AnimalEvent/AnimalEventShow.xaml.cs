@@ -284,6 +284,7 @@ namespace SyreLin
             catch(Exception ex)
             {
                 var message = ex.Message;
+                await DisplayAlert("Error", message, "Ok");
             }
 
         }

@@ -196,7 +196,7 @@ namespace SyreLin
             catch (Exception excep)
             {
                 var error = excep.Message;
-                await Navigation.PopAsync(true);
+                await DisplayAlert("Error", error, "Ok");
             }
         }
     }

@@ -123,7 +123,7 @@ namespace SyreLin
             this.buttonSave.Clicked += ButtonSave_Clicked;
         }
 
-        private void ButtonSave_Clicked(object sender, EventArgs e)
+        private async void ButtonSave_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -166,6 +166,7 @@ namespace SyreLin
             catch (Exception excep)
             {
                 var error = excep.Message;
+                await DisplayAlert("Error", error, "Ok");
             }
         }
 

@@ -147,9 +147,9 @@ namespace SyreLin
                 }
                 await Navigation.PopAsync(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                await Navigation.PopAsync(true);
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
 
         }

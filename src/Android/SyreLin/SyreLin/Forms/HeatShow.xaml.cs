@@ -116,9 +116,9 @@ namespace SyreLin
                 labelDateValue.Text = currentHeat.detected_at.ToString(currentUser.dateTimeFormat);
                 blockObjects();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
         void ButtonEdit_Clicked(object sender, EventArgs e)
