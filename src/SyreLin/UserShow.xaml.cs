@@ -303,7 +303,13 @@ namespace SyreLin
 
 				string token2 = Global.Encrypt (uMLocal.token);
 				string url = String.Format ("/apiv3/reset_to_empty?encryption_token=" + token2);
-				var response = await client.GetAsync (url);
+				HttpResponseMessage response;
+				try {
+					response = await client.GetAsync (url);
+				} catch (Exception ex) {
+					await DisplayAlert ("Error", ex.Message, "Ok");
+					return;
+				}
 
 				if (HttpStatusCode.OK.ToString () == response.StatusCode.ToString ()) {
 					data.deleteAllData (currentUser.id);

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
 using SyreLin.Host;
@@ -43,6 +45,29 @@ namespace SyreLin.Tests
         }
 
         static string Text(string url) => Get(url).Content.ReadAsStringAsync().Result;
+
+        // A server on loopback that answers these paths with a status and a body, any other with 404.
+        static string Answering(params (string path, int status, string body)[] answers)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    var answer = answers.FirstOrDefault(a => a.path == context.Request.Url.AbsolutePath);
+                    context.Response.StatusCode = answer.path == null ? 404 : answer.status;
+                    context.Response.Close(Encoding.UTF8.GetBytes(answer.body ?? string.Empty), false);
+                }
+            });
+            return url;
+        }
 
         static string FrontPage(MenuWeb web) => ((UrlWebViewSource)Field<WebView>(web, "webViewFront").Source).Url;
 
@@ -124,6 +149,12 @@ namespace SyreLin.Tests
             Click(signUp, "buttonSave");
             WaitForAlert("email already exist");
             Assert.Same(signUp, Top);
+
+            // The account is made but its login fails: an error, and the page stays.
+            Global.server = Answering(("/apiv2/authentication_user", 404, ""), ("/users/do_signup", 200, ""), ("/apiv3/login_app", 503, ""));
+            Click(signUp, "buttonSave");
+            WaitForAlert("Error en SignUp");
+            Assert.Same(signUp, Top);
         }
 
         [Fact]
@@ -160,6 +191,13 @@ namespace SyreLin.Tests
             Click(login, "buttonLogin");
             WaitForAlert("Wrong e-mail or password");
             Assert.Same(login, Top);
+
+            // A reply that is no user (a proxy's page) shows an error and leaves Login usable.
+            Global.server = Answering(("/apiv3/login_app", 200, "<html>Maintenance</html>"));
+            Type(login, "entryUserPass", Password);
+            Click(login, "buttonLogin");
+            WaitForAlert("Unexpected character");
+            Assert.True(Field<Button>(login, "buttonLogin").IsEnabled);
         }
 
         [Fact]
@@ -242,6 +280,8 @@ namespace SyreLin.Tests
                 Nav.PopAsync();
             }
             Assert.DoesNotContain(Descendants(menu).OfType<Label>(), label => label.Text == "heats");
+            int RowOf(string text) => (int)Field<Grid>(menu, "gridMain").Children.Single(v => Descendants(v).OfType<Label>().Any(l => l.Text == text)).GetValue(Grid.RowProperty);
+            Assert.NotEqual(RowOf("precipitations"), RowOf("health events"));
 
             Field<MyToolBarOffline>(menu, "myT").itemOffline.Activate();
             Assert.Same(web, WaitFor<MenuWeb>());
@@ -290,6 +330,11 @@ namespace SyreLin.Tests
             string front = Global.server + "/apiv3/web_view_front?encryption_token=" + Global.Encrypt(user.token);
             Assert.Contains("Herds: 1", Text(front));
 
+            Global.server = Unreachable;
+            Answers.Enqueue("Yes");
+            Click(show, "buttonDelete");
+            WaitForAlert("127.0.0.1:9");
+            Global.server = Server.Url;
             Answers.Enqueue("Yes");
             Click(show, "buttonDelete");
             Until(() => { using (var data = new DataAccess()) return data.GetHerds(user.id).Count == 0; }, "the local herds gone");

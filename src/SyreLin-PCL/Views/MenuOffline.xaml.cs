@@ -593,6 +593,7 @@ namespace SyreLin
                     {
                         if (lastColumn == false)
                         {
+                            grilla++;
                             this.createRow(screenWidth / 2);
                         }
 

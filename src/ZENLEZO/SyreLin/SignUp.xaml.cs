@@ -283,8 +283,8 @@ namespace SyreLin
 
                 String uri = String.Format("/apiv2/authentication_user");
 
-                var response = client.PostAsync(uri, new StringContent(JsonConvert.SerializeObject(json_object).ToString(), Encoding.UTF8, "application/json")).Result;
-                String jsonResult = response.Content.ReadAsStringAsync().Result;
+                var response = await client.PostAsync(uri, new StringContent(JsonConvert.SerializeObject(json_object).ToString(), Encoding.UTF8, "application/json"));
+                String jsonResult = await response.Content.ReadAsStringAsync();
 
                 if ((HttpStatusCode)200 == response.StatusCode)
                 {
@@ -312,7 +312,7 @@ namespace SyreLin
 
                 String uri2 = String.Format("/users/do_signup");
 
-                var response2 = client.PostAsync(uri2, new StringContent(JsonConvert.SerializeObject(json_object).ToString(), Encoding.UTF8, "application/json")).Result;
+                var response2 = await client.PostAsync(uri2, new StringContent(JsonConvert.SerializeObject(json_object).ToString(), Encoding.UTF8, "application/json"));
                
                 if ((HttpStatusCode)200 == response2.StatusCode)
                 {
@@ -411,6 +411,14 @@ namespace SyreLin
 
 
                         }
+                    }
+                    else
+                    {
+                        indicator_false();
+                        progressBarSync.IsVisible = false;
+                        labelDownload.IsVisible = false;
+                        await DisplayAlert("Error", "Error en SignUp", "Ok");
+                        return;
                     }
                 }
                 else

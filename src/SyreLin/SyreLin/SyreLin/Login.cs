@@ -316,6 +316,7 @@ namespace SyreLin
             {
                 indicator_false();
                 string exp = ex.Message;
+                await DisplayAlert("Error", exp, "Ok");
             }
         }
         private async void ButtonSignUp_Clicked(object sender, EventArgs e)
