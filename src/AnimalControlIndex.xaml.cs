@@ -171,6 +171,8 @@ namespace SyreLin
                 listViewAnimalControls.ItemsSource = listControlsPagination(offset);
 
             }
+            labelEmpty.IsVisible = cantControls == 0;
+            buttonNext.IsVisible = cantControls >= 20;
                    
 
             if (listViewAnimalControls != null)

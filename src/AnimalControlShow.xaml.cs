@@ -163,6 +163,7 @@ namespace SyreLin
             catch(Exception ex)
             {
                 string errorex = ex.Message;
+                await DisplayAlert("Error", errorex, "Ok");
             }
 
 

@@ -127,6 +127,7 @@ namespace SyreLin
 			catch(Exception ex)
 			{
 				String msg = ex.Message;
+				await DisplayAlert("Error", msg, "Ok");
 			}
 		}
 

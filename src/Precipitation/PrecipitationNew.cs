@@ -152,7 +152,7 @@ namespace SyreLin
 			catch(Exception ex)
 			{
 				String msg = ex.Message;
-				await Navigation.PopAsync(true); 
+				await DisplayAlert("Error", msg, "Ok");
 			}
 		}
 	}

@@ -41,7 +41,7 @@ namespace SyreLin
 				}
 				if (listHerds.Count > 0) {
 					int i = 0;
-					int selected_herd = 0;
+					int selected_herd = -1;
 					foreach (var item in listHerds) {
 						pickerHerd.Items.Add (item.name.ToString ());
 						if (currentUser.permission_level >= 500) {
@@ -181,62 +181,70 @@ namespace SyreLin
 			float total_value;
 			if (string.IsNullOrEmpty (entryTotalValue.Text)) {
 				total_value = 0;
-			} else {
-				total_value = float.Parse (entryTotalValue.Text);
+			} else if (!float.TryParse (entryTotalValue.Text, out total_value)) {
+				await DisplayAlert ("Error", "Total Value is not a number", "Ok");
+				return;
 			}
 
 			float value1;
 			if (string.IsNullOrEmpty (entryValue1.Text)) {
 				value1 = 0;
-			} else {
-				value1 = float.Parse (entryValue1.Text);
+			} else if (!float.TryParse (entryValue1.Text, out value1)) {
+				await DisplayAlert ("Error", "Milking 1 is not a number", "Ok");
+				return;
 			}
 
 			float value2;
 			if (string.IsNullOrEmpty (entryValue2.Text)) {
 				value2 = 0;
-			} else {
-				value2 = float.Parse (entryValue2.Text);
+			} else if (!float.TryParse (entryValue2.Text, out value2)) {
+				await DisplayAlert ("Error", "Milking 2 is not a number", "Ok");
+				return;
 			}
 
 			float value3;
 			if (string.IsNullOrEmpty (entryValue3.Text)) {
 				value3 = 0;
-			} else {
-				value3 = float.Parse (entryValue3.Text);
+			} else if (!float.TryParse (entryValue3.Text, out value3)) {
+				await DisplayAlert ("Error", "Milking 3 is not a number", "Ok");
+				return;
 			}
 
 			float scc;
 			if (string.IsNullOrEmpty (entryScc.Text)) {
 				scc = 0;
-			} else {
-				scc = float.Parse (entryScc.Text);
+			} else if (!float.TryParse (entryScc.Text, out scc)) {
+				await DisplayAlert ("Error", "Scc is not a number", "Ok");
+				return;
 			}
 
 			float fat;
 			if (string.IsNullOrEmpty (entryFat.Text)) {
 				fat = 0;
-			} else {
-				fat = float.Parse (entryFat.Text);
+			} else if (!float.TryParse (entryFat.Text, out fat)) {
+				await DisplayAlert ("Error", "Fat is not a number", "Ok");
+				return;
 			}
 
 			float protein;
 			if (string.IsNullOrEmpty (entryProtein.Text)) {
 				protein = 0;
-			} else {
-				protein = float.Parse (entryProtein.Text);
+			} else if (!float.TryParse (entryProtein.Text, out protein)) {
+				await DisplayAlert ("Error", "Protein is not a number", "Ok");
+				return;
 			}
 
 			float weight;
 			if (string.IsNullOrEmpty (entryWeight.Text)) {
 				weight = 0;
-			} else {
-				weight = float.Parse (entryWeight.Text);
+			} else if (!float.TryParse (entryWeight.Text, out weight)) {
+				await DisplayAlert ("Error", "Weight is not a number", "Ok");
+				return;
 			}
 
 			int herd;
 			if (pickerHerd.SelectedIndex == -1) {
-				herd = 0;
+				herd = currentControlDetail.herd_id;
 			} else {
 				herd = IlistHerds[pickerHerd.SelectedIndex];
 			}

@@ -45,6 +45,7 @@ namespace SyreLin.Tests
             NewRecord(NewControl(WaitFor<AnimalControlIndex>(), "Evening"), "S1", "10");
             Nav.PopAsync();
             WaitFor<AnimalControlIndex>();
+            Assert.False(Field<Label>(index, "labelEmpty").IsVisible);
 
             var controls = Field<ListView>(index, "listViewAnimalControls");
             var rows = controls.RealizedCells.Select(Row).OrderBy(r => r).ToList();
@@ -68,10 +69,20 @@ namespace SyreLin.Tests
         {
             var menu = Farm();
             using (var data = new DataAccess())
-                for (int day = 0; day < 21; day++)
+                for (int day = 2; day < 21; day++)
                     data.InsertAnimalControl(new AnimalControl { name = "Day " + day, date = DateTime.Today.AddDays(-day), owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, User = CurrentUser, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
             Tap(menu, "milkings");
             var index = WaitFor<AnimalControlIndex>();
+            Assert.False(Field<Button>(index, "buttonNext").IsVisible);
+            foreach (int day in new[] { 1, 0 })
+            {
+                Click(index, "buttonNewAnimalControl");
+                var form = WaitFor<AnimalControlNew>();
+                Type(form, "entryName", "Day " + day);
+                Field<DatePicker>(form, "entryDate").Date = DateTime.Today.AddDays(-day);
+                Click(form, "buttonSave");
+                WaitFor<AnimalControlIndex>();
+            }
             var list = Field<ListView>(index, "listViewAnimalControls");
             Assert.Equal((20, true, false), (list.RealizedCells.Count, Field<Button>(index, "buttonNext").IsVisible, Field<Button>(index, "buttonBack").IsVisible));
             Click(index, "buttonNext");
@@ -87,6 +98,14 @@ namespace SyreLin.Tests
             var menu = Farm();
             Tap(menu, "milkings");
             var show = NewControl(WaitFor<AnimalControlIndex>(), "Morning");
+            Tap(show, "Create milking detail record");
+            var form = WaitFor<ControlDetailNew>();
+            Type(form, "entryAnimal", "N1");
+            Type(form, "entryValue1", "twenty");
+            Click(form, "buttonSave");
+            WaitForAlert("Milking 1 is not a number");
+            Assert.Same(form, Top);
+            Nav.PopAsync();
             NewRecord(show, "N1", "20", herd: 1);
             Tap(show, "Milking details");
             var records = Field<ListView>(WaitFor<AnimalControlAnimals>(), "listViewControlDetails");
@@ -97,6 +116,9 @@ namespace SyreLin.Tests
             var detail = WaitFor<ControlDetailShow>();
             Assert.Equal("North", Field<Label>(detail, "labelHerdValue").Text);
             Click(detail, "buttonEdit");
+            Type(detail, "entryTotalValue", "twenty-two");
+            Click(detail, "buttonSave");
+            WaitForAlert("Total Value is not a number");
             Type(detail, "entryTotalValue", "22");
             Click(detail, "buttonSave");
             Until(() => Field<Label>(detail, "labelTotalValueValue").Text == "22", "the saved total");
@@ -105,6 +127,19 @@ namespace SyreLin.Tests
                 var saved = data.GetControlDetailApp(record.idApp);
                 Assert.Equal((22f, "North"), (saved.total_value, data.getHerdApp(saved.herd_id).name));
             }
+            // A record saved with no herd keeps none when another value is edited.
+            Nav.PopAsync();
+            Nav.PopAsync();
+            NewRecord(show, "S1", "5");
+            Tap(show, "Milking details");
+            records = Field<ListView>(WaitFor<AnimalControlAnimals>(), "listViewControlDetails");
+            var loose = records.RealizedCells.Select(c => (ControlDetail)c.BindingContext).Single(c => c.basic_rp_number == "S1");
+            records.SendItemTapped(loose);
+            detail = WaitFor<ControlDetailShow>();
+            Click(detail, "buttonEdit");
+            Type(detail, "entryTotalValue", "6");
+            Click(detail, "buttonSave");
+            using (var data = new DataAccess()) Assert.Equal((6f, 0), (data.GetControlDetailApp(loose.idApp).total_value, data.GetControlDetailApp(loose.idApp).herd_id));
             // The first sync's one-time purge keeps the record the server never had, and sends it.
             Sync(menu);
             using (var data = new DataAccess()) Assert.NotEqual(0, data.GetControlDetailApp(record.idApp)?.id ?? 0);
@@ -123,6 +158,10 @@ namespace SyreLin.Tests
             Click(form, "buttonSave");
             WaitForAlert("Unit is empty");
             Field<Picker>(form, "pickerUnit").SelectedIndex = 0;
+            Type(form, "entryValue", "twelve");
+            Click(form, "buttonSave");
+            WaitForAlert("'twelve'");
+            Assert.Same(form, Top);
             Type(form, "entryValue", "12");
             Field<DatePicker>(form, "pickerDate").Date = DateTime.Today.AddDays(-20);
             Click(form, "buttonSave");
@@ -151,6 +190,14 @@ namespace SyreLin.Tests
                 var saved = data.GetPrecipitationApp(rain.idApp);
                 Assert.Equal((15.0, DateTime.Today.AddDays(-20)), (saved.value, saved.dated_at));
             }
+            Nav.PushAsync(new ContentPage()); // another page over it, then back
+            Nav.PopAsync();
+            Assert.Equal(2, Field<Picker>(show, "pickerUnit").Items.Count);
+            Click(show, "buttonEdit");
+            Type(show, "entryValue", "fifteen");
+            Click(show, "buttonSave");
+            WaitForAlert("Value is not a number");
+            Assert.Single(Alerts, a => a.Message == "Value is not a number");
         }
 
         [Fact]

@@ -109,7 +109,7 @@ namespace SyreLin
             catch(Exception ex)
             {
                 string exceptionMessage = ex.Message;
-                await Navigation.PopAsync(true);
+                await DisplayAlert("Error", exceptionMessage, "Ok");
             }
         }
         protected override void OnAppearing()

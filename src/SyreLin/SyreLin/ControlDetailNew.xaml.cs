@@ -184,72 +184,80 @@ namespace SyreLin
 			if (string.IsNullOrEmpty (entryTotalValue.Text))
 			{
 				total_value = 0.0f;
-			} else
+			} else if (!float.TryParse (entryTotalValue.Text, out total_value))
 			{
-				total_value = float.Parse (entryTotalValue.Text);
+				await DisplayAlert ("Error", "Total Value is not a number", "Ok");
+				return;
 			}
 			var value_1 = 0.0f;
 			if (string.IsNullOrEmpty (entryValue1.Text))
 			{
 				value_1 = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryValue1.Text, out value_1))
 			{
-				value_1 = float.Parse (entryValue1.Text);
+				await DisplayAlert ("Error", "Milking 1 is not a number", "Ok");
+				return;
 			}
 			var value_2 = 0.0f;
 			if (string.IsNullOrEmpty (entryValue2.Text))
 			{
 				value_2 = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryValue2.Text, out value_2))
 			{
-				value_2 = float.Parse (entryValue2.Text);
+				await DisplayAlert ("Error", "Milking 2 is not a number", "Ok");
+				return;
 			}
 			var value_3 = 0.0f;
 			if (string.IsNullOrEmpty (entryValue3.Text))
 			{
 				value_3 = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryValue3.Text, out value_3))
 			{
-				value_3 = float.Parse (entryValue3.Text);
+				await DisplayAlert ("Error", "Milking 3 is not a number", "Ok");
+				return;
 			}
 			var scc = 0.0f;
 			if (string.IsNullOrEmpty (entryScc.Text))
 			{
 				scc = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryScc.Text, out scc))
 			{
-				scc = float.Parse (entryScc.Text);
+				await DisplayAlert ("Error", "Scc is not a number", "Ok");
+				return;
 			}
 			var fat = 0.0f;
 			if (string.IsNullOrEmpty (entryFat.Text))
 			{
 				fat = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryFat.Text, out fat))
 			{
-				fat = float.Parse (entryFat.Text);
+				await DisplayAlert ("Error", "Fat is not a number", "Ok");
+				return;
 			}
 			var protein = 0.0f;
 			if (string.IsNullOrEmpty (entryProtein.Text))
 			{
 				protein = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryProtein.Text, out protein))
 			{
-				protein = float.Parse (entryProtein.Text);
+				await DisplayAlert ("Error", "Protein is not a number", "Ok");
+				return;
 			}
 			var weight = 0.0f;
 			if (string.IsNullOrEmpty (entryWeight.Text))
 			{
 				weight = 0.0f;
 			}
-			else
+			else if (!float.TryParse (entryWeight.Text, out weight))
 			{
-				weight = float.Parse (entryWeight.Text);
+				await DisplayAlert ("Error", "Weight is not a number", "Ok");
+				return;
 			}
 			var herd_id = 0;
 			if (this.pickerHerd.SelectedIndex == -1)

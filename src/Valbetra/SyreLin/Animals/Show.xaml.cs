@@ -157,9 +157,10 @@ namespace SyreLin
                 {
                     value = 0;
                 }
-                else
+                else if (!double.TryParse(entryValue.Text, out value))
                 {
-                    value = double.Parse(entryValue.Text);
+                    await DisplayAlert("Error", "Value is not a number", "Ok");
+                    return;
                 }
 
                 string unit = listUnit[pickerUnit.SelectedIndex];
@@ -265,6 +266,8 @@ namespace SyreLin
             {
                 int i = 0;
                 int selectedIndexUnit = 0;
+                pickerUnit.Items.Clear();
+                listUnit.Clear();
                 foreach (var field in Enum.GetValues(typeof(Precipitation.Measurement_unit)))
                 {
                     string field_text = dataAccess.GetTranslationText(language, "activerecord.attributes.precipitation/measurement_units." + field.ToString());
@@ -289,6 +292,8 @@ namespace SyreLin
 
                 i = 0;
                 int selectedIndex = 0;
+                pickerType.Items.Clear();
+                listType.Clear();
                 foreach (var field in Enum.GetValues(typeof(Precipitation.Precipitations_type)))
                 {
 
@@ -321,6 +326,8 @@ namespace SyreLin
             entryComments.Text = currentPrecipitation.comments;
             labelCommentsValue.Text = currentPrecipitation.comments;
 
+            buttonEdit.Clicked -= ButtonEdit_Clicked;
+            buttonSave.Clicked -= ButtonSave_Clicked;
             buttonEdit.Clicked += ButtonEdit_Clicked;
             buttonSave.Clicked += ButtonSave_Clicked;
 
