@@ -101,7 +101,7 @@ namespace SyreLin
 					}
 					// cargando los datos de fincas
 					if (!data.ExistFarmProfiles ()) {
-						string[] farmProfiles_dis = { "dairy_cattle_farm", "dairy_zebu_farm", "dairy_goat_farm", "dairy_buffalo_farm", "airy_sheep_farm", "dairy_camel_farm", "agriculture_farm" };
+						string[] farmProfiles_dis = { "dairy_cattle_farm", "dairy_zebu_farm", "dairy_goat_farm", "dairy_buffalo_farm", "dairy_sheep_farm", "dairy_camel_farm", "agriculture_farm" };
 						string[] farmProfiles_greater_dis = { "dual_purpose_cattle_farm", "dual_purpose_zebu_farm", "dual_purpose_goat_farm" };
 						string[] farmProfiles_mea = { "beef_cattle_farm", "beef_zebu_farm", "beef_goat_farm", "beef_buffalo_farm" };
 						string[] farmProfiles_breed = { "cattle_breeding_farm", "zebu_breeding_farm", "goat_breeding_farm", "llama_breeding_farm", "alpaca_breeding_farm", "camel_breeding_farm", "sheep_breeding_farm" };

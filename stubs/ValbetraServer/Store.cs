@@ -249,7 +249,7 @@ namespace ValbetraServer
                 user["language"] = account.Language;
                 user["tos"] = true;
                 user["cattle_profile"] = profile != "agriculture_farm";
-                user["dairy_profile"] = profile.StartsWith("dairy") || profile.StartsWith("airy") || profile.StartsWith("dual_purpose");
+                user["dairy_profile"] = profile.StartsWith("dairy") || profile.StartsWith("dual_purpose");
                 user["beef_profile"] = profile.StartsWith("beef") || profile.StartsWith("dual_purpose");
                 user["genetic_profile"] = profile.EndsWith("_breeding_farm");
                 user["agriculture_profile"] = profile == "agriculture_farm";

@@ -90,7 +90,7 @@ namespace SyreLin.Tests
 
             Global.server = Server.Url;
             Click(first, "button1");
-            WaitFor<SignUp>();
+            Assert.Contains("Dairy sheep farm", Field<Picker>(WaitFor<SignUp>(), "pickerFarmProfile").Items);
             using (var data = new DataAccess())
             {
                 Assert.Equal("Invalid user or password", data.GetTranslationText("en_US", "hobo.messages.login.error"));

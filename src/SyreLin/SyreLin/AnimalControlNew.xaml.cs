@@ -111,7 +111,7 @@ namespace SyreLin
 			catch (Exception ex)
 			{
 				var exception = ex.Message;
-				await Navigation.PopAsync (true);
+				await DisplayAlert ("Error", exception, "Ok");
 			}
 		}
 	}

@@ -367,7 +367,7 @@ namespace SyreLin
                 if (!data.ExistFarmProfiles())
                 {
                     string[] y = {"dairy_cattle_farm", "dairy_zebu_farm", "dairy_goat_farm", "dairy_buffalo_farm",
-                    "airy_sheep_farm", "dairy_camel_farm", "agriculture_farm",
+                    "dairy_sheep_farm", "dairy_camel_farm", "agriculture_farm",
                     "dual_purpose_cattle_farm", "dual_purpose_zebu_farm", "dual_purpose_goat_farm",
                     "beef_cattle_farm", "beef_zebu_farm", "beef_goat_farm", "beef_buffalo_farm",
                     "cattle_breeding_farm", "zebu_breeding_farm", "goat_breeding_farm", "llama_breeding_farm", "alpaca_breeding_farm", "camel_breeding_farm", "sheep_breeding_farm"};
