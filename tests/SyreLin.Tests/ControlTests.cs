@@ -61,6 +61,13 @@ namespace SyreLin.Tests
             Click(edit, "buttonSave");
             Assert.Same(show, WaitFor<AnimalControlShow>());
             Assert.Equal("Morning milking", Field<Label>(show, "labelTitle").Text);
+            // Deleting the unsynced Evening control takes its record only.
+            var all = controls.RealizedCells.Select(c => (AnimalControl)c.BindingContext).ToList();
+            using (var data = new DataAccess())
+            {
+                data.DeleteAnimalControl(all.Single(c => c.name == "Evening"));
+                Assert.Equal((50.0, 0.0), (data.GetSumLtsAnimalControl(all.Single(c => c.name.StartsWith("Morning")).idApp, 0), data.GetSumLtsAnimalControl(all.Single(c => c.name == "Evening").idApp, 0)));
+            }
         }
 
         [Fact]
@@ -108,6 +115,14 @@ namespace SyreLin.Tests
             // The first sync's one-time purge keeps the record the server never had, and sends it.
             Sync(menu);
             using (var data = new DataAccess()) Assert.NotEqual(0, data.GetControlDetailApp(record.idApp)?.id ?? 0);
+            // N2's last production is its own record of the last control, not the control's total.
+            using (var data = new DataAccess())
+            {
+                var control = data.getAnimalControlApp(record.animal_control_idApp);
+                var n2 = data.GetAnimalByRpNumber("N2", CurrentUser.idApp);
+                data.InsertControlDetail(new ControlDetail { animal_control_id = control.id, animal_control_idApp = control.idApp, animal_id = n2.id, basic_rp_number = "N2", total_value = 30, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp });
+                Assert.Equal(30.0, n2.lastProduction);
+            }
         }
 
         [Fact]

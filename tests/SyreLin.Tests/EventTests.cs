@@ -95,6 +95,13 @@ namespace SyreLin.Tests
             Until(() => Field<Label>(show, "labelCommentsValue").Text == "mounting", "the saved comment");
             using (var data = new DataAccess())
                 Assert.Equal("mounting", data.GetHeatApp(heat.idApp).comments);
+            // The last heat of each animal, not an older one of it nor one of another unsynced animal.
+            using (var data = new DataAccess())
+            {
+                foreach (var (rp, days, note) in new[] { ("N2", -3, "older"), ("N1", -3, "older"), ("N1", -1, "latest") })
+                    data.InsertHeat(new Heat { rp_number = rp, comments = note, detected_at = DateTime.Today.AddDays(days), owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, createdAtApp = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow });
+                Assert.Equal(new[] { "N1 latest", "N2 mounting" }, data.GetHeatsLastApp(CurrentUser.idApp).Select(h => h.rp_number + " " + h.comments).OrderBy(r => r));
+            }
         }
 
         [Fact]

@@ -44,6 +44,8 @@ namespace SyreLin.Tests
 
             Click(WaitFor<HerdIndex>(), "buttonNewHerd");
             WaitFor<HerdNew>();
+            // The herd's current health events (A1's, ending today) are counted.
+            using (var data = new DataAccess()) Assert.Equal(1, data.GetAnimalEventCurrentByHerdCant(data.getHerdApp(milkers.idApp).id));
         }
 
         [Fact]
@@ -250,6 +252,14 @@ namespace SyreLin.Tests
                 Tap(show, tile);
                 Until(() => page.IsInstanceOfType(Top), () => page.Name + " from " + tile + " (top is " + Top.GetType().Name + ")", 15000);
                 Back();
+            }
+            // Deleting another unsynced animal keeps B7's records; deleting B7 takes its detail.
+            using (var data = new DataAccess())
+            {
+                data.DeleteAnimal(AddAnimal(AddHerd("Calves"), "B8"));
+                Assert.Equal((1, 1, 1), (data.GetWeighingsAnimal("B7", CurrentUser.idApp).Count, data.GetHeatsAnimal("B7", CurrentUser.idApp).Count, data.GetAnimalEventsAnimal("B7", CurrentUser.idApp).Count));
+                data.DeleteAnimal(animal);
+                Assert.Null(data.GetAnimalDetail(animal.idApp));
             }
         }
 

@@ -335,7 +335,7 @@ namespace SyreLin
 
 		public int GetAnimalEventCurrentByHerdCant(int herd_id)
 		{
-			var result = connection.Query<AnimalEvent>("SELECT idApp from AnimalEvent ae INNER JOIN Animal a ON a.id = ae.animal_id INNER JOIN Herd h ON h.id = a.herd_id where ae.date <= ? and end_date >= ? and h.id = ? order by ae.event_type", DateTime.UtcNow, DateTime.UtcNow, herd_id).ToList();
+			var result = connection.Query<AnimalEvent>("SELECT ae.idApp from AnimalEvent ae INNER JOIN Animal a ON a.id = ae.animal_id INNER JOIN Herd h ON h.id = a.herd_id where ae.date <= ? and end_date >= ? and h.id = ? order by ae.event_type", DateTime.UtcNow, DateTime.Today, herd_id).ToList();
 
 			if (result == null){return 0;}
 
@@ -592,7 +592,7 @@ namespace SyreLin
 		public void DeleteAnimalControl(AnimalControl animalControl)
 		{
 			connection.Delete(animalControl);
-			connection.Query<ControlDetail>("Delete from ControlDetail where animal_control_id = ?", animalControl.id);
+			connection.Query<ControlDetail>("Delete from ControlDetail where animal_control_idApp = ? or (animal_control_id = ? and animal_control_id != 0)", animalControl.idApp, animalControl.id);
 		}
 
 		#endregion
@@ -829,9 +829,9 @@ namespace SyreLin
 			return result;
 		}
 
-		public List<Breeding> BreedingsPendigInseminationsValbetra(int ownerIdValbetra)
+		public List<Animal> BreedingsPendigInseminationsValbetra(int ownerIdValbetra)
 		{
-			var result = connection.Query<Breeding>("select a.* from Animal a, Herd h where a.herd_id = h.id and a.owner_id = ? and h.active_animals = ? and h.exist_breeding = ? order by h.name, a.rp_number", ownerIdValbetra, true, true).ToList();
+			var result = connection.Query<Animal>("select a.* from Animal a, Herd h where a.herd_id = h.id and a.owner_id = ? and h.active_animals = ? and h.exist_breeding = ? order by h.name, a.rp_number", ownerIdValbetra, true, true).ToList();
 			return result;
 		}
 		#endregion
@@ -987,7 +987,7 @@ namespace SyreLin
 
 		public Breeding existBreedingForAnimal(int animal_idValbetra, DateTime service_at, DateTime calving_at)
 		{
-			var breeding = connection.Query<Breeding>("Select * from Breeding where animal_id = ? and (service_at = ? or calving_at = ?)", animal_idValbetra, service_at, calving_at).First();
+			var breeding = connection.Query<Breeding>("Select * from Breeding where animal_id = ? and (service_at = ? or calving_at = ?)", animal_idValbetra, service_at, calving_at).FirstOrDefault();
 			return breeding;
 		}
 
@@ -1059,11 +1059,11 @@ namespace SyreLin
 		public void DeleteAnimal(Animal animal)
 		{
 			connection.Delete(animal);
-			connection.Query<AnimalDetail>("Delete from AnimalDetail where animalIdApp = ?", animal.id);
-			connection.Query<AnimalEvent>("Delete from AnimalEvent where animal_id = ?", animal.id);
-			connection.Query<ControlDetail>("Delete from ControlDetail where animal_id = ?", animal.id);
-			connection.Query<Weighing>("Delete from Weighing where animal_id = ?", animal.id);
-			connection.Query<Heat>("Delete from Heat where animal_id = ?", animal.id);
+			connection.Query<AnimalDetail>("Delete from AnimalDetail where animalIdApp = ?", animal.idApp);
+			connection.Query<AnimalEvent>("Delete from AnimalEvent where animal_id = ? and animal_id != 0", animal.id);
+			connection.Query<ControlDetail>("Delete from ControlDetail where animal_id = ? and animal_id != 0", animal.id);
+			connection.Query<Weighing>("Delete from Weighing where animal_id = ? and animal_id != 0", animal.id);
+			connection.Query<Heat>("Delete from Heat where animal_id = ? and animal_id != 0", animal.id);
 		}
 
 		public Animal GetAnimal(int idApp)
@@ -1131,7 +1131,7 @@ namespace SyreLin
 
 			if(last_animal_control != null)
 			{
-				var lastDetails = connection.Table<ControlDetail>().Where(cd => cd.owner_id == animal.owner_id && cd.animal_control_id == last_animal_control.id);
+				var lastDetails = connection.Table<ControlDetail>().Where(cd => cd.owner_id == animal.owner_id && cd.animal_control_id == last_animal_control.id && cd.animal_id == animal.id);
 				result = lastDetails.Sum(cd => cd.total_value);
 			}
 			else
@@ -1576,7 +1576,7 @@ namespace SyreLin
 
 		public List<Heat> GetHeatsLastApp(int userIdApp)
 		{	
-			var result = connection.Query<Heat>("Select idApp, id, owner_id, owner_idApp, comments, detected_method, animal_id, detected_at, updatedAtApp, createdAtApp, animal_icon, rp_number from Heat where owner_idApp = ? group by animal_id order by detected_at DESC", userIdApp);
+			var result = connection.Query<Heat>("Select idApp, id, owner_id, owner_idApp, comments, detected_method, animal_id, max(detected_at) as detected_at, updatedAtApp, createdAtApp, animal_icon, rp_number from Heat where owner_idApp = ? group by rp_number order by detected_at DESC", userIdApp);
 			return result;
 		}
 

@@ -171,7 +171,7 @@ namespace SyreLin
             catch (Exception ex)
             {
                 string error = ex.Message;
-                return null;
+                throw;
             }
         }
         //Retorna si hay alerta por falta de servicio
