@@ -203,6 +203,8 @@ namespace SyreLin
                 }
 
 
+                while (stackMain.Children.Count > 1)
+                    stackMain.Children.RemoveAt(1);
                 stackMain.Children.Add(stackIcons);
                 stackMain.Children.Add(stackIcons2);
             }

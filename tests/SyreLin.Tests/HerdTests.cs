@@ -30,6 +30,10 @@ namespace SyreLin.Tests
             var list = Field<ListView>(index, "listViewHerds");
             Assert.Equal(new[] { "Milkers 3 animals", "Heifers 0 animals" },
                 list.RealizedCells.Select(c => string.Join(" ", Descendants(c).OfType<Label>().Select(l => l.Text))));
+            var cell = new ListView { ItemTemplate = new DataTemplate(typeof(HerdCell)), ItemsSource = list.ItemsSource }.RealizedCells[0];
+            Assert.Single(Field<StackLayout>(cell, "stackAlerts").Children);
+            cell.BindingContext = list.RealizedCells[1].BindingContext; // the list recycles the cell
+            Assert.Equal((2, 4), (Field<StackLayout>(cell, "stackMain").Children.Count, Field<Grid>(cell, "gridAlerts").RowDefinitions.Count));
 
             ClickInRow(list, h => ((Herd)h).name == "Milkers", "View alerts");
             var alerts = WaitFor<HerdDetailShow>();
@@ -72,6 +76,8 @@ namespace SyreLin.Tests
             var page = WaitFor<HerdsAnimals>();
             var animals = Field<ListView>(page, "listViewAnimals");
             Assert.Equal(50, animals.RealizedCells.Count);
+            animals.RealizedCells[0].BindingContext = animals.RealizedCells[1].BindingContext; // the list recycles the cell
+            Assert.Equal(3, Field<StackLayout>(animals.RealizedCells[0], "stackMain").Children.Count);
             Click(page, "buttonNext");
             Assert.Equal(new[] { "F51" }, animals.RealizedCells.Select(c => ((Animal)c.BindingContext).rp_number));
             animals.SelectedItem = animals.RealizedCells[0].BindingContext;
@@ -93,6 +99,10 @@ namespace SyreLin.Tests
             Click(form, "buttonSave");
             WaitForAlert("Herd Icon is empty");
             Field<Picker>(form, "pickerHerdIcon").SelectedIndex = 1;
+            Type(form, "entryMoveBefore", "ten");
+            Click(form, "buttonSave");
+            WaitForAlert("'ten'");
+            Type(form, "entryMoveBefore", "");
             Type(form, "entryWeightWarningRate", "0.5");
             Click(form, "buttonSave");
 
@@ -104,6 +114,10 @@ namespace SyreLin.Tests
             Tap(WaitFor<HerdShow>(), "Edit");
             var edit = WaitFor<HerdEdit>();
             Type(edit, "entryName", "Weaned calves");
+            Type(edit, "entryWeaningAlert", "1.5");
+            Click(edit, "buttonUpdate");
+            WaitForAlert("Weaning alert is not a number");
+            Type(edit, "entryWeaningAlert", "");
             Type(edit, "entryWeightWarningRate", "0.75");
             Click(edit, "buttonUpdate");
             WaitFor<HerdShow>();
@@ -136,6 +150,7 @@ namespace SyreLin.Tests
         {
             string email = NewAccount(true), owner = NewAccount(true);
             Server.Store.Share(owner, email, "Herd", true, true, false);
+            Server.Store.Share(owner, email, "Animal", true, true, false);
             Start();
             Click(WaitFor<FirstTime>(), "button1");
             Click(WaitFor<SignUp>(), "buttonLogin");
@@ -174,8 +189,37 @@ namespace SyreLin.Tests
             Field<Picker>(form, "pickerHerdClass").SelectedIndex = 0;
             Field<Picker>(form, "pickerHerdIcon").SelectedIndex = 0;
             Click(form, "buttonSave");
-            herd = (Herd)Field<ListView>(WaitFor<HerdIndex>(), "listViewHerds").RealizedCells.Single().BindingContext;
+            var herds = Field<ListView>(WaitFor<HerdIndex>(), "listViewHerds");
+            herd = (Herd)herds.RealizedCells.Single().BindingContext;
             Assert.Equal(("Heifers", 0), (herd.name, herd.farm_id));
+
+            // The farm's user is below level 500 here: an animal new from the herd's card takes the herd's server id,
+            // an edited one keeps both of its herd's ids.
+            var stray = new Animal { rp_number = "H2", species_type = "cow", owner_id = herd.owner_id, owner_idApp = herd.owner_idApp, herd_idApp = herd.idApp, createdAtApp = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow };
+            using (var data = new DataAccess())
+            {
+                data.insertManySpecies(new List<Species.RootObject> { new Species.RootObject { species = new Species { name = "Cow", code = "cow", owner_id = herd.owner_id } } });
+                data.InsertAnimal(stray);
+            }
+            herds.SelectedItem = herd;
+            var card = WaitFor<HerdShow>();
+            Tap(card, "Enter a new animal");
+            var animalForm = WaitFor<AnimalNew>();
+            Type(animalForm, "entryRpNumber", "H1");
+            Field<Picker>(animalForm, "pickerSpecies").SelectedIndex = 0;
+            Click(animalForm, "buttonSave");
+            Tap(WaitFor<HerdShow>(), "Animals in herd");
+            var animals = Field<ListView>(WaitFor<HerdsAnimals>(), "listViewAnimals");
+            animals.SelectedItem = animals.RealizedCells.Single().BindingContext;
+            Tap(WaitFor<AnimalShow>(), "Edit");
+            Click(WaitFor<AnimalEdit>(), "buttonUpdate");
+            Assert.Equal("Heifers", Field<Label>(WaitFor<AnimalShow>(), "labelHerd").Text);
+            using (var data = new DataAccess())
+            {
+                Assert.Equal(herd.id, data.GetAnimalByRpNumber("H1", herd.owner_idApp).herd_id);
+                var edited = data.GetAnimalByRpNumber("H2", herd.owner_idApp);
+                Assert.Equal((herd.id, herd.idApp), (edited.herd_id, edited.herd_idApp));
+            }
         }
 
         [Fact]
@@ -230,6 +274,9 @@ namespace SyreLin.Tests
                 data.InsertWeight(new Weighing { rp_number = "B7", weight = 420, dated_at = DateTime.Today.AddDays(-2), owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp });
                 data.InsertHeat(new Heat { rp_number = "B7", detected_at = DateTime.Today.AddDays(-9), owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp });
                 data.InsertAnimalEvent(new AnimalEvent { rp_number = "B7", event_name = "Mastitis", date = DateTime.Today.AddDays(-1), end_date = DateTime.Today.AddDays(3), owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp });
+                var stray = new Animal { rp_number = "B8", species_type = "cow", owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, herd_id = 77, createdAtApp = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow };
+                data.InsertAnimal(stray); // its herd is not on this phone
+                data.InsertAnimalDetail(new AnimalDetail { animalIdApp = stray.idApp, rp_number = "B8", owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp });
             }
             Tap(OpenMenuOffline(web), "1 animals");
             var index = WaitFor<AnimalIndex>();
@@ -251,6 +298,10 @@ namespace SyreLin.Tests
                 Until(() => page.IsInstanceOfType(Top), () => page.Name + " from " + tile + " (top is " + Top.GetType().Name + ")", 15000);
                 Back();
             }
+            Back();
+            Type(WaitFor<AnimalIndex>(), "entrySearch", "B8");
+            Click(index, "buttonSearch");
+            Assert.Equal("cow", Field<Label>(WaitFor<AnimalShow>(), "labelSpeciesTypeValue").Text);
         }
 
         [Fact]
@@ -280,6 +331,10 @@ namespace SyreLin.Tests
             herds.SelectedIndex = herds.Items.IndexOf("Milkers");
             Type(form, "entryBreed", "Jersey");
             Field<DatePicker>(form, "pickerBirthDate").Date = new DateTime(2021, 5, 4);
+            Type(form, "entryBirthWeight", "3O");
+            Click(form, "buttonSave");
+            WaitForAlert("Birth weight is not a number");
+            Type(form, "entryBirthWeight", "");
             Click(form, "buttonSave");
 
             Type(WaitFor<AnimalIndex>(), "entrySearch", "C2");
@@ -289,10 +344,11 @@ namespace SyreLin.Tests
             Tap(show, "Edit");
             var edit = WaitFor<AnimalEdit>();
             Type(edit, "entryBreed", "Holstein");
+            Type(edit, "entryBirthWeight", "");
             Click(edit, "buttonUpdate");
             WaitFor<AnimalShow>();
-            Assert.Equal(("Holstein", new DateTime(2021, 5, 4).ToString(CurrentUser.dateFormat)),
-                (Field<Label>(show, "labelBreedValue").Text, Field<Label>(show, "labelBirthDateValue").Text));
+            Assert.Equal(("Holstein", new DateTime(2021, 5, 4).ToString(CurrentUser.dateFormat), ""),
+                (Field<Label>(show, "labelBreedValue").Text, Field<Label>(show, "labelBirthDateValue").Text, Field<Label>(show, "labelBirthWeightValue").Text));
 
             // The herds are not synced yet (server id 0): the other one is still a destination.
             Tap(show, "Move this animal to another herd");

@@ -81,6 +81,13 @@ namespace SyreLin
 				int gridRowIndex = 0;
 				int gridColumnIndex = 0;
 
+				gridAlerts.Children.Clear ();
+				gridAlerts.RowDefinitions.Clear ();
+				gridAlerts.ColumnDefinitions.Clear ();
+				stackAlerts.Children.Clear ();
+				while (stackMain.Children.Count > 1)
+					stackMain.Children.RemoveAt (1);
+
 				createRow (30);
 				createRow (30);
 				createRow (30);
@@ -414,8 +421,6 @@ namespace SyreLin
 				Grid.SetRow (stack9, gridRowIndex);
 				Grid.SetColumn (stack9, gridColumnIndex);
 				gridAlerts.Children.Add (stack9);
-
-				stackAlerts.Children.Add (gridAlerts);
 
 				gridColumnIndex++;
 				if (gridColumnIndex == 3) {

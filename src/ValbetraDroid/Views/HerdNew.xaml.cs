@@ -524,6 +524,7 @@ namespace SyreLin
 			} catch (Exception ex)
 			{
 				string mesage = ex.Message;
+				await DisplayAlert("Error", mesage, "Ok");
 			}
 		}
 	}

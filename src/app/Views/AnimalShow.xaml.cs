@@ -455,7 +455,7 @@ namespace SyreLin
                 {
 
                     stackAlerts.Children.Clear();
-                    if (currentHerd.exist_animal_control)
+                    if (currentHerd != null && currentHerd.exist_animal_control)
                     {
                         string days;
                         if (currentAnimalDetail.detail_days_in_milk == null || currentAnimalDetail.detail_days_in_milk == "")
@@ -468,7 +468,7 @@ namespace SyreLin
                         }
                         stackAlerts.Children.Add(createStackInformation(days, days_in_milk_text));
                     }
-                    if (currentHerd.weight_management)
+                    if (currentHerd != null && currentHerd.weight_management)
                     {
                         if (currentAnimalDetail.detail_last_weight == null || currentAnimalDetail.detail_last_weight == "")
                         {

@@ -223,7 +223,7 @@ namespace SyreLin
 				else {
 					pickerHerd.Items.Add(herd_fromHerdShow.name);
 					pickerHerd.SelectedIndex = 0;
-					listHerds.Add(herd_fromHerdShow.idApp);
+					listHerds.Add(currentUser.permission_level >= 500 ? herd_fromHerdShow.idApp : herd_fromHerdShow.id);
 				}
 			}
 
@@ -301,7 +301,14 @@ namespace SyreLin
 			animal.category = entryCategory.Text;
 			animal.rp_sire = entryRpSire.Text;
 			animal.comments = entryComments.Text;
-			animal.birth_weight = Convert.ToInt32(entryBirthWeight.Text);
+			int birth_weight = 0;
+			if (!string.IsNullOrEmpty(entryBirthWeight.Text) && !int.TryParse(entryBirthWeight.Text, out birth_weight))
+			{
+				await DisplayAlert("Error", "Birth weight is not a number", "Ok");
+				entryBirthWeight.Focus();
+				return;
+			}
+			animal.birth_weight = birth_weight;
 			animal.species_type = species.code;
 			animal.sire_name = entrySireName.Text;
 			animal.rp_number = entryRpNumber.Text;

@@ -397,43 +397,51 @@ namespace SyreLin
 			string classApp = listClasses [pickerHerdClass.SelectedIndex];
 
 			int move_after = 0;
-			if (entryWeightMoveAfter.Text != String.Empty) {
-				move_after = Convert.ToInt32 (entryWeightMoveAfter.Text);
+			if (entryWeightMoveAfter.Text != String.Empty && !int.TryParse (entryWeightMoveAfter.Text, out move_after)) {
+				await DisplayAlert ("Error", "Alert weight above than is not a number", "Ok");
+				return;
 			}
 
 			int weaning_alert = 0;
-			if (entryWeaningAlert.Text != String.Empty) {
-				weaning_alert = Convert.ToInt32 (entryWeaningAlert.Text);
+			if (entryWeaningAlert.Text != String.Empty && !int.TryParse (entryWeaningAlert.Text, out weaning_alert)) {
+				await DisplayAlert ("Error", "Weaning alert is not a number", "Ok");
+				return;
 			}
 
 			int productionWarning = 0;
-			if (entryProductionWarning.Text != String.Empty) {
-				productionWarning = Convert.ToInt32 (entryProductionWarning.Text);
+			if (entryProductionWarning.Text != String.Empty && !int.TryParse (entryProductionWarning.Text, out productionWarning)) {
+				await DisplayAlert ("Error", "Low production warning is not a number", "Ok");
+				return;
 			}
 
 			int moveBefore = 0;
-			if (entryMoveBefore.Text != String.Empty) {
-				moveBefore = Convert.ToInt32 (entryMoveBefore.Text);
+			if (entryMoveBefore.Text != String.Empty && !int.TryParse (entryMoveBefore.Text, out moveBefore)) {
+				await DisplayAlert ("Error", "Move animals before is not a number", "Ok");
+				return;
 			}
 
 			double weightsWarningRate = 0;
-			if (entryWeightWarningRate.Text != String.Empty) {
-				weightsWarningRate = Convert.ToDouble (entryWeightWarningRate.Text);
+			if (entryWeightWarningRate.Text != String.Empty && !double.TryParse (entryWeightWarningRate.Text, out weightsWarningRate)) {
+				await DisplayAlert ("Error", "Alert Body Weight Gain is not a number", "Ok");
+				return;
 			}
 
 			int weightWarningDays = 0;
-			if (entryWeightWarningDays.Text != String.Empty) {
-				weightWarningDays = Convert.ToInt32 (entryWeightWarningDays.Text);
+			if (entryWeightWarningDays.Text != String.Empty && !int.TryParse (entryWeightWarningDays.Text, out weightWarningDays)) {
+				await DisplayAlert ("Error", "Alert days without weighing is not a number", "Ok");
+				return;
 			}
 
 			int weightMoveAfter = 0;
-			if (entryMoveAfter.Text != String.Empty) {
-				weightMoveAfter = Convert.ToInt32 (entryMoveAfter.Text);
+			if (entryMoveAfter.Text != String.Empty && !int.TryParse (entryMoveAfter.Text, out weightMoveAfter)) {
+				await DisplayAlert ("Error", "Move animals after is not a number", "Ok");
+				return;
 			}
 
 			int weightMoveBefore = 0;
-			if (entryWeightMoveBefore.Text != String.Empty) {
-				weightMoveBefore = Convert.ToInt32 (entryWeightMoveBefore.Text);
+			if (entryWeightMoveBefore.Text != String.Empty && !int.TryParse (entryWeightMoveBefore.Text, out weightMoveBefore)) {
+				await DisplayAlert ("Error", "Alert weight lower than is not a number", "Ok");
+				return;
 			}
 			currentHerd.herd_icon = colorApp;
 			currentHerd.dairy_herd = switchDairyHerd.IsToggled;

@@ -324,8 +324,17 @@ namespace SyreLin
                 }
                 else
                 {
-                    globalHerdId = herd_idApp;
+                    globalHerdId = da.getHerdApp(herd_idApp).id;
+                    globalidAppHerd = herd_idApp;
                 }
+            }
+
+            int birth_weight = 0;
+            if (!string.IsNullOrEmpty(entryBirthWeight.Text) && !int.TryParse(entryBirthWeight.Text, out birth_weight))
+            {
+                await DisplayAlert("Error", "Birth weight is not a number", "Ok");
+                entryBirthWeight.Focus();
+                return;
             }
 
 
@@ -338,7 +347,7 @@ namespace SyreLin
 			currentAnimal.category = entryCategory.Text;
 			currentAnimal.rp_sire = entryRpSire.Text;
 			currentAnimal.comments = entryComments.Text;
-			currentAnimal.birth_weight = Convert.ToInt32(entryBirthWeight.Text);
+			currentAnimal.birth_weight = string.IsNullOrEmpty(entryBirthWeight.Text) ? (int?)null : birth_weight;
 			currentAnimal.species_type = specie.code;
 			currentAnimal.sire_name = entrySireName.Text;
 			currentAnimal.rp_number = labelRpNumberValue.Text;

@@ -225,6 +225,8 @@ namespace SyreLin
 
         void ListViewAnimals_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null)
+                return;
             Animal rp_number = (Animal)e.SelectedItem;
             searchAnimal(rp_number.rp_number);
         }

@@ -137,6 +137,7 @@ namespace SyreLin
             catch (Exception e)
             {
                 String message = e.Message;
+                await DisplayAlert("Error", message, "Ok");
             }
         }
 
@@ -161,6 +162,7 @@ namespace SyreLin
             catch (Exception e)
             {
                 String message = e.Message;
+                await DisplayAlert("Error", message, "Ok");
             }
         }
 
