@@ -16,6 +16,7 @@ namespace SyreLin
         string apilist;
         string recorddate;
         string recordtype;
+        DateTime lastdate;
         ServerClient client = new ServerClient();
         User globalUser = Global.globalCurrentUser;
 
@@ -29,6 +30,7 @@ namespace SyreLin
                 {
                     return true;
                 }
+                lastdate = lastApilog.DateAt;
                 return false;
            
         }
@@ -44,7 +46,7 @@ namespace SyreLin
 
             this.apilist = "afterdatetime";
             this.recordtype = "newandupdate";
-            this.recorddate = DateTime.UtcNow.ToString("yyyyMMddHHmm");
+            this.recorddate = lastdate.ToString("yyyyMMddHHmmss");
 
         }
 
@@ -90,7 +92,7 @@ namespace SyreLin
         {
             try
             {
-               
+                client.BaseAddress = new Uri(Global.server);
                 string url = string.Format("/apiv3/countries?method=export");
 
                 HttpResponseMessage resp = await client.GetAsync(url);
@@ -245,6 +247,7 @@ namespace SyreLin
         {
             try
             {
+                client.BaseAddress = new Uri(Global.server);
                 string et = Global.Encrypt(currentUser.token);
 
                 SetParams(FirstTime("import", "UserGrant", true, currentUser.id));

@@ -1225,7 +1225,7 @@ namespace SyreLin
                     }
 
                     // Obtengo el ultimo Log de la API para obtener la fecha de la ultrima sincronización realizada
-                    var lastApilog = data.LastApiLog("sync", "UserGrant", true, currentUser.idApp, string.Empty);
+                    var lastApilog = data.LastApiLog("sync", "UserGrant", true, currentUserSynchronization.idApp, string.Empty);
 
                     DateTime dateLastApilog;
 
@@ -1282,7 +1282,7 @@ namespace SyreLin
                             // 
                             //                                         La idea de este log es poder obtener siempre la fecha de la ultima sincronización y asi comparar en el servidor si hay algo nuevo que bajar
 
-                            var lastAPILogdeteailControlDetail = data.LastApiLog("sync", "UserGrantShow", true, currentUser.idApp, String.Format("{0}", item_provider.user_grant.idApp));
+                            var lastAPILogdeteailControlDetail = data.LastApiLog("sync", "UserGrantShow", true, currentUserSynchronization.idApp, String.Format("{0}", item_provider.user_grant.idApp));
 
                             if (lastAPILogdeteailControlDetail == null)
                             {
@@ -1417,19 +1417,6 @@ namespace SyreLin
                         animals = data.GetAnimalsUpdatedByHerd(currentUser.idApp, dateLastApilog, currentHerd); // Obtengo los animales que el usuario sincronizo luego de la ultima vez que se sinronizo
                     }
 
-                    var lastApilogByHerd = data.LastApiLog("sync", "AnimalByHerd", true, currentUserSynchronization.idApp, currentHerd.idApp.ToString());
-
-                    if (lastApilogByHerd == null)
-                    {
-                        SaveApiLog("sync", "AnimalByHerd", true, string.Empty, 0, currentUserSynchronization.idApp, currentHerd.idApp.ToString());
-                    }
-                    else
-                    {
-                        lastApilogByHerd.DateAt = DateTime.UtcNow;
-                        UpdateApilog(lastApilogByHerd);
-                    }
-
-
                     foreach (var item in animals)
                     {
                         item.herd_id = currentHerd.id;
@@ -1440,6 +1427,17 @@ namespace SyreLin
 
                     if (allAnimalsResult.Count > 0) // si existe algo, entonces guardo la información localmente de toda la que esta recibiendo del servidor.
                     {
+                        var lastApilogByHerd = data.LastApiLog("sync", "AnimalByHerd", true, currentUserSynchronization.idApp, currentHerd.idApp.ToString());
+
+                        if (lastApilogByHerd == null)
+                        {
+                            SaveApiLog("sync", "AnimalByHerd", true, string.Empty, 0, currentUserSynchronization.idApp, currentHerd.idApp.ToString());
+                        }
+                        else
+                        {
+                            lastApilogByHerd.DateAt = DateTime.UtcNow;
+                            UpdateApilog(lastApilogByHerd);
+                        }
 
                         //guardo los elementos que pueden existir en el rodeo en una lista para luego utilizarlos y actualizarlos
                         var listAnimalsCurrentHerd = data.HerdShow_GetAnimals(currentHerd.idApp);
@@ -2522,8 +2520,8 @@ namespace SyreLin
                                         item_breeding.breeding.updatedAtApp = item_breeding.breeding.updated_at;
                                         item_breeding.breeding.owner_idApp = currentUserSynchronization.idApp;
                                         item_breeding.breeding.User = currentUserSynchronization;
-                                        item_breeding.breeding.genetic_resource_idApp = data.GetGeneticValbetra(item_breeding.breeding.genetic_resource_id).idApp;
-                                        item_breeding.breeding.animal_idApp = data.GetAnimalValbetra(item_breeding.breeding.animal_id).idApp;
+                                        item_breeding.breeding.genetic_resource_idApp = data.GetGeneticValbetra(item_breeding.breeding.genetic_resource_id)?.idApp ?? 0;
+                                        item_breeding.breeding.animal_idApp = data.GetAnimalValbetra(item_breeding.breeding.animal_id)?.idApp ?? 0;
                                         var BreedingValidates = new BreedingValidates(new Breeding(), item_breeding.breeding);
                                     }
                                     else//Es necesario actualizar la información que ya fue guardada localmente anteriormente

@@ -87,10 +87,21 @@ namespace SyreLin.Tests
             }
         }
 
-        // The recipient's device: MenuWeb's multi-user item lists the owner by e-mail; a tap opens his farm's menu.
-        MenuUserGrant OpenSharedFarm(string recipient, string owner)
+        // A new login on this device, the remembered user forgotten as logging out does.
+        MenuWeb LoginAgain(string email)
         {
-            var web = OtherDevice(recipient);
+            using (var data = new DataAccess()) data.ClearRemember();
+            Start();
+            var login = WaitFor<Login>();
+            Type(login, "entryUserName", email);
+            Type(login, "entryUserPass", Password);
+            Click(login, "buttonLogin");
+            return WaitFor<MenuWeb>(60000);
+        }
+
+        // The recipient's device: MenuWeb's multi-user item lists the owner by e-mail; a tap opens his farm's menu.
+        MenuUserGrant OpenSharedFarm(MenuWeb web, string owner)
+        {
             Field<MyToolBarOnline>(web, "myT").itemMultiuser.Activate();
             var list = Field<ListView>(WaitFor<UserGrantIndex>(), "ListUserGrant");
             Assert.Equal(owner, ((TextCell)list.RealizedCells.Single()).Text);
@@ -112,11 +123,16 @@ namespace SyreLin.Tests
         {
             string owner = OwnerWithAHerd();
             string recipient = NewAccount(paid: false);
-            foreach (var feature in new[] { "Herd", "Animal", "Heat", "Precipitation" })
+            OtherDevice(recipient); // his device knew him before the owner shared: the next login brings the new grants
+            Thread.Sleep(3000); // the import log is stamped 2 s ahead, and the server compares whole seconds
+            foreach (var feature in new[] { "Herd", "Animal", "Heat", "Precipitation", "AnimalEvent" })
             {
                 Server.Store.Share(owner, recipient, feature, true, feature == "Heat" || feature == "Precipitation", false);
             }
-            var menu = OpenSharedFarm(recipient, owner);
+            var menu = OpenSharedFarm(LoginAgain(recipient), owner);
+            var tiles = Field<Grid>(menu, "gridMain").Children;
+            int RowOf(string text) => (int)tiles.Single(t => Descendants(t).OfType<Label>().Any(l => l.Text == text)).GetValue(Grid.RowProperty);
+            Assert.Equal(RowOf("heats"), RowOf("health events")); // side by side
 
             SyncSharedFarm(menu);
 
@@ -156,7 +172,7 @@ namespace SyreLin.Tests
             {
                 Server.Store.Share(owner, recipient, feature, true, true, false);
             }
-            var menu = OpenSharedFarm(recipient, owner);
+            var menu = OpenSharedFarm(OtherDevice(recipient), owner);
             SyncSharedFarm(menu);
             var farm = menu.temporalUser();
             Animal animal;
@@ -169,6 +185,10 @@ namespace SyreLin.Tests
                 data.InsertWeight(new Weighing { rp_number = "RP1", weight = 455, animal_id = animal.id, owner_id = farm.id, owner_idApp = farm.idApp, User = farm, dated_at = DateTime.UtcNow, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
             }
 
+            string server = Global.server;
+            Global.server = "http://127.0.0.1:9"; // the network is lost during one synchronization
+            SyncSharedFarm(menu);
+            Global.server = server;
             SyncSharedFarm(menu);
             SyncSharedFarm(menu);
 
@@ -211,6 +231,9 @@ namespace SyreLin.Tests
             {
                 Assert.All(data.GetMessages(farm.id), note => Assert.NotEqual(0, note.id));
             }
+            Nav.Navigation.PopAsync(); // back to the list, the same farm tapped again
+            farms.SendItemTapped(farms.RealizedCells.Single().BindingContext);
+            Until(() => Top is NoteChat && Top != chat, "the chat opened again");
         }
     }
 }

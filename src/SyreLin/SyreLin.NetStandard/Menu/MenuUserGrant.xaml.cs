@@ -442,7 +442,9 @@ namespace SyreLin
                     if (task_weighing.read_permission == true)
                     {
 						//crear fila
-						createRow (screenWidth/2);
+						if (append_animal == false) {
+							createRow (screenWidth/2);
+						}
 
                         //llama el texto de la tabla
                         string textWeighing = datos.GetTranslationText(currentUser.language, "weighings.menu_item").ToString().ToLower();
@@ -539,9 +541,9 @@ namespace SyreLin
                     if (task_animal_event.read_permission == true)
                     {
 						//corre las filas
-						rows++;
 						//crear fila
 						if (append_animal == false) {
+							rows++;
 							createRow (screenWidth/2);
 						}
 
@@ -925,10 +927,11 @@ namespace SyreLin
 				//buttons false
 				buttonsTrue();
             }
-            catch
+            catch (Exception ex)
             {
                 //buttons true
                 buttonsTrue();
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 

@@ -138,7 +138,10 @@ namespace SyreLin
 			catch (Exception ex)
 			{
 				string mensaje = ex.Message;
-
+				awaitActivityIndicator.IsVisible = false;
+				awaitActivityIndicator.IsRunning = false;
+				entryMessage.IsEnabled = true;
+				await DisplayAlert("Error", mensaje, "Ok");
 			}
 
 

@@ -35,6 +35,10 @@ namespace SyreLin
 
 		private async void ListViewNotes_ItemSelected(object sender, SelectedItemChangedEventArgs e)
 		{
+			if (e.SelectedItem == null)
+			{
+				return;
+			}
 			Note noteFarm = (Note)e.SelectedItem;
 
 			List<Note> allMessages;
@@ -50,8 +54,7 @@ namespace SyreLin
 
 		protected override void OnAppearing()
 		{
-
-
+			listViewNotes.ClearValue(ListView.SelectedItemProperty);
 		}
 	}
 }

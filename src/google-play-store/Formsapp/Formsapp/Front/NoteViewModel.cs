@@ -15,7 +15,7 @@ namespace SyreLin
         public NoteViewModel(User user)
 		{
 			currentUser = user;
-			data.GetNotesGroupByFarm(currentUser.idApp);
+			Notas = new ObservableCollection<Note>(data.GetNotesGroupByFarm(currentUser.idApp));
 			SaveCommand = new Command(async () => await Save(), () => !isBusy);
 			EditCommand = new Command(async () => await Edit(), () => !isBusy);
 			DeleteCommand = new Command(async () => await Delete(), () => !isBusy);
