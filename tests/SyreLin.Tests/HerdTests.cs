@@ -115,6 +115,13 @@ namespace SyreLin.Tests
             herds.SelectedItem = herd;
             Tap(WaitFor<HerdShow>(), "Edit");
             var edit = WaitFor<HerdEdit>();
+            // A lost connection opens CheckConnection on top; back on the form, each class is listed once.
+            Plugin.Connectivity.CrossConnectivity.Current.Report(false);
+            var check = WaitFor<CheckConnection>();
+            Plugin.Connectivity.CrossConnectivity.Current.Report(true);
+            Click(check, "buttonCheck");
+            Assert.Same(edit, WaitFor<HerdEdit>());
+            Assert.Equal(Enum.GetNames(typeof(Herd.Herd_class)).Length, Field<Picker>(edit, "pickerHerdClass").Items.Count);
             Type(edit, "entryName", "Weaned calves");
             Type(edit, "entryWeaningAlert", "1.5");
             Click(edit, "buttonUpdate");

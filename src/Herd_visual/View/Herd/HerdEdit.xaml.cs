@@ -474,6 +474,8 @@ namespace SyreLin
         protected override void OnAppearing () {
 			int _counter = 0;
 			int _selectedIndex = 0;
+			pickerHerdClass.Items.Clear ();
+			listClasses.Clear ();
 			foreach (var _type in Enum.GetValues (typeof(Herd.Herd_class))) {
                 using (DataAccess DA = new DataAccess()) {
                     string stringValue = DA.GetTranslationText(language, "activerecord.attributes.herd/herd_classs." + _type.ToString());
@@ -493,6 +495,8 @@ namespace SyreLin
 
 			int _counterColor = 0;
 			int _selectedIndexColor = 0;
+			pickerHerdIcon.Items.Clear ();
+			listColors.Clear ();
 			foreach (var _colors in Enum.GetValues (typeof(Herd.Herd_icon))) {
                 using (DataAccess DA = new DataAccess()) {
                     string stringValue = DA.GetTranslationText(language, "activerecord.attributes.herd/herd_icons." + _colors.ToString());
