@@ -24,21 +24,6 @@ namespace SyreLin.Tests
             return WaitFor<SignUp>();
         }
 
-        // A new start at Login, the remembered user forgotten as logging out does.
-        Login StartAtLogin()
-        {
-            using (var data = new DataAccess()) data.ClearRemember();
-            Start();
-            return WaitFor<Login>();
-        }
-
-        static void Enter(Login login, string email)
-        {
-            Type(login, "entryUserName", email);
-            Type(login, "entryUserPass", Password);
-            Click(login, "buttonLogin");
-        }
-
         static HttpResponseMessage Get(string url)
         {
             using (var http = new HttpClient()) return http.GetAsync(url).Result;

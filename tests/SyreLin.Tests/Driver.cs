@@ -113,11 +113,23 @@ namespace SyreLin.Tests
             Start();
             Click(WaitFor<FirstTime>(), "button1");
             Click(WaitFor<SignUp>(), "buttonLogin");
-            var login = WaitFor<Login>();
+            Enter(WaitFor<Login>(), email);
+            return WaitFor<MenuWeb>(60000);
+        }
+
+        // A new start at Login, the remembered user forgotten as logging out does.
+        protected Login StartAtLogin()
+        {
+            using (var data = new DataAccess()) data.ClearRemember();
+            Start();
+            return WaitFor<Login>();
+        }
+
+        protected static void Enter(Login login, string email)
+        {
             Type(login, "entryUserName", email);
             Type(login, "entryUserPass", Password);
             Click(login, "buttonLogin");
-            return WaitFor<MenuWeb>(60000);
         }
 
         protected User CurrentUser => Global.globalCurrentUser;

@@ -87,18 +87,6 @@ namespace SyreLin.Tests
             }
         }
 
-        // A new login on this device, the remembered user forgotten as logging out does.
-        MenuWeb LoginAgain(string email)
-        {
-            using (var data = new DataAccess()) data.ClearRemember();
-            Start();
-            var login = WaitFor<Login>();
-            Type(login, "entryUserName", email);
-            Type(login, "entryUserPass", Password);
-            Click(login, "buttonLogin");
-            return WaitFor<MenuWeb>(60000);
-        }
-
         // The recipient's device: MenuWeb's multi-user item lists the owner by e-mail; a tap opens his farm's menu.
         MenuUserGrant OpenSharedFarm(MenuWeb web, string owner)
         {
@@ -129,7 +117,8 @@ namespace SyreLin.Tests
             {
                 Server.Store.Share(owner, recipient, feature, true, feature == "Heat" || feature == "Precipitation", false);
             }
-            var menu = OpenSharedFarm(LoginAgain(recipient), owner);
+            Enter(StartAtLogin(), recipient); // a new login on his device
+            var menu = OpenSharedFarm(WaitFor<MenuWeb>(60000), owner);
             var tiles = Field<Grid>(menu, "gridMain").Children;
             int RowOf(string text) => (int)tiles.Single(t => Descendants(t).OfType<Label>().Any(l => l.Text == text)).GetValue(Grid.RowProperty);
             Assert.Equal(RowOf("heats"), RowOf("health events")); // side by side
