@@ -53,6 +53,7 @@ namespace ValbetraServer
                     return Status(409, "email already exists");
                 }
                 Account account = store.SignUp(email, password, Store.Int(user["country_id"]), (string)user["farm_profile"]);
+                account.Language = (string)user["language"] ?? account.Language;
                 return Json(new JObject { { "user", new JObject { { "id", account.Id }, { "email_address", account.Email } } } });
             });
 

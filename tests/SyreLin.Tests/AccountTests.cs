@@ -94,6 +94,8 @@ namespace SyreLin.Tests
             Type(signUp, "entryPassword", Password);
             Field<Picker>(signUp, "pickerCountry").SelectedIndex = 0;
             Field<Picker>(signUp, "pickerFarmProfile").SelectedIndex = 0;
+            var languages = Field<Picker>(signUp, "pickerLanguage");
+            languages.SelectedIndex = languages.Items.IndexOf("Español");
             Click(signUp, "buttonSave");
 
             Click(WaitFor<Activation>(), "buttonNext");
@@ -103,6 +105,7 @@ namespace SyreLin.Tests
             using (var data = new DataAccess())
             {
                 var user = data.FindUserByName(email);
+                Assert.Equal("es_AR", user.language);
                 Assert.Single(data.GetFarmsUpdatedValbetra(user.id, DateTime.MinValue));
                 Assert.NotEmpty(data.GetAllSpecies(user.id));
             }

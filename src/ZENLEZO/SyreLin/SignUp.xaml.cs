@@ -146,10 +146,10 @@ namespace SyreLin
                 int select_index = 0;//number of position
                 foreach (var row in data.GetLanguages())
                 {
-                    listLanguages.Add(row.code);
                     var lang_name = data.GetTranslationText(language, "activerecord.attributes.user/languages." + row.code);
                     if (lang_name != "")
                     {
+                        listLanguages.Add(row.code);
                         pickerLanguage.Items.Add(lang_name);
                         if (row.code == language)
                         {
@@ -254,6 +254,7 @@ namespace SyreLin
                     {"email_address", entryEmail.Text},
                     {"password", entryPassword.Text},
                     {"country_id", listCountries[pickerCountry.SelectedIndex] },
+                    {"language", listLanguages[pickerLanguage.SelectedIndex] },
                     {"farm_profile", listFarmProfiles[pickerFarmProfile.SelectedIndex] }
                 }
               }
