@@ -1,5 +1,5 @@
 // The start on this machine: what the Android platform project did for SyreLin. These classes
-// implement the platform services of src/SyreLin/PlatformInterface/Interfaces.cs.
+// implement the platform services of src/Interfaces.cs.
 using System;
 using System.IO;
 using System.Threading;
