@@ -13,7 +13,7 @@ namespace SyreLin.Host
     {
         public static string DataFolder;
 
-        public string DirecotryDB
+        public string DirectoryDB
         {
             get
             {
@@ -59,7 +59,7 @@ namespace SyreLin.Host
 
         public void serviceSync(User user)
         {
-            App.statusSynchonization = true;
+            App.statusSynchronization = true;
             Running = Task.Run(async () =>
             {
                 try
@@ -83,7 +83,7 @@ namespace SyreLin.Host
                 }
                 finally
                 {
-                    App.statusSynchonization = false;
+                    App.statusSynchronization = false;
                 }
             });
         }

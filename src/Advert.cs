@@ -1,12 +1,12 @@
 namespace SyreLin
 {
-    public class Xyz
+    public class Advert
     {
         public string filename { get; set; }
 
         public class RootObject
         {
-            public Xyz xyz { get; set; }
+            public Advert xyz { get; set; }
         }
     }
 }

@@ -7,13 +7,13 @@ namespace SyreLin
 {
     public class App : Application
     {
-        public static bool statusSynchonization = false;
+        public static bool statusSynchronization = false;
         public static bool runSynchronization = false;
         private string DeviceLanguage;
         private string currentDeviceId;
         public App(string deviceLanguage, string deviceId)
         {
-            statusSynchonization = false;
+            statusSynchronization = false;
             runSynchronization = false;
 
             //// Configurar push notification de OneSignal
@@ -42,7 +42,7 @@ namespace SyreLin
             Application.Current.Resources.Add("UlycesColor", Color.FromRgb(121,248,81));
 
             //NavigationPage Style:
-            Style Navigtation_Style = new Style(typeof(NavigationPage));
+            Style navigationStyle = new Style(typeof(NavigationPage));
             Setter setter_1 = new Setter {
                                             Property = NavigationPage.BarTextColorProperty,
                                             Value = Color.FromHex("#000000")
@@ -52,9 +52,9 @@ namespace SyreLin
                                             Value = Color.FromHex("#F2F2F2")
                                          };
 
-            Navigtation_Style.Setters.Add(setter_1);
-            Navigtation_Style.Setters.Add(setter_2);
-            Application.Current.Resources.Add(Navigtation_Style);
+            navigationStyle.Setters.Add(setter_1);
+            navigationStyle.Setters.Add(setter_2);
+            Application.Current.Resources.Add(navigationStyle);
 
 
             //By default, it does not have a previous login, so it should start with the fallback to login
@@ -73,7 +73,6 @@ namespace SyreLin
                     }
                     else 
                     {
-                        ToolbarItem syncButton = new ToolbarItem();
                         MainPage = new NavigationPage(new MenuWeb(user));
                     }
                 }

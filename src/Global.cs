@@ -180,33 +180,33 @@ namespace SyreLin
                     var difTime = DateTime.UtcNow - dateSaved;
                     int hours = (int)difTime.TotalHours;
 
-                    string textSpanish, textMinute;
+                    string text, textMinute;
                     if (hours>24)
                     {
-                        textSpanish = data.GetTranslationText(currentUser.language, "app.day");
-                        if(textSpanish == string.Empty)
+                        text = data.GetTranslationText(currentUser.language, "app.day");
+                        if(text == string.Empty)
                         {
-                            textSpanish = "day";
+                            text = "day";
                         }
-                        result = " +1 " + textSpanish + "  ";
+                        result = " +1 " + text + "  ";
                     }
                     if (hours > 1 && hours <= 24)
                     {
-                        textSpanish = data.GetTranslationText(currentUser.language, "app.hours");
-                        if(textSpanish == string.Empty)
+                        text = data.GetTranslationText(currentUser.language, "app.hours");
+                        if(text == string.Empty)
                         {
-                            textSpanish = "hours";
+                            text = "hours";
                         }
-                        result = hours + " " + textSpanish + "   ";
+                        result = hours + " " + text + "   ";
                     }
                     if (hours == 1)
                     {
-                        textSpanish = data.GetTranslationText(currentUser.language, "app.hour");
-                        if (textSpanish == string.Empty)
+                        text = data.GetTranslationText(currentUser.language, "app.hour");
+                        if (text == string.Empty)
                         {
-                            textSpanish = "hour";
+                            text = "hour";
                         }
-                        result = hours + " " + textSpanish + "  ";
+                        result = hours + " " + text + "  ";
                     }
                     if (hours < 1)
                     {

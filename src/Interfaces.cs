@@ -8,7 +8,7 @@ namespace SyreLin {
         void closeApplication ();
     }
     public interface IConfig {
-        string DirecotryDB{ get; }
+        string DirectoryDB{ get; }
         ISQLitePlatform Platform{ get; }
     }
     public interface IServices {

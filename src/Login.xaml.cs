@@ -123,13 +123,13 @@ namespace SyreLin
                 {
                     using (var data = new DataAccess())
                     {
-                        var textKeyAndroid = data.GetTranslationText(language, "hobo.messages.login.error");
-                        if (string.IsNullOrEmpty(textKeyAndroid))
+                        var textError = data.GetTranslationText(language, "hobo.messages.login.error");
+                        if (string.IsNullOrEmpty(textError))
                         {
-                            textKeyAndroid = "Invalid user or password";
+                            textError = "Invalid user or password";
                         }
                         indicator_false();
-                        await DisplayAlert("Error", textKeyAndroid, "Ok");
+                        await DisplayAlert("Error", textError, "Ok");
                         return;
                     }
                 }
@@ -254,9 +254,7 @@ namespace SyreLin
                             }
                             else
                             {
-                                Translation nuevoTranslation = new Translation();
-                                nuevoTranslation = translations.translation;
-                                data.InsertTranslation(nuevoTranslation);
+                                data.InsertTranslation(translations.translation);
                             }
                         }
                     }
@@ -341,9 +339,9 @@ namespace SyreLin
 
                         if (System.Net.HttpStatusCode.OK.ToString() == _Response.StatusCode.ToString())
                         {
-                            var inputStr = JsonConvert.DeserializeObject<System.Collections.Generic.List<Country.RootObject>>(result);
+                            var countries = JsonConvert.DeserializeObject<System.Collections.Generic.List<Country.RootObject>>(result);
 
-                            foreach (var country in inputStr)
+                            foreach (var country in countries)
                             {
                                 data.InsertCountry(country.country);
                             }
@@ -366,26 +364,26 @@ namespace SyreLin
 
                 if (!data.ExistFarmProfiles())
                 {
-                    string[] y = {"dairy_cattle_farm", "dairy_zebu_farm", "dairy_goat_farm", "dairy_buffalo_farm",
+                    string[] farmProfiles = {"dairy_cattle_farm", "dairy_zebu_farm", "dairy_goat_farm", "dairy_buffalo_farm",
                     "dairy_sheep_farm", "dairy_camel_farm", "agriculture_farm",
                     "dual_purpose_cattle_farm", "dual_purpose_zebu_farm", "dual_purpose_goat_farm",
                     "beef_cattle_farm", "beef_zebu_farm", "beef_goat_farm", "beef_buffalo_farm",
                     "cattle_breeding_farm", "zebu_breeding_farm", "goat_breeding_farm", "llama_breeding_farm", "alpaca_breeding_farm", "camel_breeding_farm", "sheep_breeding_farm"};
 
-                    foreach (string profile in y)
+                    foreach (string profile in farmProfiles)
                     {
-                        FarmProfile farmProdile = new FarmProfile();
-                        farmProdile.farm_profile = profile;
-                        data.InsertFarmProfile(farmProdile);
+                        FarmProfile farmProfile = new FarmProfile();
+                        farmProfile.farm_profile = profile;
+                        data.InsertFarmProfile(farmProfile);
                     }
                 }
 
                 if (!data.ExistLanguage())
                 {
-                    string[] y = {"es_AR", "en_US", "fr_FR", "hu_HU", "pt_BR", "sw_SW", "tr_TR", "ar_AA", "as_IN", "bn_BN", "gu_IN", "hi_HI", 
+                    string[] languages = {"es_AR", "en_US", "fr_FR", "hu_HU", "pt_BR", "sw_SW", "tr_TR", "ar_AA", "as_IN", "bn_BN", "gu_IN", "hi_HI", 
                         "kn_IN", "ml_IN", "mr_IN", "or_IN", "pa_IN", "ta_IN", "te_IN", "ur_UR"};
 
-                    foreach (string languageCode in y)
+                    foreach (string languageCode in languages)
                     {
                         Language language = new Language();
                         language.code = languageCode;
@@ -422,11 +420,11 @@ namespace SyreLin
         }
         public bool TickFunction()
         {
-            if (App.statusSynchonization == false)
+            if (App.statusSynchronization == false)
             {
                 App.runSynchronization = false;
             }
-            return App.statusSynchonization;
+            return App.statusSynchronization;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SyreLin
         //Variable para manejar el alto generico de las cajas.
         int heightBox;
 
-        MyToolBarOffline myT;
+        MyToolBarOffline myToolBar;
 
         int cantAnimals;
        
@@ -50,7 +50,7 @@ namespace SyreLin
                 //Guardo la variable global del currentUser
                 Global.setCurrentUser(currentUser);
 
-                myT = new MyToolBarOffline(currentUser,this, Navigation);
+                myToolBar = new MyToolBarOffline(currentUser,this, Navigation);
                
                 using (var data = new DataAccess())
                 {
@@ -946,9 +946,9 @@ namespace SyreLin
 
         protected override void OnAppearing()
         {
-            if (App.statusSynchonization == true)
+            if (App.statusSynchronization == true)
             {
-                Func<bool> tickFunction = myT.TickFunction;
+                Func<bool> tickFunction = myToolBar.TickFunction;
                 Device.StartTimer(TimeSpan.FromSeconds(1), tickFunction);
             }
 

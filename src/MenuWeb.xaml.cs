@@ -9,7 +9,7 @@ namespace SyreLin
 
 		User currentUser = null;
 		public bool connection = true;
-		MyToolBarOnline myT;
+		MyToolBarOnline myToolBar;
 		public bool returnFromCheckConnection = false;
 
 		public MenuWeb(User user)
@@ -23,7 +23,7 @@ namespace SyreLin
 
 			NavigationPage.SetHasBackButton(this, false);
 
-			myT = new MyToolBarOnline(currentUser, this, Navigation);
+			myToolBar = new MyToolBarOnline(currentUser, this, Navigation);
 
 			if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
 			{
@@ -69,9 +69,9 @@ namespace SyreLin
 		{
 
 
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
 			{
-				Device.StartTimer(TimeSpan.FromSeconds(1), () => { return myT.TickFunction(); });
+				Device.StartTimer(TimeSpan.FromSeconds(1), () => { return myToolBar.TickFunction(); });
 
 			}
 

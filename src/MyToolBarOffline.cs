@@ -35,7 +35,7 @@ namespace SyreLin
 			Func<bool> callback = TickFunctionLabelSync;
 			Device.StartTimer(TimeSpan.FromSeconds(60), callback);
 
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
 			{
 				Func<bool> callbackSync = TickFunction;
 				Device.StartTimer(TimeSpan.FromSeconds(1), callbackSync);
@@ -64,7 +64,7 @@ namespace SyreLin
 			if (!App.runSynchronization)
 			{
 				App.runSynchronization = true;
-				App.statusSynchonization = true;
+				App.statusSynchronization = true;
 				Func<bool> callback = TickFunction;
 				Device.StartTimer(TimeSpan.FromSeconds(1), callback);
 				_services.serviceSync(currentUser);
@@ -79,7 +79,7 @@ namespace SyreLin
 
 		public bool TickFunction()
 		{
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
 			{
 				nro_imge = nro_imge + 1;
 				string dir = "sync" + nro_imge;
@@ -105,7 +105,7 @@ namespace SyreLin
 				itemSync.Icon  = "sync1.png";
 				itemSyncLabel.Text = textLabelSync();
 			}
-			return App.statusSynchonization;
+			return App.statusSynchronization;
 		}
 
 		public string textLabelSync()

@@ -35,7 +35,7 @@ namespace SyreLin
 			Func<bool> callback = TickFunctionLabelSync;
 			Device.StartTimer(TimeSpan.FromSeconds(60), callback);
 
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
 			{
 				Func<bool> callbackSync = TickFunction;
 				Device.StartTimer(TimeSpan.FromSeconds(1), callbackSync);
@@ -71,7 +71,7 @@ namespace SyreLin
 			if (!App.runSynchronization)
 			{
 				App.runSynchronization = true;
-				App.statusSynchonization = true;
+				App.statusSynchronization = true;
 				Func<bool> callback = TickFunction;
 				Device.StartTimer(TimeSpan.FromSeconds(1), callback);
 				ConnectionValbetraAsync userPermission = new ConnectionValbetraAsync();
@@ -79,7 +79,7 @@ namespace SyreLin
 				if(currentUser.permission_level<500)
 				{
 					App.runSynchronization = false;
-					App.statusSynchonization = false;
+					App.statusSynchronization = false;
 					await Navigation.PushAsync(new VersionsWeb(currentUser, "86"));
 				}
 				else
@@ -91,7 +91,7 @@ namespace SyreLin
 
 		public bool TickFunction()
 		{
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
 			{
 				nro_imge = nro_imge + 1;
 				string dir = "sync" + nro_imge;
@@ -118,7 +118,7 @@ namespace SyreLin
 				itemSyncLabel.Text = textLabelSync();
 			}
 
-			return App.statusSynchonization;
+			return App.statusSynchronization;
 		}
 
 		public bool TickFunctionLabelSync()

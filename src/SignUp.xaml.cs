@@ -389,7 +389,7 @@ namespace SyreLin
                                     if (App.runSynchronization == false)
                                     {
                                         App.runSynchronization = true;
-                                        App.statusSynchonization = true;
+                                        App.statusSynchronization = true;
 
                                         Device.StartTimer(TimeSpan.FromSeconds(1), TickFunction);
 
@@ -503,11 +503,11 @@ namespace SyreLin
 
         public bool TickFunction()
         {
-            if (App.statusSynchonization == false)
+            if (App.statusSynchronization == false)
             {
                 App.runSynchronization = false;
             }
-            return App.statusSynchonization;
+            return App.statusSynchronization;
         }
 
     }

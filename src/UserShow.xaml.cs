@@ -297,12 +297,12 @@ namespace SyreLin
 				}
 
 				var client = new HttpClient ();
-				var uMLocal = Global.globalCurrentUser;
+				var globalUser = Global.globalCurrentUser;
 
 				client.BaseAddress = new Uri (Global.server);
 
-				string token2 = Global.Encrypt (uMLocal.token);
-				string url = String.Format ("/apiv3/reset_to_empty?encryption_token=" + token2);
+				string token = Global.Encrypt (globalUser.token);
+				string url = String.Format ("/apiv3/reset_to_empty?encryption_token=" + token);
 				HttpResponseMessage response;
 				try {
 					response = await client.GetAsync (url);

@@ -13,8 +13,6 @@ namespace SyreLin
 
 			currentUser = user;
 
-			string encrypted = Global.Encrypt(currentUser.token);
-
 			string url_web_view_front = Global.server + "/link/"+ad_id+"?screen=front_app";
 
 			webViewVersions.Source = url_web_view_front;

@@ -46,16 +46,16 @@ namespace SyreLin.Classes {
             return emptyStack;
         }
         public StackLayout stackLayoutBig(string textTitle,string textDescription,string stackColor){
-            Label labelX = new Label();
-            labelX.TextColor = Color.White;
-            labelX.FontSize = setFontSize(textTitle);
-            labelX.Text = textTitle;
-            StackLayout stackImage = new StackLayout {
+            Label labelTitle = new Label();
+            labelTitle.TextColor = Color.White;
+            labelTitle.FontSize = setFontSize(textTitle);
+            labelTitle.Text = textTitle;
+            StackLayout stackTitle = new StackLayout {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Padding = new Thickness(10, 10, 10, 0),
                 HeightRequest = 20,
-                Children = { labelX }
+                Children = { labelTitle }
             };
             Label innerStackText = new Label();
             innerStackText.FontSize = 13;
@@ -71,7 +71,7 @@ namespace SyreLin.Classes {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Vertical,
-                Children = {  stackImage, innerStack  }
+                Children = {  stackTitle, innerStack  }
             };
             return new StackLayout {
                 BackgroundColor = Color.FromHex(stackColor),

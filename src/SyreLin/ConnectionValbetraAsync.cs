@@ -124,7 +124,7 @@ namespace SyreLin
 
         }
 
-        public async Task<Xyz.RootObject> chose_ad(string location,string screen, int herd_id)
+        public async Task<Advert.RootObject> chose_ad(string location,string screen, int herd_id)
 
         {
             try
@@ -146,19 +146,19 @@ namespace SyreLin
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
                 {
-                    List<Xyz.RootObject> userRecord = JsonConvert.DeserializeObject<List<Xyz.RootObject>>(json);
+                    List<Advert.RootObject> userRecord = JsonConvert.DeserializeObject<List<Advert.RootObject>>(json);
                     return userRecord.First();
 
                 }
 
-                return new Xyz.RootObject();
+                return new Advert.RootObject();
 
             }
             catch (Exception ex)
             {
                 var message = ex.Message;
                 {
-                    return new Xyz.RootObject();
+                    return new Advert.RootObject();
                 }
 
             }

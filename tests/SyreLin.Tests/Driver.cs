@@ -27,7 +27,7 @@ namespace SyreLin.Tests
         protected Driver()
         {
             SyreLin.Host.Program.Register(Server.Url, Data);
-            App.statusSynchonization = false;
+            App.statusSynchronization = false;
             App.runSynchronization = false;
             Plugin.Connectivity.CrossConnectivity.Current.Report(null);
             Page.AlertAnswerer = alert =>

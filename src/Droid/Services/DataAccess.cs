@@ -24,7 +24,7 @@ namespace SyreLin
 		public DataAccess()
 		{
 			var config = DependencyService.Get<IConfig>();
-			connection = new SQLiteConnection(config.Platform, Path.Combine(config.DirecotryDB, "SyreLin.db3"));
+			connection = new SQLiteConnection(config.Platform, Path.Combine(config.DirectoryDB, "SyreLin.db3"));
 			connection.CreateTable<Language>();
 			connection.CreateTable<FarmProfile>();
 			connection.CreateTable<Country>();

@@ -29,7 +29,7 @@ namespace SyreLin
 
 			Device.StartTimer(TimeSpan.FromSeconds(60), () => { return TickFunctionLabelSync(); });
 
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
             {
 				Device.StartTimer(TimeSpan.FromSeconds(1), () => { return TickFunction(); });
             }
@@ -43,7 +43,7 @@ namespace SyreLin
 			{
 				App.runSynchronization = true;
 
-				App.statusSynchonization = true;
+				App.statusSynchronization = true;
 
 				Device.StartTimer(TimeSpan.FromSeconds(1), () => { return TickFunction(); });
 
@@ -62,7 +62,7 @@ namespace SyreLin
 		public bool TickFunction()
 		{
 			
-			if (App.statusSynchonization)
+			if (App.statusSynchronization)
 			{
 				nro_imge++;
 				itemSync.Icon = "sync" + nro_imge.ToString();
@@ -86,7 +86,7 @@ namespace SyreLin
 				App.runSynchronization = false;
 
 			}
-			return App.statusSynchonization;
+			return App.statusSynchronization;
 		}
 
 		public string textLabelSync()
