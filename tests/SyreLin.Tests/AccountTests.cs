@@ -212,7 +212,7 @@ namespace SyreLin.Tests
             var web = LoginAs(email);
             Assert.Contains("Welcome, " + email, Text(FrontPage(web)));
 
-            var bar = Field<MyToolBarOnline>(web, "myT");
+            var bar = Field<MyToolBarOnline>(web, "myToolBar");
             bar.itemOnline.Activate();
             WaitFor<VersionsWeb>();
             Nav.PopAsync();
@@ -228,7 +228,7 @@ namespace SyreLin.Tests
             OpenMenuOffline(web);
             Nav.PopAsync();
 
-            Field<MyToolBarOnline>(web, "myT").itemSync.Activate();
+            Field<MyToolBarOnline>(web, "myToolBar").itemSync.Activate();
             Until(() => { using (var data = new DataAccess()) return data.LastApiLog("sync", "General", true, CurrentUser.idApp, string.Empty) != null; }, "the sync's end");
         }
 
@@ -271,7 +271,7 @@ namespace SyreLin.Tests
             int RowOf(string text) => (int)Field<Grid>(menu, "gridMain").Children.Single(v => Descendants(v).OfType<Label>().Any(l => l.Text == text)).GetValue(Grid.RowProperty);
             Assert.NotEqual(RowOf("precipitations"), RowOf("health events"));
 
-            Field<MyToolBarOffline>(menu, "myT").itemOffline.Activate();
+            Field<MyToolBarOffline>(menu, "myToolBar").itemOffline.Activate();
             Assert.Same(web, WaitFor<MenuWeb>());
         }
 

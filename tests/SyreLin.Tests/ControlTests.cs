@@ -222,9 +222,9 @@ namespace SyreLin.Tests
             var web = LoginAs(owner);
             using (var data = new DataAccess())
                 data.InsertPrecipitation(new Precipitation { value = 7, precipitations_type = "rain", measurement_unit = "mm", dated_at = DateTime.Today, owner_id = CurrentUser.id, owner_idApp = CurrentUser.idApp, User = CurrentUser, updatedAtApp = DateTime.UtcNow, createdAtApp = DateTime.UtcNow });
-            Field<MyToolBarOnline>(web, "myT").itemSync.Activate();
+            Field<MyToolBarOnline>(web, "myToolBar").itemSync.Activate();
             Until(() => !App.runSynchronization && SyreLin.Host.Services.Running.IsCompleted, "the owner's sync", 60000);
-            Until(() => Field<MyToolBarOnline>(web, "myT").itemSyncLabel.Text.Contains("minutes"), "the owner's sync label", 60000);
+            Until(() => Field<MyToolBarOnline>(web, "myToolBar").itemSyncLabel.Text.Contains("minutes"), "the owner's sync label", 60000);
             using (var data = new DataAccess()) Assert.NotEqual(0, data.GetPrecipitationsApp(CurrentUser.idApp).Single().id);
             Server.Store.Share(owner, reader, "Precipitation", read: true, write: false, delete: false);
 

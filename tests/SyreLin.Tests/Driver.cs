@@ -136,7 +136,7 @@ namespace SyreLin.Tests
 
         protected MenuOffline OpenMenuOffline(MenuWeb web)
         {
-            Field<MyToolBarOnline>(web, "myT").itemOnline.Activate();
+            Field<MyToolBarOnline>(web, "myToolBar").itemOnline.Activate();
             return WaitFor<MenuOffline>();
         }
 
@@ -163,7 +163,7 @@ namespace SyreLin.Tests
         protected void Sync(MenuOffline menu)
         {
             Until(() => !App.runSynchronization, "the last sync to end");
-            Field<MyToolBarOffline>(menu, "myT").itemSync.Activate();
+            Field<MyToolBarOffline>(menu, "myToolBar").itemSync.Activate();
             Until(() => !App.runSynchronization && Services.Running.IsCompleted, "the sync", 60000);
             Thread.Sleep(2000); // the app stamps its sync logs 2 s ahead: a user's next edit comes after that
         }

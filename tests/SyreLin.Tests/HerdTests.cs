@@ -188,7 +188,7 @@ namespace SyreLin.Tests
             }
 
             // A farm shared with me (write): its farm row is not on this phone, so the herd takes farm id 0.
-            Field<MyToolBarOffline>(menu, "myT").itemMultiuser.Activate();
+            Field<MyToolBarOffline>(menu, "myToolBar").itemMultiuser.Activate();
             var grants = Field<ListView>(WaitFor<UserGrantIndex>(), "ListUserGrant");
             grants.SelectedItem = grants.RealizedCells.Single().BindingContext;
             Tap(WaitFor<MenuUserGrant>(), "herds");

@@ -13,7 +13,7 @@ namespace SyreLin.Tests
         // The toolbar's sync item, as a user taps it; ends when the sync is over and the label tells how long ago.
         void Sync(MenuWeb web)
         {
-            var toolbar = Field<MyToolBarOnline>(web, "myT");
+            var toolbar = Field<MyToolBarOnline>(web, "myToolBar");
             toolbar.itemSync.Activate();
             Until(() => !App.runSynchronization && Services.Running.IsCompleted, "the synchronization", 60000);
             Until(() => toolbar.itemSyncLabel.Text.Contains("minutes"), () => "last-sync label, is '" + toolbar.itemSyncLabel.Text + "'", 15000);
@@ -90,7 +90,7 @@ namespace SyreLin.Tests
         // The recipient's device: MenuWeb's multi-user item lists the owner by e-mail; a tap opens his farm's menu.
         MenuUserGrant OpenSharedFarm(MenuWeb web, string owner)
         {
-            Field<MyToolBarOnline>(web, "myT").itemMultiuser.Activate();
+            Field<MyToolBarOnline>(web, "myToolBar").itemMultiuser.Activate();
             var list = Field<ListView>(WaitFor<UserGrantIndex>(), "ListUserGrant");
             Assert.Equal(owner, ((TextCell)list.RealizedCells.Single()).Text);
             list.SelectedItem = list.RealizedCells.Single().BindingContext;
