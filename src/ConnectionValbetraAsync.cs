@@ -58,11 +58,8 @@ namespace SyreLin
                 client.BaseAddress = new Uri(Global.server);
                 string url = string.Format("/apiv2/translations?method=export&apilang=" + currentLanguage + "&language=" + currentLanguage); 
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response;
+                HttpResponseMessage response = await client.GetAsync(url);
                 string json;
-
-                response = resp;
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
                 {
@@ -95,8 +92,7 @@ namespace SyreLin
                 client.BaseAddress = new Uri(Global.server);
                 string url = string.Format("/apiv3/countries?method=export");
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 string json = response.Content.ReadAsStringAsync().Result;
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
@@ -139,8 +135,7 @@ namespace SyreLin
                     url = string.Format("/apiv3/choseAd?et=" + et + "&l=" + location + "&s=" + screen + "&h="+herd_id);
 
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 string json = response.Content.ReadAsStringAsync().Result;
 
 
@@ -176,8 +171,7 @@ namespace SyreLin
                 string url = string.Format("/apiv3/farms?encryption_token=" + et);
 
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
 
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
@@ -216,8 +210,7 @@ namespace SyreLin
 
                 string url = string.Format("/apiv3/species?encryption_token=" + et + "&apilist=all");
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
                 {
@@ -253,8 +246,7 @@ namespace SyreLin
                 SetParams(FirstTime("import", "UserGrant", true, currentUser.id));
                 string url = string.Format("/apiv3/usergrants?process=export&encryption_token=" + et + "&apilist=" + apilist + "&recordtype=" + recordtype + "&recorddate=" + recorddate);
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
                 {
@@ -291,9 +283,7 @@ namespace SyreLin
                 string et = Global.Encrypt(globalUser.token);
                 string url = string.Format("/apiv3/logout_app?encryption_token=" + et);
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
                 {
@@ -317,9 +307,7 @@ namespace SyreLin
                 string et = Global.Encrypt(globalUser.token);
                 string url = string.Format("/apiv3/validate_token?encryption_token=" + et);
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 message = response.Content.ReadAsStringAsync().Result;
 
 
@@ -366,9 +354,7 @@ namespace SyreLin
 
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=herds" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response;
-                response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -423,8 +409,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonAnimalRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=animals" + userGrantEmail + "&recorddate=" + lastSync + grantObject);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -470,8 +455,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonAnimalRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=animals" + userGrantEmail + "&recorddate=" + lastSync + "&animal=" + rp_number);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -517,8 +501,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonAnimalRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=animal_detail" + userGrantEmail + "&recorddate=" + DateTime.UtcNow.ToString() + "&animal=" + rp_number + "&animalIdApp=" + currentAnimal.idApp);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -554,8 +537,7 @@ namespace SyreLin
                 string et = Global.Encrypt(globalUser.token);
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=animal_details_by_herd" + userGrantEmail + "&herd_id=" + herd_idValbetra + "&recorddate=20000101000000");
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 if (response == null)
                 {
                     return null;
@@ -592,8 +574,7 @@ namespace SyreLin
                 string et = Global.Encrypt(globalUser.token);
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=herd_detail" + userGrantEmail + "&recorddate=" + DateTime.UtcNow.ToString() + "&herd_id=" + currentHerd.id + "&herdIdApp=" + currentHerd.idApp);
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 if (response == null)
                 {
                     return null;
@@ -629,8 +610,7 @@ namespace SyreLin
                 string et = Global.Encrypt(globalUser.token);
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=herd_details" + userGrantEmail + "&recorddate=" + DateTime.UtcNow.ToString() + "&owner_id=" + currentUser.id);
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 if (response == null)
                 {
                     return null;
@@ -673,8 +653,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonHeatRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=heats" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -717,8 +696,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonAnimalControlRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=animal_controls" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -767,8 +745,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonControlDetailsRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=control_details" + userGrantEmail + "&recorddate=" + lastSync + animalControl);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -810,8 +787,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonprecipitationsRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=precipitations" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -853,8 +829,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonweighingRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=weighings" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -896,8 +871,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsongeneticResourcesRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=genetic_resources" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -939,8 +913,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonAnimalEventsRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=animal_events" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -961,7 +934,7 @@ namespace SyreLin
             }
         }
 
-        public async Task<List<Breeding.RootObject>> synchronizationBreedings(User currentUser, List<Breeding> breedingsRecrds, string user_grant_email, int apilog_user_id, string lastSync)
+        public async Task<List<Breeding.RootObject>> synchronizationBreedings(User currentUser, List<Breeding> breedingsRecords, string user_grant_email, int apilog_user_id, string lastSync)
         {
             try
             {
@@ -973,7 +946,7 @@ namespace SyreLin
                 }
                 string json;
 
-                string jsonBreedingsRecords = JsonConvert.SerializeObject(breedingsRecrds);
+                string jsonBreedingsRecords = JsonConvert.SerializeObject(breedingsRecords);
 
                 client.BaseAddress = new Uri(Global.server);
 
@@ -982,8 +955,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonBreedingsRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=breedings" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -1028,8 +1000,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonBreedingsRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=breeding_logs" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -1071,8 +1042,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonUserGrantRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=user_grants" + userGrantEmail + "&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -1100,12 +1070,9 @@ namespace SyreLin
                 client.BaseAddress = new Uri(Global.server);
                 string url = string.Format("/apiv3/login_xamarin?encrypt_data={0}", encryption_data);
 
-                HttpResponseMessage resp = await client.GetAsync(url);
+                HttpResponseMessage response = await client.GetAsync(url);
 
-                HttpResponseMessage response;
                 string json;
-
-                response = resp;
 
                 if (System.Net.HttpStatusCode.OK.ToString() == response.StatusCode.ToString())
                 {
@@ -1153,8 +1120,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsoncontrolDetailRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=control_details" + userGrantEmail + "&recorddate=" + lastSync + "&control_detail=" + currentControlDetail.id);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -1203,8 +1169,7 @@ namespace SyreLin
             HttpContent homeContent = new StringContent(jsonFarmsRecords, Encoding.UTF8, "application/json");
             string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=farms" + userGrantEmail + "&recorddate=" + lastSync);
 
-            HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-            HttpResponseMessage response = resp;
+            HttpResponseMessage response = await client.PostAsync(url, homeContent);
             if (response == null)
             {
                 return null;
@@ -1234,8 +1199,7 @@ namespace SyreLin
                 string et = Global.Encrypt(globalUser.token);
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=user_grants_basic&user_id_grant=" + user_grant_id + "&recorddate=" + new DateTime(2000, 1, 1).ToString());
 
-                HttpResponseMessage resp = await client.GetAsync(url);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.GetAsync(url);
                 if (response == null)
                 {
                     return null;
@@ -1272,8 +1236,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonNoteRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=notes&recorddate=" + lastSync);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;
@@ -1315,8 +1278,7 @@ namespace SyreLin
                 HttpContent homeContent = new StringContent(jsonBreedingstatusRecords, Encoding.UTF8, "application/json");
                 string url = string.Format("/apiv3/synchronization?encryption_token=" + et + "&sync_object=UpdateBreedingStaus&ac=" + action + "&recorddate=" + new DateTime(2000, 1, 1).ToString() + "&"+ userGrantEmail);
 
-                HttpResponseMessage resp = await client.PostAsync(url, homeContent);
-                HttpResponseMessage response = resp;
+                HttpResponseMessage response = await client.PostAsync(url, homeContent);
                 if (response == null)
                 {
                     return null;

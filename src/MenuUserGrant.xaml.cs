@@ -50,7 +50,7 @@ namespace SyreLin
 					new Thickness ( 0, 20, 3, 3),
 					new Thickness ( 0, 20, 3, 3) );
 				//crea el toolbar
-				MyToolBarUserGrants toolBar = new MyToolBarUserGrants (temporalUser(), this, Navigation);
+				MyToolBarUserGrants toolBar = new MyToolBarUserGrants (grantOwnerUser(), this, Navigation);
 
 				//Se crean y traen las variables
 				using (DataAccess datos = new DataAccess ())
@@ -102,7 +102,7 @@ namespace SyreLin
                         Animal myAnimal = new Animal();
 
                         //usuario actual
-                        var myUser = temporalUser();
+                        var myUser = grantOwnerUser();
                         
                         //CreaImagen
                         var imgAnimal = new Image
@@ -664,8 +664,8 @@ namespace SyreLin
             labelActivitySync.IsVisible = false;
         }
 
-        //convertir usuario
-        public User temporalUser()
+        //usuario dueño de la finca compartida
+        public User grantOwnerUser()
         {
             User user = new User();
             using (DataAccess data = new DataAccess())
@@ -767,7 +767,7 @@ namespace SyreLin
 						{
 							textDownloadObject = "animals";
 						}
-						List<Herd> herds = data.GetHerdsApp(temporalUser().idApp); 
+						List<Herd> herds = data.GetHerdsApp(grantOwnerUser().idApp); 
 						foreach(Herd herd in herds)
 						{
 							if (grantHerd != null && grantHerd.read_permission == true)
@@ -915,12 +915,12 @@ namespace SyreLin
 				//app
 				using (DataAccess data = new DataAccess())
 				{
-					string textAnimals = data.GetTranslationText(temporalUser().language, "animals.menu_item").ToString().ToLower();
+					string textAnimals = data.GetTranslationText(grantOwnerUser().language, "animals.menu_item").ToString().ToLower();
 					if (textAnimals == String.Empty)
 					{
 						textAnimals = "animals";
 					}
-					labelAnimalText = myAnimal.Cant_animals_farm(temporalUser().idApp).ToString() + " " + textAnimals;
+					labelAnimalText = myAnimal.Cant_animals_farm(grantOwnerUser().idApp).ToString() + " " + textAnimals;
 					labelStackAnimal.Text = labelAnimalText;
 				}
 
@@ -943,11 +943,11 @@ namespace SyreLin
                 using (DataAccess dataExistUser = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
                     //declarar animal
                     Animal myAnimal = new Animal();
                     //Get cantidad de animales para animal header
-                    int cantAnimals = myAnimal.Cant_animals_farm(temporalUser().idApp);
+                    int cantAnimals = myAnimal.Cant_animals_farm(grantOwnerUser().idApp);
                     //llama la tabla
                     await Navigation.PushAsync(new AnimalIndex(currentUser, cantAnimals));
                 }
@@ -964,7 +964,7 @@ namespace SyreLin
             try
             {
                 //usar el usurio nuevo para FARMS
-                User currentUser = temporalUser();
+                User currentUser = grantOwnerUser();
                 using (DataAccess dataExistUser = new DataAccess())
                 {
                     //llama la tabla
@@ -985,7 +985,7 @@ namespace SyreLin
                 using (DataAccess dataExistUser = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
 
                     //llama la tabla
                     await Navigation.PushAsync(new AnimalControlIndex(currentUser));
@@ -1005,7 +1005,7 @@ namespace SyreLin
                 using (DataAccess dataExistUser = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
 
                     //llama la tabla
                     await Navigation.PushAsync(new GeneticResourceIndex(currentUser, null));
@@ -1025,7 +1025,7 @@ namespace SyreLin
                 using (DataAccess data = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
 
                     //sacar listado de precipitaciones
                     List<Precipitation> precipitations = data.GetPrecipitationsApp(currentUser.idApp);
@@ -1048,7 +1048,7 @@ namespace SyreLin
                 using (DataAccess data = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
 
                     //sacar listado de pesajes
                     List<Weighing> listWeighing = data.GetWeighingLastForAnimal(currentUser.idApp);
@@ -1071,7 +1071,7 @@ namespace SyreLin
                 using (DataAccess data = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
 
                     //sacar listado de heats
                     List<Heat> heats = data.GetHeatsLastApp(currentUser.idApp);
@@ -1094,7 +1094,7 @@ namespace SyreLin
                 using (DataAccess data = new DataAccess())
                 {
                     //usar el usurio nuevo para FARMS
-                    User currentUser = temporalUser();
+                    User currentUser = grantOwnerUser();
                     //acceder a lis events
                     List<AnimalEvent> listAnimalEvents = new List<AnimalEvent>();
 
@@ -1130,12 +1130,12 @@ namespace SyreLin
 
             using (DataAccess data = new DataAccess())
             {
-                string textAnimals = data.GetTranslationText(temporalUser().language, "animals.menu_item").ToString().ToLower();
+                string textAnimals = data.GetTranslationText(grantOwnerUser().language, "animals.menu_item").ToString().ToLower();
                 if (textAnimals == String.Empty)
                 {
                     textAnimals = "animals";
                 }
-                labelAnimalText = myAnimal.Cant_animals_farm(temporalUser().idApp).ToString() + " " + textAnimals;
+                labelAnimalText = myAnimal.Cant_animals_farm(grantOwnerUser().idApp).ToString() + " " + textAnimals;
                 labelStackAnimal.Text = labelAnimalText;
             }
         }

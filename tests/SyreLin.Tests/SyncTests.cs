@@ -129,7 +129,7 @@ namespace SyreLin.Tests
             Tap(menu, "herds");
             Until(() => Top is HerdIndex && Descendants(Top).OfType<Label>().Any(l => l.Text == "North"), "the owner's herd in HerdIndex");
             Nav.Navigation.PopAsync();
-            var farm = menu.temporalUser();
+            var farm = menu.grantOwnerUser();
             using (var data = new DataAccess())
             {
                 var heat = data.GetHeatsApp(farm.idApp).Single();
@@ -163,7 +163,7 @@ namespace SyreLin.Tests
             }
             var menu = OpenSharedFarm(OtherDevice(recipient), owner);
             SyncSharedFarm(menu);
-            var farm = menu.temporalUser();
+            var farm = menu.grantOwnerUser();
             Animal animal;
             using (var data = new DataAccess())
             {
