@@ -164,7 +164,7 @@ namespace SyreLin
 			return result;
 		}
 
-		public List<Herd> getHerdsWittoutFarm(int ownerIdApp)
+		public List<Herd> getHerdsWithoutFarm(int ownerIdApp)
 		{
 			var result = connection.Query<Herd>("Select * from Herd where farm_id = ? and owner_idApp = ?",0, ownerIdApp);
 			return result;
@@ -817,19 +817,19 @@ namespace SyreLin
 			connection.Update(breeding);
 		}
 
-		public List<Animal> BreedingsPendigInseminations(int ownerIdApp)
+		public List<Animal> BreedingsPendingInseminations(int ownerIdApp)
 		{
 			var result = connection.Query<Animal>("select a.* from Animal a, Herd h where a.herd_idApp = h.idApp and a.owner_idApp = ? and h.active_animals = ? and h.exist_breeding = ? order by h.name, a.rp_number", ownerIdApp, true, true).ToList();
 			return result;
 		}
 
-		public List<Animal> BreedingsPendigInseminationsPagination(int ownerIdApp, int offset)
+		public List<Animal> BreedingsPendingInseminationsPagination(int ownerIdApp, int offset)
 		{
 			var result = connection.Query<Animal>("select a.* from Animal a, Herd h where a.herd_idApp = h.idApp and a.owner_idApp = ? and h.active_animals = ? and h.exist_breeding = ? order by a.rp_number limit 100 offset ?", ownerIdApp, true, true, offset).ToList();
 			return result;
 		}
 
-		public List<Animal> BreedingsPendigInseminationsValbetra(int ownerIdValbetra)
+		public List<Animal> BreedingsPendingInseminationsValbetra(int ownerIdValbetra)
 		{
 			var result = connection.Query<Animal>("select a.* from Animal a, Herd h where a.herd_id = h.id and a.owner_id = ? and h.active_animals = ? and h.exist_breeding = ? order by h.name, a.rp_number", ownerIdValbetra, true, true).ToList();
 			return result;
@@ -1662,9 +1662,9 @@ namespace SyreLin
 			return result;
 		}
 
-		public List<Note> GetNotesGroupByFarm(int owneidApp)
+		public List<Note> GetNotesGroupByFarm(int ownerIdApp)
 		{
-			var result = connection.Query<Note>("Select * from Note where owner_idApp = ? group by Farm", owneidApp);
+			var result = connection.Query<Note>("Select * from Note where owner_idApp = ? group by Farm", ownerIdApp);
 			return result;
 		}
 

@@ -2300,16 +2300,16 @@ namespace SyreLin
 
                             //----------------------
                             //agrego el metodo para recuperar los rodeos que no tenian "Farm"
-                            var farmWitoutHerd = data.getHerdsWittoutFarm(currentUser.idApp);
+                            var herdsWithoutFarm = data.getHerdsWithoutFarm(currentUser.idApp);
 
-                            if (farmWitoutHerd.Count > 0)
+                            if (herdsWithoutFarm.Count > 0)
                             {
 
-                                foreach (var farm in farmWitoutHerd)
+                                foreach (var herd in herdsWithoutFarm)
                                 {
-                                    farm.farm_id = item.farm.id;
-                                    farm.updatedAtApp = DateTime.UtcNow;
-                                    data.UpdateHerd(farm);
+                                    herd.farm_id = item.farm.id;
+                                    herd.updatedAtApp = DateTime.UtcNow;
+                                    data.UpdateHerd(herd);
                                 }
                             }
                         }

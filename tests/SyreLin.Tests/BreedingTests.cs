@@ -127,7 +127,7 @@ namespace SyreLin.Tests
                 Assert.Equal(new[] { "service", "pregnant", "calving", "end_of_lactancy" }, logs.Select(l => l.current_state));
                 Assert.Equal(breeding.id, logs[0].breeding_id);
                 Assert.Null(data.existBreedingForAnimal(breeding.animal_id, DateTime.Today, DateTime.Today));
-                Assert.Equal(new[] { "C1" }, data.BreedingsPendigInseminationsValbetra(CurrentUser.id).Select(a => a.rp_number));
+                Assert.Equal(new[] { "C1" }, data.BreedingsPendingInseminationsValbetra(CurrentUser.id).Select(a => a.rp_number));
             }
         }
 

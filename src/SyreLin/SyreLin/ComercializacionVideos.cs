@@ -83,7 +83,7 @@ namespace SyreLin
         {
             using (DataAccess data = new DataAccess())
             {
-                return data.BreedingsPendigInseminationsPagination(currentUser.idApp, offset);
+                return data.BreedingsPendingInseminationsPagination(currentUser.idApp, offset);
             }
         }
 
@@ -293,10 +293,10 @@ namespace SyreLin
 
                     bool pagination = false;
                     List<Animal> animalsPendingInseminations = new List<Animal>();
-                    List<Animal> animals = data.BreedingsPendigInseminations(currentUser.idApp);
+                    List<Animal> animals = data.BreedingsPendingInseminations(currentUser.idApp);
                     if (animals.Count > 100)
                     {
-                        animals = data.BreedingsPendigInseminationsPagination(currentUser.idApp, 0);
+                        animals = data.BreedingsPendingInseminationsPagination(currentUser.idApp, 0);
                         pagination = true;
                     }
 

@@ -26,7 +26,7 @@ namespace SyreLin
                 var animalList = new List<Animal>();
                 using (DataAccess data = new DataAccess())
                 {
-                    var animals = data.BreedingsPendigInseminations(_currentUser.idApp);
+                    var animals = data.BreedingsPendingInseminations(_currentUser.idApp);
                     foreach (var animal in animals)
                     {
                         if(animal.pending_service_warning(0,3000))
