@@ -13,7 +13,7 @@ namespace SyreLin
 		private string language;
 		List<Herd> listHerds;
 
-		IList<int> IlistHerds = new List<int>();
+		IList<int> listHerdId = new List<int>();
 		User globalUser = Global.globalCurrentUser;
 		int user_grant_id;
 		string user_grant_email = string.Empty;
@@ -45,11 +45,11 @@ namespace SyreLin
 					foreach (var item in listHerds) {
 						pickerHerd.Items.Add (item.name.ToString ());
 						if (currentUser.permission_level >= 500) {
-							IlistHerds.Add (item.idApp);
+							listHerdId.Add (item.idApp);
 						} else {
-							IlistHerds.Add (item.id);
+							listHerdId.Add (item.id);
 						}
-						if (IlistHerds [i] == currentControlDetail.herd_id) {
+						if (listHerdId [i] == currentControlDetail.herd_id) {
 							currentHerd = item;
 							selected_herd = i;
 						}
@@ -246,7 +246,7 @@ namespace SyreLin
 			if (pickerHerd.SelectedIndex == -1) {
 				herd = currentControlDetail.herd_id;
 			} else {
-				herd = IlistHerds[pickerHerd.SelectedIndex];
+				herd = listHerdId[pickerHerd.SelectedIndex];
 			}
 
 			currentControlDetail.total_value = total_value;

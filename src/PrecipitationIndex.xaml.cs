@@ -194,29 +194,29 @@ namespace SyreLin
 		
 		public double sumValue(DateTime date, String type)
 		{
-			double t = 0;
+			double total = 0;
 			using (var data = new DataAccess())
 			{  
 		    	if(type == "date")
 		    	{ 
-					t = data.PrecipitationSumValue(date, currentUser);             
+					total = data.PrecipitationSumValue(date, currentUser);             
 		    	}
 		    	else
 		    		if(type == "month")
 		    		{
 		    			DateTime firstDay = new DateTime(date.Year, date.Month, 1);
 						int last = DateTime.DaysInMonth(firstDay.Year, firstDay.Month);
-						DateTime latDay = new DateTime(date.Year, date.Month, last);
-						t =  data.PrecipitationSumMonth(firstDay, latDay, currentUser);
+						DateTime lastDay = new DateTime(date.Year, date.Month, last);
+						total =  data.PrecipitationSumMonth(firstDay, lastDay, currentUser);
 		    		}
 		    		else if(type == "year")
 		    		{
 		    			DateTime firstDay = new DateTime(date.Year, 1, 1);
-						t =  data.PrecipitationSumYear(firstDay, currentUser);
+						total =  data.PrecipitationSumYear(firstDay, currentUser);
 		    		}
 			}
 
-			return t;    
+			return total;    
 		}
 
 	}
