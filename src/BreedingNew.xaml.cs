@@ -10,7 +10,7 @@ namespace SyreLin
         User currentUser;
         Animal currentAnimal;
         List<GeneticResource> geneticResources;
-        IList<int> listGeneticResources = new List<int>();
+        IList<int> listGeneticsID = new List<int>();
         String language;
         public BreedingNew(User user, Animal animal)
         {
@@ -68,7 +68,7 @@ namespace SyreLin
             foreach(GeneticResource genetica in geneticResources)
             {
                 pickerGenetic.Items.Add(genetica.name.ToString());
-                listGeneticResources.Add(genetica.id);
+                listGeneticsID.Add(genetica.id);
             }
 
             pickerMethod.Items.Add("natural");
@@ -85,7 +85,7 @@ namespace SyreLin
                 pickerGenetic.Focus();
             return;
             }
-            int genetic_id = listGeneticResources[pickerGenetic.SelectedIndex];
+            int genetic_id = listGeneticsID[pickerGenetic.SelectedIndex];
 
             if (pickerMethod.SelectedIndex == -1)
             {
